@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+
+namespace alsanex.ralleria.utilities.input
+{
+    /// <summary>
+    /// Keeps listeners sorted by descending priority and stops calling them once the args are
+    /// marked used. Changes made during Invoke go to a copy, so the list being iterated never
+    /// changes.
+    /// </summary>
+    public class OrderedEventHandler<TArgs> where TArgs : UsableEventArgs
+    {
+        private List<InvocationListItem> _InvocationList;
+        private List<InvocationListItem> _MutableList;
+
+        public OrderedEventHandler()
+        {
+            // Both fields share one list while no Invoke is running; a null _MutableList means a
+            // copy must be made before changing anything.
+            _MutableList = _InvocationList = new List<InvocationListItem>();
+        }
+
+        public void Add(Action<Object, TArgs> aListener)
+        {
+            lock (this)
+            {
+                if (_MutableList == null)
+                {
+                    // Copy-on-write: Invoke nulls _MutableList while it iterates, so an Add from
+                    // inside a listener edits a copy.
+                    _MutableList = new List<InvocationListItem>(_InvocationList);
+                }
+                _MutableList.Add(new InvocationListItem(aListener));
+                // List.Sort is not stable, so listeners with equal priority have no guaranteed
+                // call order.
+                _MutableList.Sort(InvocationListItem.Compare);
+            }
+        }
+
+        public void Add(Action<Object, TArgs> aListener, int aPriority)
+        {
+            lock (this)
+            {
+                if (_MutableList == null)
+                {
+                    _MutableList = new List<InvocationListItem>(_InvocationList);
+                }
+                _MutableList.Add(new InvocationListItem(aListener, aPriority));
+                _MutableList.Sort(InvocationListItem.Compare);
+            }
+        }
+
+        public void Remove(Action<Object, TArgs> aListener)
+        {
+            lock (this)
+            {
+                if (_MutableList == null)
+                {
+                    _MutableList = new List<InvocationListItem>(_InvocationList);
+                }
+                // Removes only the last matching entry, so a listener added twice has to be
+                // removed twice.
+                int theIndex = _MutableList.FindLastIndex(delegate(InvocationListItem theItem)
+                {
+                    return theItem.Listener == aListener;
+                });
+                if (theIndex > -1)
+                {
+                    _MutableList.RemoveAt(theIndex);
+                }
+            }
+        }
+
+        public void Invoke(Object aCaller, TArgs aArgs)
+        {
+            lock (this)
+            {
+                if (_MutableList != null)
+                {
+                    _InvocationList = _MutableList;
+                    _MutableList = null;
+                }
+                // The count is read once, and a listener that calls Use() stops the rest from
+                // running.
+                for (int i = 0, c = _InvocationList.Count; i < c && !aArgs.Used; i++)
+                {
+                    _InvocationList[i].Listener(aCaller, aArgs);
+                }
+                // If a listener changed the list, that copy is kept and takes effect on the next
+                // Invoke.
+                if (_MutableList == null)
+                {
+                    _MutableList = _InvocationList;
+                }
+            }
+        }
+
+        public static OrderedEventHandler<TArgs> operator +(OrderedEventHandler<TArgs> aHandler, Action<Object, TArgs> aListener)
+        {
+            aHandler.Add(aListener);
+            return aHandler;
+        }
+
+        public static OrderedEventHandler<TArgs> operator -(OrderedEventHandler<TArgs> aHandler, Action<Object, TArgs> aListener)
+        {
+            aHandler.Remove(aListener);
+            return aHandler;
+        }
+
+        private class InvocationListItem
+        {
+            public int Priority;
+            public Action<Object, TArgs> Listener;
+
+            public InvocationListItem(Action<Object, TArgs> aListener, int aPriority = 0)
+            {
+                Listener = aListener;
+                Priority = aPriority;
+            }
+
+            public static int Compare(InvocationListItem aItemA, InvocationListItem aItemB)
+            {
+                // Sorts descending: priority 5 runs before 0, and 0 before -3.
+                return aItemA.Priority < aItemB.Priority ? 1 : aItemA.Priority > aItemB.Priority ? -1 : 0;
+            }
+        }
+    }
+}
