@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using alsanex.assets.ralleria.utilities;
 using alsanex.ralleria.utilities;
 using alsanex.ralleria.application;
 using UnityEngine;

@@ -6,6 +6,7 @@ using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.utilities.logging;
 using Logger = alsanex.ralleria.utilities.logging.Logger;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.controller.commands
 {
@@ -76,7 +77,7 @@ namespace alsanex.ralleria.controller.commands
                 return;
             }
 
-            SendNotification(NotificationName.LOADING_START, "ConfigLoadCommand");
+            SendNotification(ApplicationNotes.LOADING_START, "ConfigLoadCommand");
 
             // Load the default model
             GameObject loadedModel = ModelProxy.LoadDefaultModel(modelConfigVO.ModelId);
@@ -111,11 +112,11 @@ namespace alsanex.ralleria.controller.commands
                 }
                     
                 // Setup complete
-                SendNotification(NotificationName.MODEL_LOADED, loadedModel);
+                SendNotification(ModelNotes.MODEL_LOADED, loadedModel);
             }
 
             // Loading finishes even when the model failed to load, so the spinner always stops.
-            SendNotification(NotificationName.LOADING_FINISH, "ConfigLoadCommand");
+            SendNotification(ApplicationNotes.LOADING_FINISH, "ConfigLoadCommand");
         }
     }
 }

@@ -1,4 +1,3 @@
-using alsanex.ralleria.assets.utilities;
 using alsanex.ralleria.application;
 using alsanex.ralleria.controller.notes;
 using alsanex.ralleria.model.proxies;

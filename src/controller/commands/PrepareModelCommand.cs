@@ -4,7 +4,6 @@ using PureMVC.Patterns;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.enums;
-using alsanex.ralleria.assets.utilities;
 
 namespace alsanex.ralleria.controller.commands
 {

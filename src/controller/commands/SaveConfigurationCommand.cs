@@ -12,6 +12,7 @@ using PureMVC.Patterns;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Logger = alsanex.ralleria.utilities.logging.Logger;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.controller.commands
 {
@@ -59,7 +60,7 @@ namespace alsanex.ralleria.controller.commands
 
             switch(notification.Name)
             {
-                case NotificationName.REQ_CONFIG_SAVE:
+                case ApplicationNotes.CONFIG_REQUEST_SAVE:
 
                     // config is new, changed or needs saving
                     if (!saveParams.ModelConfigVO.IsSaved || saveParams.ModelConfigVO.IsChanged || saveParams.SaveAction != SaveConfigurationParams.eAction.Default)
@@ -89,7 +90,7 @@ namespace alsanex.ralleria.controller.commands
 
                 break;
 
-                case NotificationName.REQ_CONFIG_SAVE_COMPLETE:
+                case ApplicationNotes.CONFIG_REQUEST_SAVE_COMPLETE:
                     HandleSaveComplete();
                 break;
             }
@@ -139,7 +140,7 @@ namespace alsanex.ralleria.controller.commands
                     sendToAPI = false;
 
                 // Turn on loading
-                SendNotification(NotificationName.LOADING_START, "SaveConfigurationCommand");
+                SendNotification(ApplicationNotes.LOADING_START, "SaveConfigurationCommand");
 
                 // Check if the slot exists
                 if (!userProfileProxy.IsConfiguration(slotIndex))
@@ -170,7 +171,7 @@ namespace alsanex.ralleria.controller.commands
                         Logger.LogError("Something went wrong with webApiProxy");
                     else if (sendToAPI)
                     {
-                        SendNotification(NotificationName.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, true));
+                        SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, true));
                         webApiProxy.saveBikeConfiguration(slotIndex, theJson, (int)saveParams.SaveAction, saveParams);
                         // Returning here leaves completion to a later REQ_CONFIG_SAVE_COMPLETE
                         // notification, which runs HandleSaveComplete with the API result.
@@ -191,7 +192,7 @@ namespace alsanex.ralleria.controller.commands
         private void SaveInStoreDealerConfiguration(int slotIndex)
         {
             // Turn on loading
-            SendNotification(NotificationName.LOADING_START, "SaveConfigurationCommand");
+            SendNotification(ApplicationNotes.LOADING_START, "SaveConfigurationCommand");
 
             UserProfileProxy userProfileProxy = Facade.RetrieveProxy(UserProfileProxy.NAME) as UserProfileProxy;
             WebApiProxy webApiProxy = Facade.RetrieveProxy(WebApiProxy.NAME) as WebApiProxy;
@@ -209,7 +210,7 @@ namespace alsanex.ralleria.controller.commands
 
                 if (theJson != null)
                 {
-                    SendNotification(NotificationName.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, true));
+                    SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, true));
                     webApiProxy.saveBikeConfiguration(slotIndex, theJson, (int)saveParams.SaveAction, saveParams);
                 }
                 else
@@ -293,7 +294,7 @@ namespace alsanex.ralleria.controller.commands
                         }
 
                         // Start screenshot loading spinner
-                        SendNotification(NotificationName.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GARAGE, progress, (progress < 100)));
+                        SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GARAGE, progress, (progress < 100)));
                         camera.Run(saveParams.ModelConfigVO.index);
                     }
                 }
@@ -306,7 +307,7 @@ namespace alsanex.ralleria.controller.commands
         protected void ShowErrorMessage()
         {
             // Stop screenshot loading spinner
-            SendNotification(NotificationName.LOADING_PROGRESS_INFO, new LoadingProgressVO(false, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, false));
+            SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(false, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, false));
 
             // Get localization proxy
             LocalizationProxy locProxy = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
@@ -323,7 +324,7 @@ namespace alsanex.ralleria.controller.commands
             notifyParams.ResizeByTextSize = true;
             notifyParams.Callback = null;
 
-            SendNotification(NotificationName.SHOW_MESSAGE_BOX, notifyParams);
+            SendNotification(ViewNotes.SHOW_MESSAGE_BOX, notifyParams);
         }
 
         /// <summary>
@@ -332,7 +333,7 @@ namespace alsanex.ralleria.controller.commands
         protected void GenerateNextBikeScreenshots()
         {
             Logger.Log("GenerateNextBikeScreenshots()");
-            SendNotification(NotificationName.LOGIN_STATUS, LoginState.USER_REGENERATE_NEXT_BIKE);
+            SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.USER_REGENERATE_NEXT_BIKE);
             
             TrackerUtil.TrackEvent(TrackerUtil.CAT_BIKE, TrackerUtil.ACTION_SCREENSHOT, null, 0f);
         }
@@ -343,9 +344,9 @@ namespace alsanex.ralleria.controller.commands
         protected void OnAllScreenshotsCompleted()
         {
             Logger.Log("OnAllScreenshotsCompleted");
-            SendNotification(NotificationName.LOADING_PROGRESS_INFO, new LoadingProgressVO(false, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, false));
-            SendNotification(NotificationName.LOADING_FINISH, "SaveConfigurationCommand");
-            SendNotification(NotificationName.CONFIG_UPDATED, saveParams.ConfigUpdated);
+            SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(false, LoadingProgressVO.PROGRESS_TYPE.GARAGE, 0, false));
+            SendNotification(ApplicationNotes.LOADING_FINISH, "SaveConfigurationCommand");
+            SendNotification(ApplicationNotes.CONFIGURATION_UPDATED, saveParams.ConfigUpdated);
             
             // Before going to the photo studio, the studio is told which saved bike to show and to
             // return to the configurator.
@@ -354,8 +355,8 @@ namespace alsanex.ralleria.controller.commands
                 ConfiguratorProxy configuratorProxy = (ConfiguratorProxy)Facade.RetrieveProxy(ConfiguratorProxy.NAME);
                 if(configuratorProxy != null)
                 {
-                    SendNotification(NotificationName.PHOTO_MODE_BIKE_SET, configuratorProxy.CurrentConfig.index);
-                    SendNotification(NotificationName.PHOTO_MODE_BACK_STATE_SET, new AppStateVO(ApplicationState.Configurator));
+                    SendNotification(ApplicationNotes.PHOTO_MODE_BIKE_SET, configuratorProxy.CurrentConfig.index);
+                    SendNotification(ApplicationNotes.PHOTO_MODE_BACK_STATE_SET, new AppStateVO(ApplicationState.Configurator));
                 }
             }
             
@@ -375,9 +376,9 @@ namespace alsanex.ralleria.controller.commands
                 Logger.Log("FinishComplete() Go to next state: " + saveParams.NextStateVO.State);
                 
                 if (saveParams.NextStateVO.State == ApplicationState.MyGarage && ProfileUtility.IsDealerLoggedIn())
-                    SendNotification(NotificationName.REQUEST_SYNC_GARAGE, "MainViewMediator_garage");
+                    SendNotification(ApplicationNotes.REQUEST_SYNCH_GARAGE, "MainViewMediator_garage");
 
-                SendNotification(NotificationName.REQ_APP_STATE_CHANGE, saveParams.NextStateVO);
+                SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, saveParams.NextStateVO);
             }
 
             if (saveParams.OnCompleted != null)

@@ -1,17 +1,12 @@
-using alsanex.ralleria.assets.utilities;
 using alsanex.ralleria.controller.notes;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.application;
-using alsanex.ralleria.controller.managers;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.utilities.logging;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using alsanex.ralleria.utilities.view;
 using System.Collections;
-using alsanex.ralleria.controller.mediators;
-using alsanex.ralleria.view.mediators.menu;
-using alsanex.ralleria.model.vo.web;
 using System.Net;
 using alsanex.ralleria.view.components;
 using System;

@@ -10,6 +10,7 @@ using alsanex.ralleria.utilities.memory;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityEngine;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.controller.commands
 {
@@ -69,7 +70,7 @@ namespace alsanex.ralleria.controller.commands
                 configProxy.CurrentConfig = modelConfigVO;
 
                 // Start first step
-                SendNotification(NotificationName.REQ_APP_STATE_CHANGE, new AppStateVO(ApplicationState.Configurator));
+                SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Configurator));
             }
         }
 

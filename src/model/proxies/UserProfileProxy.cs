@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.param;
-using alsanex.ralleria.model.utilities;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.utilities.logging;
 using alsanex.ralleria.utilities.parsers;

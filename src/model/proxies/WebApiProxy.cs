@@ -20,9 +20,10 @@ using alsanex.ralleria.utilities.net;
 using System.Collections.Specialized;
 using alsanex.ralleria.utilities.parsers;
 using alsanex.ralleria.model.param;
-using alsanex.ralleria.utilities.net.APIService;
+using DownloadThread = alsanex.ralleria.utilities.net.APIService.DownloadThread;
 using alsanex.ralleria.application;
 using Logger = alsanex.ralleria.utilities.logging.Logger;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.model.proxies
 {
@@ -375,7 +376,7 @@ namespace alsanex.ralleria.model.proxies
 			userProfileProxy.UserSettings.LoginData = jsonStr;
 			userProfileProxy.SaveSettings();
 
-			SendNotification(RalleriaApplicationFacade.LOGIN_USER_TYPE_CHANGED, userType);
+			SendNotification(ApplicationNotes.LOGIN_USER_TYPE_CHANGED, userType);
 
 			return jsonStr;
 		}
@@ -393,7 +394,7 @@ namespace alsanex.ralleria.model.proxies
 				Logger.Log("No LoginData for deserialize");
 				// Without persisted data, listeners are still told the type is a plain user so the
 				// UI gets an initial state.
-				SendNotification(RalleriaApplicationFacade.LOGIN_USER_TYPE_CHANGED, USER_TYPE.TYPE_USER);
+				SendNotification(ApplicationNotes.LOGIN_USER_TYPE_CHANGED, USER_TYPE.TYPE_USER);
 				return;
 			}
 			try
@@ -511,7 +512,7 @@ namespace alsanex.ralleria.model.proxies
 					isTempAccount = bool.Parse(dict["isTemporary"].ToString());
 				}
 
-				SendNotification(RalleriaApplicationFacade.LOGIN_USER_TYPE_CHANGED, userType);
+				SendNotification(ApplicationNotes.LOGIN_USER_TYPE_CHANGED, userType);
 			}
 			catch (Exception ex)
 			{
@@ -1097,19 +1098,19 @@ namespace alsanex.ralleria.model.proxies
 						Logger.Log("loggedInTime=" + loggedInTime);
 						Logger.Log("accessTokenExpirationTime=" + accessTokenExpirationTime);
 
-						SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_SUCCESSFUL);
+						SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_SUCCESSFUL);
 					}
 					else
 					{
 						Logger.Log("WebApiProxy.loginProgressChanged() Couldn't found all the parameters.");
-						SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_UNSUCCESSFUL);
+						SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_UNSUCCESSFUL);
 					}
 				}
 				else
 				{
 					// A successful call with an empty body is reported as a wrong email or
 					// password.
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_BAD_COMBINATION_EMAIL_PASSWORD);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_BAD_COMBINATION_EMAIL_PASSWORD);
 				}
 			}
 			catch (WebException webEx)
@@ -1124,23 +1125,23 @@ namespace alsanex.ralleria.model.proxies
 					{
 						Logger.Log("user doesn't exists");
 					}
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_BAD_COMBINATION_EMAIL_PASSWORD);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_BAD_COMBINATION_EMAIL_PASSWORD);
 				}
 				else if (webEx.Status == WebExceptionStatus.Timeout)
 				{
 					Logger.Log(webEx.Message);
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_TIMEOUT);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_TIMEOUT);
 				}
 				else
 				{
 					Logger.Log(webEx.Message);
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_UNSUCCESSFUL);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_UNSUCCESSFUL);
 				}
 			}
 			catch (Exception exception)
 			{
 				Logger.Log(exception.Message);
-				SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_UNSUCCESSFUL);
+				SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_UNSUCCESSFUL);
 			}
 			finally
 			{
@@ -1167,7 +1168,7 @@ namespace alsanex.ralleria.model.proxies
 			{
 				Logger.Log("onInternetUnavailable " + e.Result);
 			}
-			SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.NO_INTERNET_CONNECTION);
+			SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.NO_INTERNET_CONNECTION);
 
 			return null;
 		}
@@ -1196,7 +1197,7 @@ namespace alsanex.ralleria.model.proxies
 			this.email = email;
 			this.password = password;
 
-			SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
+			SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
 			// The actual token request is sent from onInternetAvailable after the status endpoint
 			// answers.
 			checkInternetConnection(onInternetAvailable, onInternetUnavailable);
@@ -1227,7 +1228,7 @@ namespace alsanex.ralleria.model.proxies
 					webClient.UploadValuesCompleted += new UploadValuesCompletedEventHandler(loginProgressChanged);
 					webClient.UploadValuesAsync(apiLoginUrl, "POST", formData);
 
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
 
 					return LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS;
 				}
@@ -1304,8 +1305,8 @@ namespace alsanex.ralleria.model.proxies
 			isTempAccount = false;
 			userType = USER_TYPE.TYPE_USER;
 
-			SendNotification(RalleriaApplicationFacade.LOGIN_USER_TYPE_CHANGED, userType);
-			SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_SUCCESSFUL_LOGGED_OUT);
+			SendNotification(ApplicationNotes.LOGIN_USER_TYPE_CHANGED, userType);
+			SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_SUCCESSFUL_LOGGED_OUT);
 
 			return LoginState.LOGIN_SUCCESSFUL_LOGGED_OUT;
 		}
@@ -1400,18 +1401,18 @@ namespace alsanex.ralleria.model.proxies
 										refreshTokenExpirationTime = DateTime.Now.AddSeconds(refreshTokenValiditySeconds);
 										Logger.Log("WebApiProxy.accessTokenOperationChanged() access token renewed");
 
-										SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_ALREADY_LOGGED_IN);
+										SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_ALREADY_LOGGED_IN);
 									}
 									else
 									{
 										Logger.Log("WebApiProxy.accessTokenOperationChanged() Couldn't found all the parameters.");
-										SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+										SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 									}
 								}
 								else
 								{
 									loggedIn = false;
-									SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+									SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 								}
 							}
 							catch (WebException webEx)
@@ -1425,7 +1426,7 @@ namespace alsanex.ralleria.model.proxies
 									if (statusCode == HttpStatusCode.BadRequest)
 									{
 										Logger.Log("user doesn't exists");
-										SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+										SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 									}
 								}
 								else
@@ -1433,12 +1434,12 @@ namespace alsanex.ralleria.model.proxies
 									Logger.Log(webEx.Message);
 								}
 
-								SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+								SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 							}
 							catch (Exception exception)
 							{
 								Logger.Log("WebApiProxy.accessTokenOperationChanged() error: " + exception.Message);
-								SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+								SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 							}
 							finally
 							{
@@ -1455,7 +1456,7 @@ namespace alsanex.ralleria.model.proxies
 					};
 					webClient.UploadValuesAsync(apiAccessTokenUrl, "POST", formData);
 
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
 
 					return LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS;
 
@@ -1629,7 +1630,7 @@ namespace alsanex.ralleria.model.proxies
 								}
 							}
 
-							SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.USER_PROFILE_FETCHED);
+							SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.USER_PROFILE_FETCHED);
 
 							// The fetched profile is persisted right away, which also resends the
 							// user-type notification.
@@ -1638,7 +1639,7 @@ namespace alsanex.ralleria.model.proxies
 						else
 						{
 							Logger.Log("WebApiProxy.getProfile() error =" + e.Error);
-							SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+							SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 						}
 					};
 					webClient.OpenReadAsync(profileendpoint);
@@ -1806,17 +1807,17 @@ namespace alsanex.ralleria.model.proxies
 										Logger.Log("WebApiProxy.getAllBikeConfigurations() Finished sending data to API");
 									}
 
-									this.SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.USER_REGENERATE_END_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
+									this.SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.USER_REGENERATE_END_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
 								}
 							}
 
 							if (ProfileUtility.IsUserLoggedIn())
 							{
-								this.SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.USER_REGENERATE_START_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
+								this.SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.USER_REGENERATE_START_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
 							}
 							else
 							{
-								this.SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.USER_REGENERATE_END_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
+								this.SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.USER_REGENERATE_END_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
 							}
 
 							Logger.Log("WebApiProxy.getAllBikeConfigurations() Finalized  remote DB data to local DB");
@@ -1824,20 +1825,20 @@ namespace alsanex.ralleria.model.proxies
 						else
 						{
 							Logger.Log("WebApiProxy.getAllBikeConfigurations() error =" + e.Error);
-							SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+							SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 						}
 					};
 
 					webClient.OpenReadAsync(bikeConfigurationUrl);
 
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.LOGIN_ASYNC_CALL_IN_PROGRESS);
 
 					return true;
 				}
 				catch (Exception ex)
 				{
 					Logger.Log("WebApiProxy.getAllBikeConfigurations error =" + ex.Message);
-					SendNotification(RalleriaApplicationFacade.LOGIN_STATUS, LoginState.INIT);
+					SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
 				}
 				finally
 				{

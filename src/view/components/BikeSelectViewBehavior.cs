@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using alsanex.ralleria.main;
 using UnityEngine.EventSystems;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.Runtime.CompilerServices;
 using alsanex.ralleria.view.components.ui_themers;
 using alsanex.ralleria.view.components.configurator;
 using alsanex.ralleria.utilities.view;
-using alsanex.ralleria.view.components.bike_info;
 using alsanex.ralleria.model.vo;
 
 namespace alsanex.ralleria.view.components

@@ -1,11 +1,9 @@
 using alsanex.ralleria.utilities;
 using alsanex.ralleria.utilities.logging;
-using alsanex.ralleria.view.data_structures;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.view.components.ui_themers;
 using alsanex.ralleria.application;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.view.theme;
 
 using System;
 using System.IO;

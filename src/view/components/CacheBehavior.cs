@@ -3,7 +3,6 @@ using alsanex.ralleria.utilities.memory;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace alsanex.ralleria.view.components {
     public class CacheBehavior : MonoBehaviour {

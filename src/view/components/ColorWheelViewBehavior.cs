@@ -5,10 +5,7 @@ using UnityEngine;
 
 using UnityEngine.UI;
 
-using alsanex.ralleria.view.theming;
 using alsanex.ralleria.view.components.ui_themers;
-using alsanex.ralleria.asset;
-using alsanex.ralleria.model.ar.Enums;
 using alsanex.ralleria.model.param;
 
 

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.controller;
-using alsanex.ralleria.Utils;
 
 using alsanex.ralleria.view.components;
 using alsanex.ralleria.view.components.ui_themers;

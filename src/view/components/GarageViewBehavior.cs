@@ -9,7 +9,6 @@ using alsanex.ralleria.application;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.utilities.logging;
-using alsanex.ralleria.utilities.core;
 using alsanex.ralleria.utilities.view;
 using alsanex.ralleria.view.mediators;
 using alsanex.ralleria.view.components.ui_themers;

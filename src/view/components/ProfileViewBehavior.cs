@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using alsanex.ralleria.view.theming;
 using alsanex.ralleria.view.components.ui_themers;
 
 

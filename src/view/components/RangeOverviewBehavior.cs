@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using alsanex.ralleria.application;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.view.events.ui;
 using alsanex.ralleria.view.components.ui_themers;
 
 namespace alsanex.ralleria.view.components

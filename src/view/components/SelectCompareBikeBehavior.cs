@@ -8,7 +8,6 @@ using PureMVC.Patterns;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.enums;
-using alsanex.ralleria.utilities.assets;
 using alsanex.ralleria.utilities.logging;
 using alsanex.ralleria.utilities.input;
 using alsanex.ralleria.application;

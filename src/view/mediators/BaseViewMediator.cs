@@ -12,6 +12,7 @@ using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.view.components;
 using alsanex.ralleria.utilities.logging;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -58,11 +59,11 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return new []
 				{
-					ApplicationNotifications.APPLICATION_INITIALIZED,
-					ApplicationNotifications.APPLICATION_STATE_UPDATED,
-					ApplicationNotifications.LOCALE_UPDATED,
-					ApplicationNotifications.THEMES_UPDATED,
-					ApplicationNotifications.SCREEN_SIZE_CHANGED
+					ApplicationNotes.APPLICATION_INITIALIZED,
+					ApplicationNotes.APPLICATION_STATE_UPDATED,
+					ApplicationNotes.LOCALE_UPDATED,
+					ApplicationNotes.THEMES_UPDATED,
+					ApplicationNotes.SCREEN_SIZE_CHANGED
 				};
 			}
 		}
@@ -78,31 +79,31 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch ( aNotification.Name )
 			{
-				case ApplicationNotifications.APPLICATION_INITIALIZED:
+				case ApplicationNotes.APPLICATION_INITIALIZED:
 				{
 					HandleApplicationInitialized();
 					break;
 				}
 				
-				case ApplicationNotifications.APPLICATION_STATE_UPDATED:
+				case ApplicationNotes.APPLICATION_STATE_UPDATED:
 				{
 					HandleApplicationStateUpdated( (AppStateVO) aNotification.Body );
 					break;
 				}
 				
-				case ApplicationNotifications.LOCALE_UPDATED:
+				case ApplicationNotes.LOCALE_UPDATED:
 				{
 					HandleLocaleUpdated();
 					break;
 				}
 				
-				case ApplicationNotifications.THEMES_UPDATED:
+				case ApplicationNotes.THEMES_UPDATED:
 				{
 					HandleThemesUpdated();
 					break;
 				}
 				
-				case ApplicationNotifications.SCREEN_SIZE_CHANGED:
+				case ApplicationNotes.SCREEN_SIZE_CHANGED:
 				{
 					HandleScreenSizeUpdated();
 					break;
@@ -269,7 +270,7 @@ namespace alsanex.ralleria.view.mediators
 
 		protected virtual void PlayGenericButtonSound(Boolean aBigButton = false)
 		{
-			SendNotification(ApplicationNotifications.PLAY_SOUND, new SoundPlayParams(aBigButton ? "MAIN_MENU_GENERIC" : "CONFIGURATOR_GENERIC"));
+			SendNotification(ApplicationNotes.PLAY_SOUND, new SoundPlayParams(aBigButton ? "MAIN_MENU_GENERIC" : "CONFIGURATOR_GENERIC"));
 		}
    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using alsanex.ralleria.caching;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.vo;
@@ -10,17 +9,9 @@ using alsanex.ralleria.utilities.view;
 using alsanex.ralleria.utilities.parsers;
 using UnityEngine;
 using alsanex.ralleria.view.components.camera;
-using alsanex.ralleria.view.components.configurator.panel1;
-using alsanex.ralleria.view.components.configurator.panel2;
-using alsanex.ralleria.view.components.configurator.panel3;
 using alsanex.ralleria.view.components.ui;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.view.components;
-using alsanex.ralleria.view.components.configurator.panelbottom;
-using alsanex.ralleria.view.useractions;
-using alsanex.ralleria.utilities.control;
-using alsanex.ralleria.utilities.net.APIService;
-using alsanex.ralleria.view.components.viewer;
 
 namespace alsanex.ralleria.view.mediators
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using PureMVC.Interfaces;
 using alsanex.ralleria.controller;
-using alsanex.ralleria.view.components.uis;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.view.components;
 using alsanex.ralleria.model.proxies;

@@ -3,7 +3,6 @@ using UnityEngine;
 using PureMVC.Interfaces;
 using System.Collections;
 using System.Collections.Generic;
-using alsanex.ralleria.model.data;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.enums;

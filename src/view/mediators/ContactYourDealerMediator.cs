@@ -7,13 +7,9 @@ using PureMVC.Patterns;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.model.static_data;
-using alsanex.ralleria.model.managers;
-using alsanex.ralleria.model.utilities;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.view.components;
 using System.Net;
-using alsanex.ralleria.view.utilities;
 using alsanex.ralleria.utilities.view;
 
 namespace alsanex.ralleria.view.mediators

@@ -8,12 +8,8 @@ using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.model.managers;
-using alsanex.ralleria.model.utilities;
 using alsanex.ralleria.view.components;
-using alsanex.ralleria.view.utilities;
 using alsanex.ralleria.view.mediators;
-using alsanex.ralleria.model.static_data;
 using alsanex.ralleria.utilities.md5;
 
 namespace alsanex.ralleria.view.mediators

@@ -7,6 +7,7 @@ using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.view.components;
 using alsanex.ralleria.utilities.view;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -69,7 +70,7 @@ namespace alsanex.ralleria.view.mediators
 				// the base class in HandleNotification.
 				return new[]
 				{
-					ApplicationFacade.SHOW_EMAIL_CONFIGURATION_POPUP
+					ViewNotes.SHOW_EMAIL_CONFIGURATION_POPUP
 				};
 			}
 		}
@@ -82,7 +83,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (aNotification.Name)
 			{
-				case ApplicationFacade.SHOW_EMAIL_CONFIGURATION_POPUP:
+				case ViewNotes.SHOW_EMAIL_CONFIGURATION_POPUP:
 				{
 					ShowEmailConfigurationPopup();
 					break;
@@ -326,8 +327,8 @@ namespace alsanex.ralleria.view.mediators
 
 							// Every path that ends the request, success or error, sends the
 							// matching LOADING_FINISH with the same "EmailConfiguration" tag.
-							SendNotification(ApplicationFacade.LOADING_START, "EmailConfiguration");
-							SendNotification(ApplicationFacade.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.EMAIL_CONFIGURATION, 0));
+							SendNotification(ApplicationNotes.LOADING_START, "EmailConfiguration");
+							SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.EMAIL_CONFIGURATION, 0));
 
 							int configId = configuratorProxy.CurrentConfig.Id;
 							string locale = localizationProxy.GetLocaleByPubId(localizationProxy.CurrentPublicationID);
@@ -438,7 +439,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			// The loading state ends before the popup closes, balancing the LOADING_START sent on
 			// send.
-			SendNotification(ApplicationFacade.LOADING_FINISH, "EmailConfiguration");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "EmailConfiguration");
 
 			// Close EmailConfiguration Popup
 			ShowView(false);
@@ -451,14 +452,14 @@ namespace alsanex.ralleria.view.mediators
 
 			// EmailConfigurationSuccessMediator casts this body to
 			// EmailConfigurationSuccessParams, so the payload type must stay the same.
-			SendNotification(ApplicationFacade.SHOW_EMAIL_CONFIGURATION_SUCCESS_POPUP, popupParams);
+			SendNotification(ViewNotes.SHOW_EMAIL_CONFIGURATION_SUCCESS_POPUP, popupParams);
 
 			yield return null;
 		}
 
 		private IEnumerator EmailConfigurationError()
 		{
-			SendNotification(ApplicationFacade.LOADING_FINISH, "EmailConfiguration");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "EmailConfiguration");
 			
 			LocalizationProxy localizationProxy = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			
@@ -473,7 +474,7 @@ namespace alsanex.ralleria.view.mediators
 			// With no callback, the OK button only dismisses the message box.
 			theParams.Callback = null;
 			
-			SendNotification(ApplicationFacade.SHOW_MESSAGE_BOX, theParams);
+			SendNotification(ViewNotes.SHOW_MESSAGE_BOX, theParams);
 
 			yield return null;
 		}

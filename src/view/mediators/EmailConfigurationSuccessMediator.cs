@@ -6,6 +6,7 @@ using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.view.components;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -50,7 +51,7 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return new[]
 				{
-					ApplicationFacade.SHOW_EMAIL_CONFIGURATION_SUCCESS_POPUP
+					ViewNotes.SHOW_EMAIL_CONFIGURATION_SUCCESS_POPUP
 				};
 			}
 		}
@@ -63,7 +64,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (aNotification.Name)
 			{
-				case ApplicationFacade.SHOW_EMAIL_CONFIGURATION_SUCCESS_POPUP:
+				case ViewNotes.SHOW_EMAIL_CONFIGURATION_SUCCESS_POPUP:
 				{
 					// A direct cast: a body that is not EmailConfigurationSuccessParams throws,
 					// and a null body fails in Init.

@@ -13,9 +13,9 @@ using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.model.entity;
 
 using alsanex.ralleria.view.components;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -64,7 +64,7 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return new[]
 				{
-					Notifications.SHOW_ENTER_TRANSFER_CODE_POPUP
+					ViewNotes.SHOW_ENTER_TRANSFER_CODE_POPUP
 				};
 			}
 		}
@@ -77,7 +77,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (aNotification.Name)
 			{
-				case Notifications.SHOW_ENTER_TRANSFER_CODE_POPUP:
+				case ViewNotes.SHOW_ENTER_TRANSFER_CODE_POPUP:
 					ShowEnterTransferCodePopup();
 					break;
 
@@ -265,8 +265,8 @@ namespace alsanex.ralleria.view.mediators
 
 							// Start loading and after OnEnterTransferCodeCompleted or OnEnterTransferCodeError
 							// will be called to finish loading and do some action
-							SendNotification(Notifications.LOADING_START, "EnterTransferCode");
-							SendNotification(Notifications.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.ENTER_TRANSFER_CODE));
+							SendNotification(ApplicationNotes.LOADING_START, "EnterTransferCode");
+							SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.ENTER_TRANSFER_CODE));
 							// The code is uppercased before sending, so "ab12" and "AB12" reach
 							// the server as the same code.
 							theWebApi.EnterTransferCode(inputTransferCode.ToUpper(), theWebApi.GetAccessToken(), OnEnterTransferCodeCompleted, OnEnterTransferCodeError);
@@ -350,7 +350,7 @@ namespace alsanex.ralleria.view.mediators
 		private IEnumerator EnterTransferCodeSuccess()
 		{
 			// Hide loading popup
-			SendNotification(Notifications.LOADING_FINISH, "EnterTransferCode");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "EnterTransferCode");
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
@@ -365,7 +365,7 @@ namespace alsanex.ralleria.view.mediators
 			theParams.ResizeByTextSize = true;
 			theParams.Callback = OnSuccessMessageBoxCallback;
 
-			SendNotification(Notifications.SHOW_MESSAGE_BOX, theParams);
+			SendNotification(ViewNotes.SHOW_MESSAGE_BOX, theParams);
 			
 			yield return null;
 		}
@@ -377,7 +377,7 @@ namespace alsanex.ralleria.view.mediators
 		private IEnumerator EnterTransferCodeError()
 		{
 			// Hide loading popup
-			SendNotification(Notifications.LOADING_FINISH, "EnterTransferCode");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "EnterTransferCode");
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
@@ -390,7 +390,7 @@ namespace alsanex.ralleria.view.mediators
 			theParams.ResizeByTextSize = true;
 			theParams.Callback = null;	
 
-			SendNotification(Notifications.SHOW_MESSAGE_BOX, theParams);
+			SendNotification(ViewNotes.SHOW_MESSAGE_BOX, theParams);
 
 			yield return null;
 		}
@@ -419,7 +419,7 @@ namespace alsanex.ralleria.view.mediators
 			theUserProfile.remoteGarageAlreadyFetched = false; // First ask for request update
 			// The body names the requester of the sync; the same string is used by the welcome
 			// popup.
-			SendNotification(Notifications.REQUEST_SYNC_GARAGE, "MainViewMediator_garage");
+			SendNotification(ApplicationNotes.REQUEST_SYNCH_GARAGE, "MainViewMediator_garage");
 		}
 
 		// --------------------------------------------------------------------------
@@ -437,8 +437,8 @@ namespace alsanex.ralleria.view.mediators
 			Debug.Log("Retrieve transfered bike configuration " + id.ToString());
 			// The loading tag "GetTransferedBikeConfiguration" must match the LOADING_FINISH in
 			// both coroutines below.
-			SendNotification(Notifications.LOADING_START, "GetTransferedBikeConfiguration");
-			SendNotification(Notifications.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GET_CONFIGURATIONS_LIST));
+			SendNotification(ApplicationNotes.LOADING_START, "GetTransferedBikeConfiguration");
+			SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GET_CONFIGURATIONS_LIST));
 			theWebApi.GetBikeConfiguration(id, OnGetTransferedBikeConfigurationCompleted, OnGetTransferedBikeConfigurationError);
 		}
 
@@ -524,11 +524,11 @@ namespace alsanex.ralleria.view.mediators
 		private IEnumerator GetTransferedBikeConfigurationSuccess()
 		{
 			// Hide loading popup
-			SendNotification(Notifications.LOADING_FINISH, "GetTransferedBikeConfiguration");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "GetTransferedBikeConfiguration");
 
 			// The raw JSON is forwarded unchanged, so listeners of BIKE_TRANSFERED must parse it
 			// themselves.
-			SendNotification(Notifications.BIKE_TRANSFERED, _configData);
+			SendNotification(ApplicationNotes.BIKE_TRANSFERED, _configData);
 			
 			yield return null;
 		}
@@ -540,7 +540,7 @@ namespace alsanex.ralleria.view.mediators
 		private IEnumerator GetTransferedBikeConfigurationError()
 		{
 			// Hide loading popup
-			SendNotification(Notifications.LOADING_FINISH, "GetTransferedBikeConfiguration");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "GetTransferedBikeConfiguration");
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
@@ -553,7 +553,7 @@ namespace alsanex.ralleria.view.mediators
 			theParams.ResizeByTextSize = true;
 			theParams.Callback = null;	
 
-			SendNotification(Notifications.SHOW_MESSAGE_BOX, theParams);
+			SendNotification(ViewNotes.SHOW_MESSAGE_BOX, theParams);
 
 			yield return null;
 		}

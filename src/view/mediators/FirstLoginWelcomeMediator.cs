@@ -12,9 +12,9 @@ using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.model.entity;
 
 using alsanex.ralleria.view.components;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -57,7 +57,7 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return new[]
 				{
-					Notifications.SHOW_FIRST_LOGIN_WELCOME_POPUP
+					ViewNotes.SHOW_FIRST_LOGIN_WELCOME_POPUP
 				};
 			}
 		}
@@ -70,7 +70,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (aNotification.Name)
 			{
-				case Notifications.SHOW_FIRST_LOGIN_WELCOME_POPUP:
+				case ViewNotes.SHOW_FIRST_LOGIN_WELCOME_POPUP:
 					// The body must be a string of the form "id;modelName", for example
 					// "17;Roadster". A non-string body fails this cast.
 					ShowFirstLoginWelcomePopup((string)aNotification.Body);
@@ -227,8 +227,8 @@ namespace alsanex.ralleria.view.mediators
 
 					// The first-login bike is set before the garage sync is requested, so that the
 					// sync that follows can use it.
-					SendNotification(Notifications.SET_FIRST_LOGIN_BIKE, _bikeId);
-					SendNotification(Notifications.REQUEST_SYNC_GARAGE, "MainViewMediator_garage");
+					SendNotification(ApplicationNotes.SET_FIRST_LOGIN_BIKE, _bikeId);
+					SendNotification(ApplicationNotes.REQUEST_SYNCH_GARAGE, "MainViewMediator_garage");
 				}
 				break;
 
@@ -236,7 +236,7 @@ namespace alsanex.ralleria.view.mediators
 				{
 					PlayGenericButtonSound(false);
 					ShowView(false);
-					SendNotification(Notifications.REQ_APP_STATE_CHANGE, new AppStateVO(ApplicationState.Home));
+					SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Home));
 				}
 				break;
 

@@ -9,7 +9,6 @@ using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using alsanex.ralleria.utilities;
 using alsanex.ralleria.model;
-using alsanex.ralleria.model.events;
 using alsanex.ralleria.view.components;
 using alsanex.ralleria.application;
 using alsanex.ralleria.model.enums;
@@ -19,8 +18,8 @@ using alsanex.ralleria.view.components.camera;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.utilities.view;
 using alsanex.ralleria.utilities.parsers;
-using alsanex.ralleria.utilities.locale;
 using alsanex.ralleria.utilities.net;
+using alsanex.ralleria.controller.notes;
 
 
 namespace alsanex.ralleria.view.mediators
@@ -85,10 +84,10 @@ namespace alsanex.ralleria.view.mediators
             {
                 return new List<string>(base.ListNotificationInterests)
                 {
-                    ConfiguratorNotifications.USER_CONFIG_LIST_BIKE_SELECTED
-                    , ApplicationNotifications.BIKE_TRANSFERED
-                    , ProfileNotifications.SET_FIRST_LOGIN_BIKE
-                    ,ProfileNotifications.RELOAD_DEALER_GARAGE
+                    ApplicationNotes.USER_CONFIG_LIST_BIKE_SELECTED
+                    , ApplicationNotes.BIKE_TRANSFERED
+                    , ApplicationNotes.SET_FIRST_LOGIN_BIKE
+                    ,ApplicationNotes.RELOAD_DEALER_GARAGE
                 };
             }
         }
@@ -101,25 +100,25 @@ namespace alsanex.ralleria.view.mediators
         {
             switch (note.Name)
             {
-                case ConfiguratorNotifications.USER_CONFIG_LIST_BIKE_SELECTED:
+                case ApplicationNotes.USER_CONFIG_LIST_BIKE_SELECTED:
                     {
                         OnBikeSelected("", (int)note.Body);
                     }
                     break;
 
-                case ApplicationNotifications.BIKE_TRANSFERED:
+                case ApplicationNotes.BIKE_TRANSFERED:
                     {
                         HandleBikeTransfer((string)note.Body);
                     }
                     break;
 
-                case ProfileNotifications.SET_FIRST_LOGIN_BIKE:
+                case ApplicationNotes.SET_FIRST_LOGIN_BIKE:
                     {
                         _firstLoginBikeId = (int)note.Body;
                     }
                     break;
 
-                case ProfileNotifications.RELOAD_DEALER_GARAGE:
+                case ApplicationNotes.RELOAD_DEALER_GARAGE:
                     {
                         LoadDealerGarage();
                     }
@@ -536,7 +535,7 @@ namespace alsanex.ralleria.view.mediators
 
 
                 //finish loading
-                SendNotification(ApplicationNotifications.LOADING_FINISH, "GarageLoadCommand");
+                SendNotification(ApplicationNotes.LOADING_FINISH, "GarageLoadCommand");
             }
         }
 
@@ -556,7 +555,7 @@ namespace alsanex.ralleria.view.mediators
        
         protected void OnGarageLoaded()
         {
-            SendNotification(ApplicationNotifications.LOADING_FINISH, "GarageLoadCommand");
+            SendNotification(ApplicationNotes.LOADING_FINISH, "GarageLoadCommand");
             
             UserProfileProxy userProfileProxy = (UserProfileProxy)Facade.RetrieveProxy(UserProfileProxy.NAME);
             if (userProfileProxy == null)
@@ -616,15 +615,15 @@ namespace alsanex.ralleria.view.mediators
                 mbParams.Body = localizationProxy.GetText(notificationLocKey, "NA");
                 mbParams.Mode = MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_OK;
                 mbParams.ResizeByTextSize = true;
-                SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, mbParams);
+                SendNotification(ViewNotes.SHOW_MESSAGE_BOX, mbParams);
             }
             else
             {
-                SendNotification(ApplicationNotifications.PLAY_SOUND, new SoundPlayParams("CONFIGURATOR_DONE"));
+                SendNotification(ApplicationNotes.PLAY_SOUND, new SoundPlayParams("CONFIGURATOR_DONE"));
 
                 // Forced loading starts before the delayed coroutine so the screen stays covered
                 // during the transition.
-                SendNotification(ApplicationNotifications.LOADING_START_FORCED, NAME);
+                SendNotification(ApplicationNotes.LOADING_START_FORCED, NAME);
 
                 RalleriaApplicationFacade facade = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
                 facade.AppBehavior.StartCoroutine(GoToBikeOverview(index));
@@ -666,7 +665,7 @@ namespace alsanex.ralleria.view.mediators
                 userProfileProxy.SaveConfiguration(mCfg, index);
 
 
-                SendNotification(ApplicationNotifications.LOADING_START_FORCED, NAME);
+                SendNotification(ApplicationNotes.LOADING_START_FORCED, NAME);
                 RalleriaApplicationFacade facade = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
                 facade.AppBehavior.StartCoroutine(GoToBikeOverview(index));
 
@@ -683,10 +682,10 @@ namespace alsanex.ralleria.view.mediators
 
             // Selection must be sent before the state change so the overview opens with the chosen
             // configuration already set.
-            SendNotification(ApplicationNotifications.BIKE_GARAGE_SELECT, aIndex);
+            SendNotification(ApplicationNotes.BIKE_GARAGE_SELECT, aIndex);
 
             SendNotification                                    (
-                                                                ApplicationNotifications.REQ_APPLICATION_STATE_CHANGE,
+                                                                ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE,
                                                                 new AppStateVO(
                                                                             ApplicationState.BikeOverview
                                                                             , ApplicationSubState.Default
@@ -756,7 +755,7 @@ namespace alsanex.ralleria.view.mediators
 
                     AppStateVO loginState = new AppStateVO(ApplicationState.Login, ApplicationSubState.Default);
                     loginState.NextState = new AppStateVO(ApplicationState.Profile, ApplicationSubState.Default);
-                    this.SendNotification(ApplicationNotifications.REQ_APPLICATION_STATE_CHANGE, loginState);
+                    this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, loginState);
                     break;
 
                 case "garage_full":
@@ -847,7 +846,7 @@ namespace alsanex.ralleria.view.mediators
 
                     SendNotification
                                 (
-                                    ApplicationNotifications.REQ_APPLICATION_STATE_CHANGE, 
+                                    ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, 
                                     new AppStateVO(ApplicationState.CompareBikes, ApplicationSubState.BikeSelectionCompare)
                                 );
 
@@ -857,7 +856,7 @@ namespace alsanex.ralleria.view.mediators
                 case "add_new_bike":
                 {
                     SendNotification                                    (
-                                                                        ApplicationNotifications.PLAY_SOUND, 
+                                                                        ApplicationNotes.PLAY_SOUND, 
                                                                         new SoundPlayParams("MAIN_MENU_BUILD_MY_BIKE")
                                                                         );
                     
@@ -889,7 +888,7 @@ namespace alsanex.ralleria.view.mediators
                         mbParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("MESSAGE_BOX_OK", "NA"));
 
 
-                        SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, mbParams);
+                        SendNotification(ViewNotes.SHOW_MESSAGE_BOX, mbParams);
                     }
                     else if (MessageUtility.IsGarageFull())
                     {
@@ -905,7 +904,7 @@ namespace alsanex.ralleria.view.mediators
                         mbParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_OK, localizationProxy.GetText("MESSAGE_BOX_OK", "NA"));
 
 
-                        SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, mbParams);
+                        SendNotification(ViewNotes.SHOW_MESSAGE_BOX, mbParams);
                     }
                     else
                     {
@@ -917,7 +916,7 @@ namespace alsanex.ralleria.view.mediators
 
                         SendNotification
                                         (
-                                            ApplicationNotifications.REQ_APPLICATION_STATE_CHANGE
+                                            ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE
                                             ,
                                             newState
                                         );
@@ -974,7 +973,7 @@ namespace alsanex.ralleria.view.mediators
                         listItems.Add(listItem);
                     }
 
-                    SendNotification(ApplicationNotifications.SHOW_USER_CONFIG_LIST_POPUP, listItems);
+                    SendNotification(ViewNotes.SHOW_USER_CONFIG_LIST_POPUP, listItems);
                 }
                 break;
 

@@ -13,9 +13,9 @@ using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.proxies;
-using alsanex.ralleria.model.entity;
 
 using alsanex.ralleria.view.components;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -61,7 +61,7 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return new[]
 				{
-					Notifications.GENERATE_TRANSFER_CODE_POPUP
+					ViewNotes.SHOW_GENERATE_TRANSFER_CODE_POPUP
 				};
 			}
 		}
@@ -74,7 +74,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (aNotification.Name)
 			{
-				case Notifications.GENERATE_TRANSFER_CODE_POPUP:
+				case ViewNotes.SHOW_GENERATE_TRANSFER_CODE_POPUP:
 					ShowGenerateTransferCodePopup();
 					break;
 
@@ -216,8 +216,8 @@ namespace alsanex.ralleria.view.mediators
 
 					// Start loading and after OnTransferCodeGenerationCompleted or OnTransferCodeGenerationError
 					// will be called to finish loading and do some action
-					SendNotification(Notifications.LOADING_START, "GenerateTransferCode");
-					SendNotification(Notifications.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GENERATE_TRANSFER_CODE));
+					SendNotification(ApplicationNotes.LOADING_START, "GenerateTransferCode");
+					SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GENERATE_TRANSFER_CODE));
 					theWebApi.GetTransferCode(bikeId, theWebApi.GetAccessToken(), OnTransferCodeGenerationCompleted, OnTransferCodeGenerationError);
 				}
 				break;
@@ -289,7 +289,7 @@ namespace alsanex.ralleria.view.mediators
 		private IEnumerator GenerateTransferCodeSuccess()
 		{
 			// Hide loading popup
-			SendNotification(Notifications.LOADING_FINISH, "GenerateTransferCode");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "GenerateTransferCode");
 
 			if (_View != null)
 			{
@@ -309,7 +309,7 @@ namespace alsanex.ralleria.view.mediators
 		private IEnumerator GenerateTransferCodeError()
 		{
 			// Hide loading popup
-			SendNotification(Notifications.LOADING_FINISH, "GenerateTransferCode");
+			SendNotification(ApplicationNotes.LOADING_FINISH, "GenerateTransferCode");
 
 			if (_View != null)
 			{
@@ -329,7 +329,7 @@ namespace alsanex.ralleria.view.mediators
 			theParams.ResizeByTextSize = true;
 			theParams.Callback = null;	
 
-			SendNotification(Notifications.SHOW_MESSAGE_BOX, theParams);
+			SendNotification(ViewNotes.SHOW_MESSAGE_BOX, theParams);
 
 			yield return null;
 		}

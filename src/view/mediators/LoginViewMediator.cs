@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using alsanex.ralleria.model.commands;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.view.components;
-using alsanex.ralleria.view.view;
 using alsanex.ralleria.utilities.logging;
 using alsanex.ralleria.utilities.view;
 using PureMVC.Interfaces;

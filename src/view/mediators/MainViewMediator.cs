@@ -14,6 +14,7 @@ using alsanex.ralleria.model.vo;
 using alsanex.ralleria.utilities.logging;
 using alsanex.ralleria.utilities.view;
 using alsanex.ralleria.view.components;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -51,8 +52,8 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return new List<string>(base.ListNotificationInterests)
 				{
-					ApplicationNotifications.SYNC_GARAGE_COMPLETE,
-					ApplicationNotifications.LOGIN_USERTYPE_CHANGED
+					ApplicationNotes.SYNCH_GARAGE_COMPLETE,
+					ApplicationNotes.LOGIN_USER_TYPE_CHANGED
 				};
 			}
 		}
@@ -62,11 +63,11 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (aNotification.Name)
 			{
-				case ApplicationNotifications.SYNC_GARAGE_COMPLETE :
+				case ApplicationNotes.SYNCH_GARAGE_COMPLETE :
 					HandleGarageSyncComplete((String) aNotification.Body);
 					break;
 				
-				case ApplicationNotifications.LOGIN_USERTYPE_CHANGED :
+				case ApplicationNotes.LOGIN_USER_TYPE_CHANGED :
 					HandleUserTypeChanged((WebApiProxy.USER_TYPE) aNotification.Body);
 					break;
 				default :
@@ -261,7 +262,7 @@ namespace alsanex.ralleria.view.mediators
 				// on first entry.
 				if(CacheBehavior.Instance != null) CacheBehavior.Instance.CacheActive = true;
 
-				this.SendNotification( ApplicationNotifications.PLAY_SOUND, new SoundPlayParams("BIKE_SELECT_CHANGE_SELECTION"));
+				this.SendNotification( ApplicationNotes.PLAY_SOUND, new SoundPlayParams("BIKE_SELECT_CHANGE_SELECTION"));
 			}
 		}
 		
@@ -309,7 +310,7 @@ namespace alsanex.ralleria.view.mediators
 					messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, localizationProxy.GetText("LOGIN_OR_REGISTER", "NA"));
 					messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("MESSAGE_BOX_OK", "NA"));
 					
-					this.SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, messageBoxParams);
+					this.SendNotification(ViewNotes.SHOW_MESSAGE_BOX, messageBoxParams);
 				}
 				else if(MessageUtility.IsGarageFull())
 				{
@@ -328,11 +329,11 @@ namespace alsanex.ralleria.view.mediators
 					messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, localizationProxy.GetText("MESSAGE_BOX_MY_GARAGE", "NA"));
 					messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("MESSAGE_BOX_OK"));
 					
-					this.SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, messageBoxParams);
+					this.SendNotification(ViewNotes.SHOW_MESSAGE_BOX, messageBoxParams);
 				}
 				else
 				{
-					this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
+					this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
 				}
 				break;
 			
@@ -362,7 +363,7 @@ namespace alsanex.ralleria.view.mediators
 						messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("MESSAGE_BOX_SKIP", "NA"));
 					}
 					
-					this.SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, messageBoxParams);
+					this.SendNotification(ViewNotes.SHOW_MESSAGE_BOX, messageBoxParams);
 				}
 				else
 				{
@@ -373,10 +374,10 @@ namespace alsanex.ralleria.view.mediators
 						ApplicationStateProxy appStateProxy = Facade.RetrieveProxy( ApplicationStateProxy.NAME ) as ApplicationStateProxy;
 						if(appStateProxy != null &&  appStateProxy.State.State == ApplicationState.MyGarage)
 						{
-							this.SendNotification(ApplicationNotifications.RELOAD_DEALER_GARAGE);	
+							this.SendNotification(ApplicationNotes.RELOAD_DEALER_GARAGE);	
 						}
 					}
-					this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.MyGarage));
+					this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.MyGarage));
 
 				}
 				break;
@@ -400,10 +401,10 @@ namespace alsanex.ralleria.view.mediators
 					switch(code)
 					{
 						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
-							this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Home));
+							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Home));
 							break;
 						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
-							this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
+							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
 							break;
 					}
 					break;
@@ -414,10 +415,10 @@ namespace alsanex.ralleria.view.mediators
 					switch(code)
 					{
 						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
-							this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
+							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
 							break;
 						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
-							this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Login));
+							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Login));
 
 
 							break;
@@ -431,7 +432,7 @@ namespace alsanex.ralleria.view.mediators
 				{
 					if(code == 1)
 					{
-						this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
+						this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
 					}	
 					break;
 				}
@@ -445,12 +446,12 @@ namespace alsanex.ralleria.view.mediators
 						// continues there instead of returning home.
 						AppStateVO appStateVO = new AppStateVO( ApplicationState.Login );
 						appStateVO.NextState = new AppStateVO(ApplicationState.Profile);
-						this.SendNotification( ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, appStateVO );
+						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, appStateVO );
 						break;
 					}
 					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
 						
-						this.SendNotification( ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.MyGarage ) );
+						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.MyGarage ) );
 						break;
 					}
 					
@@ -461,10 +462,10 @@ namespace alsanex.ralleria.view.mediators
 					switch(code)
 					{
 					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
-						this.SendNotification( ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.MyGarage ) );
+						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.MyGarage ) );
 						break;
 					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
-						this.SendNotification( ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.Home ) );
+						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.Home ) );
 						break;
 					}
 					
@@ -481,27 +482,27 @@ namespace alsanex.ralleria.view.mediators
 			{
 				case "configure":
 				{
-					this.SendNotification(ApplicationNotifications.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_BUILD_MY_BIKE"));
+					this.SendNotification(ApplicationNotes.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_BUILD_MY_BIKE"));
 					
 					// The body "MainViewMediator_configure" is the tag HandleGarageSyncComplete
 					// switches on; renaming NAME or the button id breaks that match.
-					this.SendNotification(ApplicationNotifications.REQUEST_SYNC_GARAGE, NAME + "_" + aID);
+					this.SendNotification(ApplicationNotes.REQUEST_SYNCH_GARAGE, NAME + "_" + aID);
 					break;
 				}
 				
 				case "ride":
 				{
-					this.SendNotification(ApplicationNotifications.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_TRACK_MY_RIDE"));
+					this.SendNotification(ApplicationNotes.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_TRACK_MY_RIDE"));
 					
-					this.SendNotification(ApplicationNotifications.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.FindDealers));
+					this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.FindDealers));
 					break;
 				}
 				case "garage":
 				{
-					this.SendNotification(ApplicationNotifications.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_MY_GARAGE"));
+					this.SendNotification(ApplicationNotes.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_MY_GARAGE"));
 					// Tagged "MainViewMediator_garage" so the sync result routes to the garage
 					// checks rather than the configure ones.
-					this.SendNotification(ApplicationNotifications.REQUEST_SYNC_GARAGE, NAME + "_" + aID);
+					this.SendNotification(ApplicationNotes.REQUEST_SYNCH_GARAGE, NAME + "_" + aID);
 					break;
 				}
 
@@ -532,12 +533,12 @@ namespace alsanex.ralleria.view.mediators
 						messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, localizationProxy.GetText("MESSAGE_BOX_MY_GARAGE", "NA"));
 						messageBoxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("MESSAGE_BOX_OK"));
 
-						this.SendNotification(ApplicationNotifications.SHOW_MESSAGE_BOX, messageBoxParams);
+						this.SendNotification(ViewNotes.SHOW_MESSAGE_BOX, messageBoxParams);
 					}
 					else
 					{
-						this.SendNotification(ApplicationNotifications.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_TRACK_MY_RIDE"));
-						this.SendNotification(ApplicationNotifications.SHOW_ENTER_TRANSFER_CODE_POPUP);
+						this.SendNotification(ApplicationNotes.PLAY_SOUND, new SoundPlayParams("MAIN_MENU_TRACK_MY_RIDE"));
+						this.SendNotification(ViewNotes.SHOW_ENTER_TRANSFER_CODE_POPUP);
 						
 					}
 					

@@ -5,7 +5,6 @@ using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.view.components;
-using alsanex.ralleria.view.themes;
 using alsanex.ralleria.model.param;
 using UnityEngine;
 using System.Collections;

@@ -1,11 +1,8 @@
 using PureMVC.Interfaces;
 using System.Collections;
-using alsanex.ralleria.util;
-using alsanex.ralleria.view.gui;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.view.components;
-using alsanex.ralleria.model.data.parser;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -16,6 +16,7 @@ using alsanex.ralleria.utilities.net;
 using alsanex.ralleria.utilities.parsers;
 using alsanex.ralleria.utilities.view;
 using alsanex.ralleria.view.components;
+using alsanex.ralleria.controller.notes;
 
 namespace alsanex.ralleria.view.mediators
 {
@@ -75,9 +76,9 @@ namespace alsanex.ralleria.view.mediators
                     "HideWebView",
                     "MenuStateUpdated",
 					"ShowMessageBox",
-                    ApplicationConstants.ADDITIONAL_DATA_LOADED,
-                    ApplicationConstants.FIND_DEALERS_BACK_STATE_SET,
-					ApplicationConstants.SHOW_MESSAGE_BOX,
+                    ApplicationNotes.ADDITIONAL_DATA_LOADED,
+                    ApplicationNotes.FIND_DEALERS_BACK_STATE_SET,
+					ViewNotes.SHOW_MESSAGE_BOX,
                 };
             }
         }
@@ -95,16 +96,16 @@ namespace alsanex.ralleria.view.mediators
                 case "MenuStateUpdated":
                     HandleMenuStateUpdated((MenuState)aNotification.Body);
                     break;
-                case ApplicationConstants.SHOW_MESSAGE_BOX:
+                case ViewNotes.SHOW_MESSAGE_BOX:
                     HandleHideWebView();
                     break;
-                case ApplicationConstants.ADDITIONAL_DATA_LOADED:
+                case ApplicationNotes.ADDITIONAL_DATA_LOADED:
                     if (_WebView != null && _WebView.Initialized && (FeedTypes)aNotification.Body == FeedTypes.ASSETS)
                     {
                         CheckImpressionsData(true);
                     }
                     break;
-                case ApplicationConstants.FIND_DEALERS_BACK_STATE_SET:
+                case ApplicationNotes.FIND_DEALERS_BACK_STATE_SET:
                     _backState = aNotification.Body as AppStateVO;
                     _OpenDealersFromMenu = false;
                     break;
@@ -267,8 +268,8 @@ namespace alsanex.ralleria.view.mediators
 				
 				if (!isLocationChecking)
 				{
-					SendNotification(ApplicationConstants.LOADING_START, NAME);
-					SendNotification(ApplicationConstants.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GPS));
+					SendNotification(ApplicationNotes.LOADING_START, NAME);
+					SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.GPS));
 
                     RalleriaApplicationFacade fs = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
                     fs.AppBehavior.StartCoroutine(StartLocationService());
@@ -286,8 +287,8 @@ namespace alsanex.ralleria.view.mediators
         	
         	if (!Input.location.isEnabledByUser)
             {
-                SendNotification(ApplicationConstants.LOADING_FINISH, NAME);
-                SendNotification(ApplicationConstants.LOCATION_NOT_ENABLED);
+                SendNotification(ApplicationNotes.LOADING_FINISH, NAME);
+                SendNotification(ApplicationNotes.LOCATION_NOT_ENABLED);
                 StartFindDealers(false);
                 yield break;
             }
@@ -305,18 +306,18 @@ namespace alsanex.ralleria.view.mediators
 			if (maxWait < 1)
 			{
 				Debug.Log("Timeout waiting for location service initialization");
-				SendNotification(ApplicationConstants.LOADING_FINISH, NAME);
-                SendNotification(ApplicationConstants.LOCATION_INITIALIZATION_TIMEOUT);
+				SendNotification(ApplicationNotes.LOADING_FINISH, NAME);
+                SendNotification(ApplicationNotes.LOCATION_INITIALIZATION_TIMEOUT);
                 StartFindDealers(false);
 				Input.location.Stop();
                 yield break;
 			}
 			
-			SendNotification(ApplicationConstants.LOADING_FINISH, NAME);
+			SendNotification(ApplicationNotes.LOADING_FINISH, NAME);
 			
 			if (Input.location.status == LocationServiceStatus.Failed)
 			{
-                SendNotification(ApplicationConstants.LOCATION_NOT_AVAILABLE);
+                SendNotification(ApplicationNotes.LOCATION_NOT_AVAILABLE);
                 StartFindDealers(false);
 				Input.location.Stop();
 				yield break;
@@ -324,7 +325,7 @@ namespace alsanex.ralleria.view.mediators
 
             _Latitude = Input.location.lastData.latitude;
             _Longitude = Input.location.lastData.longitude;
-            SendNotification(ApplicationConstants.LOCATION_UPDATED, new LocationVO(_Latitude, _Longitude, true));
+            SendNotification(ApplicationNotes.LOCATION_UPDATED, new LocationVO(_Latitude, _Longitude, true));
 			Debug.Log("Location (" + maxWait + "):  lat: " + Input.location.lastData.latitude + " long: " + Input.location.lastData.longitude + " alt: " + Input.location.lastData.altitude + " acc: " + Input.location.lastData.horizontalAccuracy + " time: " + Input.location.lastData.timestamp);
             Input.location.Stop();
 			
@@ -335,7 +336,7 @@ namespace alsanex.ralleria.view.mediators
 		{
             isLocationChecking = false;
 			hasLocationChecked = true;
-			SendNotification(ApplicationConstants.LOADING_PROGRESS_INFO, new LoadingProgressVO(false, LoadingProgressVO.PROGRESS_TYPE.GPS));
+			SendNotification(ApplicationNotes.LOADING_PROGRESS_INFO, new LoadingProgressVO(false, LoadingProgressVO.PROGRESS_TYPE.GPS));
 			
 			if (_CurrentState != null && _CurrentState.State == ApplicationState.FindDealers)
 			{
@@ -410,12 +411,12 @@ namespace alsanex.ralleria.view.mediators
 						HandleHideWebView();
                         if (_backState != null)
                         {
-                            SendNotification(ApplicationConstants.REQ_APPLICATION_STATE_CHANGE, _backState);
+                            SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, _backState);
                         }
 						break;
 					case "close":
 						HandleHideWebView();
-						SendNotification(ApplicationConstants.REQ_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Home, ApplicationSubState.Default));
+						SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Home, ApplicationSubState.Default));
 						break;
 					case "menu":
 						HandleShowMenu(aMessage.args);
@@ -434,9 +435,9 @@ namespace alsanex.ralleria.view.mediators
 						Logger.Log("Sending vicinityId: {0}", vicinityId);
 						
 						DealerInfoVO dealerInfo = GetDealerInfoByVicinityId(vicinityId);
-						SendNotification(ApplicationConstants.DEALER_SELECTED_FROM_MAP, dealerInfo);
+						SendNotification(ApplicationNotes.DEALER_SELECTED_FROM_MAP, dealerInfo);
 						
-						SendNotification(ApplicationConstants.REQ_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Configurator, ApplicationSubState.ContactADealer));
+						SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Configurator, ApplicationSubState.ContactADealer));
 						break;
 					case "search":
 						_ShouldGetMapPosition = true;
@@ -446,11 +447,11 @@ namespace alsanex.ralleria.view.mediators
                         break;
                     case "configurator":
                         HandleHideWebView();
-                        SendNotification(ApplicationConstants.REQ_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Configurator, ApplicationSubState.Default));
+                        SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Configurator, ApplicationSubState.Default));
                         break;
                     case "bikeselectview":
                         HandleHideWebView();
-                        SendNotification(ApplicationConstants.REQ_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.BikeSelect, ApplicationSubState.Default));
+                        SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.BikeSelect, ApplicationSubState.Default));
                         break;
 					case "LOAD_EXTERNAL":
 						Logger.Log("Received message to be displayed in browser: " + aMessage.rawMessage.Substring(aMessage.rawMessage.IndexOf("URL=") + 4));
@@ -622,7 +623,7 @@ namespace alsanex.ralleria.view.mediators
 
         protected void ShowLoader(bool aShow)
         {
-            string notification = aShow ? ApplicationConstants.LOADING_START_FORCED : ApplicationConstants.LOADING_FINISH;
+            string notification = aShow ? ApplicationNotes.LOADING_START_FORCED : ApplicationNotes.LOADING_FINISH;
             SendNotification(notification, NAME);
         }
 		

@@ -3,15 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.view.components.configurator;
-using alsanex.ralleria.view.components.configurator.bike_textures;
-using alsanex.ralleria.view.components.Modal;
-using alsanex.ralleria.controller.events;
 using alsanex.ralleria.model.proxies;
 using alsanex.ralleria.controller.commands;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.application;
 using alsanex.ralleria.model.enums;
-using alsanex.ralleria.view.components.menu;
 using alsanex.ralleria.utilities.logging;
 using alsanex.ralleria.utilities.input;
 
