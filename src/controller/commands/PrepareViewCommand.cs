@@ -66,6 +66,7 @@ namespace alsanex.ralleria.controller.commands
 			Facade.RegisterMediator(new ChangePasswordMediator());
 			Facade.RegisterMediator(new FirstLoginWelcomeMediator());
 			Facade.RegisterMediator(new UserConfigListMediator());
+			Facade.RegisterMediator(new CredentialsViewMediator());
 		}
 	}
 }

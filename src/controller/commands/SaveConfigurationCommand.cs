@@ -63,7 +63,7 @@ namespace alsanex.ralleria.controller.commands
                 case ApplicationNotes.CONFIG_REQUEST_SAVE:
 
                     // config is new, changed or needs saving
-                    if (!saveParams.ModelConfigVO.IsSaved || saveParams.ModelConfigVO.IsChanged || saveParams.SaveAction != SaveConfigurationParams.eAction.Default)
+                    if (!saveParams.ModelConfigVO.IsSaved || saveParams.ModelConfigVO.IsChanged || saveParams.SaveAction != SaveConfigurationParams.SAVE_ACTION.GARAGE)
                     {
                         // config is already saved
                         if (saveParams.ModelConfigVO.index != -1)
@@ -136,7 +136,7 @@ namespace alsanex.ralleria.controller.commands
 
                 // Only an unchanged, already saved config with a slot and the default action skips
                 // the web call; anything else is sent.
-                if (saveParams.ModelConfigVO.IsSaved && !saveParams.ModelConfigVO.IsChanged && saveParams.ModelConfigVO.index != -1 && saveParams.SaveAction == SaveConfigurationParams.eAction.Default)
+                if (saveParams.ModelConfigVO.IsSaved && !saveParams.ModelConfigVO.IsChanged && saveParams.ModelConfigVO.index != -1 && saveParams.SaveAction == SaveConfigurationParams.SAVE_ACTION.GARAGE)
                     sendToAPI = false;
 
                 // Turn on loading
@@ -240,7 +240,7 @@ namespace alsanex.ralleria.controller.commands
             var profileProxy = Facade.RetrieveProxy(UserProfileProxy.NAME) as UserProfileProxy;
             // Clearing IsChanged and saving again happens only for default saves that have a slot,
             // so a later save with no edits skips the web call.
-            if (saveParams != null && saveParams.SaveAction == SaveConfigurationParams.eAction.Default && saveParams.ModelConfigVO != null && saveParams.ModelConfigVO.index != -1)
+            if (saveParams != null && saveParams.SaveAction == SaveConfigurationParams.SAVE_ACTION.GARAGE && saveParams.ModelConfigVO != null && saveParams.ModelConfigVO.index != -1)
             {
                 saveParams.ModelConfigVO.IsChanged = false;
                 profileProxy.SaveConfiguration(saveParams.ModelConfigVO, saveParams.ModelConfigVO.index);

@@ -8,7 +8,7 @@ namespace alsanex.ralleria.model.param
 		public string sndName;
 		public bool random;
 
-		public SoundPlayParams(string _sndName, bool _random)
+		public SoundPlayParams(string _sndName, bool _random = false)
 		{
 			sndName = _sndName;
 			random = _random;

@@ -10,6 +10,7 @@ using alsanex.ralleria.application;
 using alsanex.ralleria.model.vo;
 using alsanex.ralleria.model.enums;
 using alsanex.ralleria.controller.commands;
+using alsanex.ralleria.utilities.net;
 
 
 namespace alsanex.ralleria.model.proxies
@@ -132,6 +133,7 @@ namespace alsanex.ralleria.model.proxies
 				{
 					_serverPath = value;
 				}
+				_serverPath = ApiBaseUrl.Apply(_serverPath);
 				// The version folder is added on every set, so the value passed in has to be the
 				// bare root, e.g. ".../api/" becomes ".../api/v2.1/".
 				if( API_VERSION == 2 )

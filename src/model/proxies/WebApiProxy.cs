@@ -104,7 +104,7 @@ namespace alsanex.ralleria.model.proxies
 						break;
 				}
 
-				return new Uri(returnVal);
+				return new Uri(ApiBaseUrl.Apply(returnVal));
 			}
 		}
 
@@ -669,7 +669,7 @@ namespace alsanex.ralleria.model.proxies
 		/// <param name="aErrorHandler">the error handler method</param>
 		public void GetDealerInfo(string vicinityId, string publicationId, DownloadThread.onDownloadComplete aCompleteHandler, DownloadThread.onDownloadError aErrorHandler)
 		{
-			string url = "http://api.motorbrand.example/api//" + publicationId + "/dealer/" + vicinityId;
+			string url = ApiBaseUrl.Apply("http://api.motorbrand.example/api//" + publicationId + "/dealer/" + vicinityId);
 
 			var downloadThread = new DownloadThread(aCompleteHandler, aErrorHandler);
 			downloadThread.download(url, (WebRequest)null);

@@ -599,7 +599,7 @@ namespace alsanex.ralleria.view.components
 			
 			if (hpLabel2Txt != null)
 			{
-				float power = data.HP;
+				float power = data.Power;
 				hpLabel2Txt.text = data.PowerString;
 			}
 			

@@ -258,7 +258,7 @@ namespace alsanex.ralleria.view.components
 				return;
 			
 			Transform lButtonTransform;
-			lButtonTransform = aObject.transform.Find("bikeImage");
+			lButtonTransform = aObject.transform.Find("BikeImage");
 			Image aImage; 
 			if (lButtonTransform != null)
 			{

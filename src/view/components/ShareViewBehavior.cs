@@ -67,7 +67,7 @@ namespace alsanex.ralleria.view.components
 		Animator _animator = null;
 		CanvasGroup _canvasGroup = null;
 
-        private void OnStart()
+        private void Start()
         {
             this._animator = this.GetComponent<Animator>();
             this._canvasGroup = this.GetComponent<CanvasGroup>();

@@ -247,14 +247,14 @@ namespace alsanex.ralleria.view.mediators
         {
             switch (code)
             {
-                case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_CANCEL:
+                case MessageBoxBehavior.RESULT_CLOSE:
 
                     break;
 
-                case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                case MessageBoxBehavior.RESULT_NO:
                     break;
 
-                case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+                case MessageBoxBehavior.RESULT_YES:
 
 
                     WebApiProxy apiProxy = Facade.RetrieveProxy("WebApiProxy") as WebApiProxy;
@@ -286,14 +286,14 @@ namespace alsanex.ralleria.view.mediators
         {
             switch (code)
             {
-                case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_CANCEL:
+                case MessageBoxBehavior.RESULT_CLOSE:
 
                     break;
 
-                case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                case MessageBoxBehavior.RESULT_NO:
                     break;
 
-                case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+                case MessageBoxBehavior.RESULT_YES:
 
                     // Choosing Yes opens login and sets MyGarage as the next state, so after
                     // logging in the user returns to the garage, not to this overview. The

@@ -119,7 +119,7 @@ namespace alsanex.ralleria.view.mediators
 				case ApplicationState.Configurator:
 					// Sets the configurator view only when entering the configurator at its first
 					// substate, so moving between substates keeps the current camera.
-					if(aState.SubState == ApplicationSubstate.Substate_1 &&
+					if(aState.SubState == ApplicationSubState.Default &&
 					   aState.PreviousState.State != ApplicationState.Configurator)
 					{
 						viewId = CameraDataProxy.VIEW_CONFIGURATOR;

@@ -733,14 +733,14 @@ namespace alsanex.ralleria.view.mediators
 		{
 			switch (code)
 			{
-				case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+				case MessageBoxBehavior.RESULT_YES:
 					TrackerUtil.TrackEvent(TrackerUtil.CAT_CONFIG, TrackerUtil.ACTION_CONTACT_DEALER, "cancel", 0);
 					
 					this.SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.Home, ApplicationSubState.Default));
 					break;
 					
 				// The view stays as it is, and the user can retry.
-				case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+				case MessageBoxBehavior.RESULT_NO:
 					// Do nothing
 					break;
 			}

@@ -666,7 +666,7 @@ namespace alsanex.ralleria.view.mediators {
 		}
 
 		private void OnConfigurationChangedMessageBoxResult(string id, uint code) {
-			if(code == MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES) {
+			if(code == MessageBoxBehavior.RESULT_YES) {
 				SendNotification("ReqApplicationStateChange", _backState);
 			}
 		}
@@ -982,7 +982,7 @@ namespace alsanex.ralleria.view.mediators {
 				}
 
 				if(_priceListMenuAnimator != null && currentConfigurator != null && currentConfigurator.CurrentConfig != null) {
-					_priceListMenuCmp.Open();
+					_priceListMenuCmp.Open(true);
 					_priceListMenuCmp.Refresh(currentConfigurator.CurrentConfig);
 					_priceListMenuAnimator.SetState(SlideAnimation.STATES.STATE_OPEN);
 					HideUIForPriceListPanel(true);
@@ -1066,12 +1066,12 @@ namespace alsanex.ralleria.view.mediators {
 		
 		private void OnContactDealerMessageBoxResult(string id, uint code) {
 			// NO simply closes the box. Only YES leads to login, and this path sets no next state.
-			if(code == MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO) {
+			if(code == MessageBoxBehavior.RESULT_NO) {
 				return;
 			}
 			
 			switch(code) {
-			case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+			case MessageBoxBehavior.RESULT_YES:
 					AppStateVO login = new AppStateVO(ApplicationState.Login, ApplicationSubState.Default);
 					SendNotification("ReqApplicationStateChange", login);
 				break;
@@ -1108,12 +1108,12 @@ namespace alsanex.ralleria.view.mediators {
 		}
 		
 		private void OnMessageBoxResult(string id, uint code) {
-			if(code == MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO) {
+			if(code == MessageBoxBehavior.RESULT_NO) {
 				return;
 			}
 			
 			switch(code) {
-			case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+			case MessageBoxBehavior.RESULT_YES:
 				AppStateVO login = new AppStateVO(ApplicationState.Login, ApplicationSubState.Default);
 				// After login the app returns to the configurator, unlike the contact-your-dealer
 				// login path.

@@ -405,7 +405,7 @@ namespace alsanex.ralleria.view.mediators
 		{
 			// Only the OK result continues. Any other result leaves the popup open and the garage
 			// untouched.
-			if (code != (uint)MessageBoxBehavior.MESSAGE_BOX_RESULT.BUTTON_OK)
+			if (code != MessageBoxBehavior.RESULT_OK)
 				return;
 
 			UserProfileProxy theUserProfile = Facade.RetrieveProxy(UserProfileProxy.NAME) as UserProfileProxy;

@@ -52,7 +52,7 @@ namespace alsanex.ralleria.view.mediators
             //Order settings
             if (_orderSettings == null)
             {
-                // Only the two real list types get entries; ConfigListType.None is mapped to
+                // Only the two real list types get entries; ConfigListType.TYPE_INIT is mapped to
                 // TYPE_DEALER in SetDealerListType before any lookup.
                 _orderSettings = new Dictionary<DealerGarageViewBehavior.ConfigListType, OrderSettings>();
 
@@ -705,7 +705,7 @@ namespace alsanex.ralleria.view.mediators
 
             UserProfileProxy userProfileProxy = (UserProfileProxy)Facade.RetrieveProxy(UserProfileProxy.NAME);
             bool bikeNameIsDefined = false;
-            string previousBikeName = userProfileProxy.GetBikeName(index, out bikeNameIsDefined);
+            string previousBikeName = userProfileProxy.GetBikeName(index, ref bikeNameIsDefined);
 
             //if name was changed to same thing, ignore
             if (bikeNameIsDefined && previousBikeName == bikeName)
@@ -788,7 +788,7 @@ namespace alsanex.ralleria.view.mediators
             }
 
             //force type 1 for first selection
-            if (aType == DealerGarageViewBehavior.ConfigListType.None)
+            if (aType == DealerGarageViewBehavior.ConfigListType.TYPE_INIT)
             {
                 aType = DealerGarageViewBehavior.ConfigListType.TYPE_DEALER;
             }
@@ -946,7 +946,7 @@ namespace alsanex.ralleria.view.mediators
 
                     // Only the overflow part of the split is shown in the popup; the main
                     // configurations stay in the garage view.
-                    userProfileProxy.SplitConfigurations(out mainConfigs, out moreConfigs);
+                    userProfileProxy.SplitConfigurations(ref mainConfigs, ref moreConfigs);
 
 
                     for (int i = 0; i < moreConfigs.Count; i++)

@@ -162,9 +162,9 @@ namespace alsanex.ralleria.view.mediators
         {
             switch (code)
             {
-                case MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                case MessageBoxBehavior.RESULT_NO:
                     break;
-                case MESSAGE_BOX_PARAMS.BUTTONS_OK:
+                case MessageBoxBehavior.RESULT_OK:
                     {
                         // OK on a failure message re-requests the Login state so the form is shown
                         // again.
@@ -233,10 +233,10 @@ namespace alsanex.ralleria.view.mediators
                     {
                         switch (code)
                         {
-                            case MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                            case MessageBoxBehavior.RESULT_NO:
                                 SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.Home));
                                 break;
-                            case MESSAGE_BOX_PARAMS.BUTTONS_YES:
+                            case MessageBoxBehavior.RESULT_YES:
                                 SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.RangeSelect));
                                 break;
                         }
@@ -246,10 +246,10 @@ namespace alsanex.ralleria.view.mediators
                     {
                         switch (code)
                         {
-                            case MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                            case MessageBoxBehavior.RESULT_NO:
                                 SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.RangeSelect));
                                 break;
-                            case MESSAGE_BOX_PARAMS.BUTTONS_YES:
+                            case MessageBoxBehavior.RESULT_YES:
                                 SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.Login));
                                 break;
                         }
@@ -259,7 +259,7 @@ namespace alsanex.ralleria.view.mediators
                     {
                         switch (code)
                         {
-                            case MESSAGE_BOX_PARAMS.BUTTONS_OK:
+                            case MessageBoxBehavior.RESULT_OK:
                                 {
                                     SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.RangeSelect));   
                                     break;
@@ -271,14 +271,14 @@ namespace alsanex.ralleria.view.mediators
                     {
                         switch (code)
                         {
-                            case MESSAGE_BOX_PARAMS.BUTTONS_YES:
+                            case MessageBoxBehavior.RESULT_YES:
                                 // After logging in, the app should continue to RangeSelect.
                                 // HandleApplicationStateUpdated picks this up as nextState.
                                 AppStateVO vo = new AppStateVO(ApplicationState.Login);
                                 vo.NextState = new AppStateVO(ApplicationState.RangeSelect);
                                 SendNotification("ReqApplicationStateChange", vo);
                                 break;
-                            case MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                            case MessageBoxBehavior.RESULT_NO:
                                 SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.Home));
                                 break;
                         }
@@ -288,7 +288,7 @@ namespace alsanex.ralleria.view.mediators
                     {
                         switch (code)
                         {
-                            case MESSAGE_BOX_PARAMS.BUTTONS_YES:
+                            case MessageBoxBehavior.RESULT_YES:
                                 SendNotification("ReqApplicationStateChange", new AppStateVO(ApplicationState.MyGarage));
                                 break;
                         }
@@ -300,9 +300,9 @@ namespace alsanex.ralleria.view.mediators
         {
             switch (code)
             {
-                case MESSAGE_BOX_PARAMS.BUTTONS_NO:
+                case MessageBoxBehavior.RESULT_NO:
                     break;
-                case MESSAGE_BOX_PARAMS.BUTTONS_OK:
+                case MessageBoxBehavior.RESULT_OK:
                     {
                         // A MyGarage destination is not entered directly. The garage is synced
                         // first, and NAME is passed so that only this mediator reacts in

@@ -605,9 +605,9 @@ namespace alsanex.ralleria.view.mediators {
 		
 		private void OnMessageBoxFailedResult ( string id, uint code ) {
 			switch( code ) {
-				case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+				case MessageBoxBehavior.RESULT_NO:
 				break;
-				case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_OK:
+				case MessageBoxBehavior.RESULT_OK:
 				// Only OK leads anywhere, to the login screen. The other codes close the message
 				// box with no state change.
 				this.SendNotification( "ReqApplicationStateChange", new AppStateVO(ApplicationState.Login, ApplicationSubState.Default) );
@@ -621,10 +621,10 @@ namespace alsanex.ralleria.view.mediators {
 				case "empty_garage_logged_in":
 				
 				switch( code ) {
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+					case MessageBoxBehavior.RESULT_NO:
 						this.SendNotification( "ReqApplicationStateChange", new AppStateVO(ApplicationState.Home, ApplicationSubState.Default) );
 						break;
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+					case MessageBoxBehavior.RESULT_YES:
 						this.SendNotification( "ReqApplicationStateChange", new AppStateVO(ApplicationState.RangeSelect, ApplicationSubState.Default) );
 						break;
 				}
@@ -633,10 +633,10 @@ namespace alsanex.ralleria.view.mediators {
 				case "empty_garage_not_logged_in":
 				
 				switch( code ) {
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+					case MessageBoxBehavior.RESULT_NO:
 					this.SendNotification( "ReqApplicationStateChange", new AppStateVO(ApplicationState.RangeSelect, ApplicationSubState.Default) );
 					break;
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+					case MessageBoxBehavior.RESULT_YES:
 					this.SendNotification( "ReqApplicationStateChange", new AppStateVO( ApplicationState.Login, ApplicationSubState.Default ) );
 					break;
 			}
@@ -646,7 +646,7 @@ namespace alsanex.ralleria.view.mediators {
 			// it with this callback.
 			case "garage_almost_full":
 				switch( code ) {
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_OK:
+					case MessageBoxBehavior.RESULT_OK:
 						this.SendNotification( "ReqApplicationStateChange", new AppStateVO(ApplicationState.RangeSelect, ApplicationSubState.Default) );
 						break;
 				}
@@ -656,14 +656,14 @@ namespace alsanex.ralleria.view.mediators {
 			case "second_bike_not_logged_in":
 				
 				switch( code ) {
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+					case MessageBoxBehavior.RESULT_YES:
 						var appState = new AppStateVO( ApplicationState.Login, ApplicationSubState.Default );
 						// After login the app continues to the profile instead of the default
 						// post-login state.
 						appState.NextState =   new AppStateVO( ApplicationState.Profile, ApplicationSubState.Default );
 						this.SendNotification( "ReqApplicationStateChange", appState );
 					break;
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+					case MessageBoxBehavior.RESULT_NO:
 						this.SendNotification( "ReqApplicationStateChange", new AppStateVO( ApplicationState.MyGarage, ApplicationSubState.Default ) );
 					break;
 				}
@@ -671,10 +671,10 @@ namespace alsanex.ralleria.view.mediators {
 			
 			case "garage_full":
 				switch( code ) {
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+					case MessageBoxBehavior.RESULT_YES:
 						this.SendNotification( "ReqApplicationStateChange", new AppStateVO( ApplicationState.MyGarage, ApplicationSubState.Default ) );
 						break;
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+					case MessageBoxBehavior.RESULT_NO:
 						this.SendNotification( "ReqApplicationStateChange", new AppStateVO( ApplicationState.Home, ApplicationSubState.Default ) );
 						break;
 				}

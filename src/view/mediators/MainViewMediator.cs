@@ -167,7 +167,7 @@ namespace alsanex.ralleria.view.mediators
 			
 			// Any user type other than CONSUMER turns the middle button into the transfer-code
 			// entry, with id "enter_transfer_code" that OnClickHandler handles.
-			if (wepApiProxy.UserType == WebApiProxy.USER_TYPE.CONSUMER)
+			if (wepApiProxy.UserType == WebApiProxy.USER_TYPE.TYPE_USER)
 			{
 				// Ride
 				_MainView.TrackRideButton.SetData(new Hashtable{{"id", "ride"}, {"icon", "Ride"}, {"label", localizationProxy.GetText("MAIN_MENU_FIND_DEALER")}});
@@ -400,10 +400,10 @@ namespace alsanex.ralleria.view.mediators
 				{
 					switch(code)
 					{
-						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+						case MessageBoxBehavior.RESULT_NO:
 							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Home));
 							break;
-						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+						case MessageBoxBehavior.RESULT_YES:
 							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
 							break;
 					}
@@ -414,10 +414,10 @@ namespace alsanex.ralleria.view.mediators
 				{
 					switch(code)
 					{
-						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+						case MessageBoxBehavior.RESULT_NO:
 							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.RangeSelect));
 							break;
-						case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+						case MessageBoxBehavior.RESULT_YES:
 							this.SendNotification(ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO(ApplicationState.Login));
 
 
@@ -440,7 +440,7 @@ namespace alsanex.ralleria.view.mediators
 				{
 					switch(code)
 					{
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+					case MessageBoxBehavior.RESULT_YES:
 					{
 						// Login carries Profile as its follow-on state, so a successful login
 						// continues there instead of returning home.
@@ -449,7 +449,7 @@ namespace alsanex.ralleria.view.mediators
 						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, appStateVO );
 						break;
 					}
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+					case MessageBoxBehavior.RESULT_NO:
 						
 						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.MyGarage ) );
 						break;
@@ -461,10 +461,10 @@ namespace alsanex.ralleria.view.mediators
 				{
 					switch(code)
 					{
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES:
+					case MessageBoxBehavior.RESULT_YES:
 						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.MyGarage ) );
 						break;
-					case MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO:
+					case MessageBoxBehavior.RESULT_NO:
 						this.SendNotification( ApplicationNotes.REQUEST_APPLICATION_STATE_CHANGE, new AppStateVO( ApplicationState.Home ) );
 						break;
 					}

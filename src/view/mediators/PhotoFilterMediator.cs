@@ -176,7 +176,7 @@ namespace alsanex.ralleria.view.mediators
 				if(theConfiguratorProxy == null) return;
 
 				bool theBikeNameSetFlag = false;
-				string theBikeName = theProfileProxy.GetBikeName(_slotIndex, out theBikeNameSetFlag);
+				string theBikeName = theProfileProxy.GetBikeName(_slotIndex, ref theBikeNameSetFlag);
 
 				_bikeLogoPath = theConfiguratorProxy.CurrentConfig.GetBikeLogoPath();
 

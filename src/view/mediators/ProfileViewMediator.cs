@@ -215,14 +215,14 @@ namespace alsanex.ralleria.view.mediators
 					_ProfileView.needToNotifyProfileBehavior = true;
 					// End users see their own name; any other user type sees the dealer name.
 					// Location reads getLocation in both branches.
-					_ProfileView.username = lProxy.UserType == UserType.END_USER ? lProxy.getName() : lProxy.DealerName;
+					_ProfileView.username = lProxy.UserType == WebApiProxy.USER_TYPE.TYPE_USER ? lProxy.getName() : lProxy.DealerName;
 					_ProfileView.email = lProxy.getEmail();
-					_ProfileView.location = lProxy.UserType == UserType.END_USER ? lProxy.getLocation() : lProxy.getLocation();
+					_ProfileView.location = lProxy.UserType == WebApiProxy.USER_TYPE.TYPE_USER ? lProxy.getLocation() : lProxy.getLocation();
 
 					// Only temporary end-user accounts are asked to change their password, and
 					// only after the fields above are filled, so the popup opens over a populated
 					// profile.
-					if ((lProxy.UserType == UserType.END_USER) && (lProxy.IsTempAccount))
+					if ((lProxy.UserType == WebApiProxy.USER_TYPE.TYPE_USER) && (lProxy.IsTempAccount))
 					{
 						SendNotification("ShowChangePasswordPopup");
 					}

@@ -173,7 +173,7 @@ namespace alsanex.ralleria.view.mediators
 		
 		protected void HandleShowMenu(Dictionary<string, string> aArgs)
         {
-			var state = aArgs.ContainsKey("state") && aArgs["state"] == "open" ? MenuState.Open : MenuState.Closed;
+			var state = aArgs.ContainsKey("state") && aArgs["state"] == "open" ? MenuState.Open : MenuState.Close;
 			SendNotification("ReqMenuStateChange", state);
 		}
 		
