@@ -715,7 +715,7 @@ namespace alsanex.ralleria.model.proxies
                             ArrayList _assetImages = (ArrayList)_assets["images"];
                             foreach (Hashtable _asset in _assetImages) {
                                 ModelAssetVO _assetData = new ModelAssetVO();
-                                _assetData.AssetType = ModelAssetVO.ASSET_TYPE.IMAGE;
+                                _assetData.AssetType = AssetType.IMAGE;
                                 _assetData.URL = (string)_asset["url"];
                                 _model.Assets.Add(_assetData);
                             }
@@ -725,7 +725,7 @@ namespace alsanex.ralleria.model.proxies
                             ArrayList _assetVideos = (ArrayList)_assets["videos"];
                             foreach (Hashtable _asset in _assetVideos) {
                                 ModelAssetVO _assetData = new ModelAssetVO();
-                                _assetData.AssetType = ModelAssetVO.ASSET_TYPE.VIDEO;
+                                _assetData.AssetType = AssetType.VIDEO;
                                 // For videos, the id is stored in URL, not a link.
                                 _assetData.URL = (string)_asset["id"];
                                 _model.Assets.Add(_assetData);

@@ -1,0 +1,323 @@
+// Stand-in's own host API (not Unity API): the screen-and-touch commands. Prints the active UI tree and
+// drives it as a user would: taps (pointer handlers, Button.onClick, Toggle), typing into an InputField
+// (text, then onEndEdit), and running frames.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+	public static partial class Host
+	{
+		/// <summary>One active object as the screen commands name it.</summary>
+		private class ScreenObject
+		{
+			public GameObject Object;
+			public string Path;       // names joined by '/', "[i]" after a name that active siblings share
+			public string PlainPath;  // the same without the "[i]"
+			public int Depth;         // depth below the topmost shown object
+			public bool Shown;        // a RectTransform, or under one
+		}
+
+		private const string ScreenHelp =
+			"tree                  print the active UI: each object's path, text=, input=, on=, interactable=false, [button]\n" +
+			"click <path>          tap the object (pointer handlers, Button.onClick, Toggle)\n" +
+			"type <path> <text>    set the InputField's text, then end the edit (onEndEdit)\n" +
+			"frames <n>            run n frames\n" +
+			"help                  this list\n" +
+			"A path is the full path from a root or its end (unique among active objects); in type, quote it with \"...\" when it has spaces;\n" +
+			"siblings sharing a name are told apart as Name[0], Name[1] ...";
+
+		/// <summary>The active UI tree as text, one object a line, indented by depth.</summary>
+		public static string Tree()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (ScreenObject entry in ActiveScreenObjects())
+			{
+				if (!entry.Shown)
+					continue;
+				sb.Append(' ', entry.Depth * 2).Append(entry.Path);
+				AppendValues(sb, entry.Object);
+				sb.Append('\n');
+			}
+			return sb.ToString().TrimEnd('\n');
+		}
+
+		/// <summary>Taps the object at aPath: pointer enter/down/up/click/exit, as Unity's event system sends them.</summary>
+		public static string Click(string aPath)
+		{
+			string error;
+			ScreenObject entry = FindScreenObject(aPath, out error);
+			if (entry == null)
+				return error;
+
+			GameObject target = entry.Object;
+			GameObject clickObject = EventHandlerObject<IPointerClickHandler>(target);
+			Selectable control = clickObject != null ? clickObject.GetComponent<Selectable>() : null;
+			if (BlockedByCanvasGroup(target) || (control != null && !control.IsInteractable()))
+				return entry.Path + " is not interactable";
+
+			PointerEventData data = new PointerEventData();
+			data.position = target.transform.position;
+			List<string> errors = new List<string>();
+
+			List<GameObject> hovered = new List<GameObject>();
+			for (Transform t = target.transform; t != null; t = t.parent)
+				hovered.Add(t.gameObject);
+			foreach (GameObject go in hovered)
+				SendEvent<IPointerEnterHandler>(go, h => h.OnPointerEnter(data), errors);
+			GameObject pressObject = EventHandlerObject<IPointerDownHandler>(target);
+			if (pressObject != null)
+				SendEvent<IPointerDownHandler>(pressObject, h => h.OnPointerDown(data), errors);
+			else
+				pressObject = clickObject;
+			if (pressObject != null)
+				SendEvent<IPointerUpHandler>(pressObject, h => h.OnPointerUp(data), errors);
+			if (clickObject != null && clickObject == pressObject)
+				SendEvent<IPointerClickHandler>(clickObject, h => h.OnPointerClick(data), errors);
+			foreach (GameObject go in hovered)
+				if (go != null)
+					SendEvent<IPointerExitHandler>(go, h => h.OnPointerExit(data), errors);
+
+			string result = "clicked " + entry.Path;
+			if (pressObject == null)
+				result += " (nothing there takes a tap)";
+			return errors.Count == 0 ? result : result + " (error: " + string.Join("; ", errors) + ")";
+		}
+
+		/// <summary>Types aText into the InputField at aPath (or its nearest child or parent field): sets text, then calls onEndEdit.</summary>
+		public static string Type(string aPath, string aText)
+		{
+			string error;
+			ScreenObject entry = FindScreenObject(aPath, out error);
+			if (entry == null)
+				return error;
+
+			InputField field = entry.Object.GetComponentInChildren<InputField>();
+			for (Transform t = entry.Object.transform; field == null && t != null; t = t.parent)
+				field = t.GetComponent<InputField>();
+			if (field == null)
+				return "no input field at " + entry.Path;
+			if (BlockedByCanvasGroup(field.gameObject) || !field.TakesInput())
+				return entry.Path + " is not interactable";
+
+			try
+			{
+				field.text = aText ?? string.Empty;
+				field.onEndEdit.Invoke(field.text);
+			}
+			catch (Exception e)
+			{
+				Debug.LogError(e.ToString());
+				return "typed into " + entry.Path + " (error: " + e.Message + ")";
+			}
+			return "typed into " + entry.Path;
+		}
+
+		/// <summary>Runs one screen-and-touch command line (tree, click, type, frames, help) and returns what to print.</summary>
+		public static string Execute(string aCommandLine)
+		{
+			string rest = (aCommandLine ?? string.Empty).Trim();
+			string command = NextWord(ref rest).ToLowerInvariant();
+			switch (command)
+			{
+				case "":
+					return string.Empty;
+				case "help":
+					return ScreenHelp;
+				case "tree":
+					return Tree();
+				case "click":
+					if (rest.Length == 0)
+						return "usage: click <path>";
+					return Click(rest.StartsWith("\"") ? NextWord(ref rest) : rest);
+				case "type":
+				{
+					string path = NextWord(ref rest);
+					if (path.Length == 0)
+						return "usage: type <path> <text>";
+					if (rest.Length >= 2 && rest[0] == '"' && rest[rest.Length - 1] == '"')
+						rest = rest.Substring(1, rest.Length - 2);
+					return Type(path, rest);
+				}
+				case "frames":
+				{
+					int count;
+					if (!int.TryParse(rest, out count) || count < 0)
+						return "usage: frames <n>";
+					RunFrames(count);
+					return "ran " + count + " frames";
+				}
+				default:
+					return "unknown command " + command + " (try help)";
+			}
+		}
+
+		/// <summary>Takes the first word of aLine, or a "..." quoted run, and leaves the trimmed rest in aLine.</summary>
+		private static string NextWord(ref string aLine)
+		{
+			string word;
+			if (aLine.StartsWith("\""))
+			{
+				int end = aLine.IndexOf('"', 1);
+				if (end < 0)
+					end = aLine.Length;
+				word = aLine.Substring(1, end - 1);
+				aLine = end < aLine.Length ? aLine.Substring(end + 1) : string.Empty;
+			}
+			else
+			{
+				int end = 0;
+				while (end < aLine.Length && !char.IsWhiteSpace(aLine[end]))
+					end++;
+				word = aLine.Substring(0, end);
+				aLine = aLine.Substring(end);
+			}
+			aLine = aLine.Trim();
+			return word;
+		}
+
+		private static void AppendValues(StringBuilder aBuilder, GameObject aObject)
+		{
+			Text label = aObject.GetComponent<Text>();
+			if (label != null && label.enabled)
+				aBuilder.Append(" text=\"").Append(Escape(label.text)).Append('"');
+			InputField field = aObject.GetComponent<InputField>();
+			if (field != null)
+				aBuilder.Append(" input=\"").Append(Escape(field.text)).Append('"');
+			Toggle toggle = aObject.GetComponent<Toggle>();
+			if (toggle != null)
+				aBuilder.Append(toggle.isOn ? " on=true" : " on=false");
+			Selectable control = aObject.GetComponent<Selectable>();
+			if (control != null && !control.IsInteractable())
+				aBuilder.Append(" interactable=false");
+			if (aObject.GetComponent<Button>() != null)
+				aBuilder.Append(" [button]");
+		}
+
+		private static string Escape(string aText)
+		{
+			return (aText ?? string.Empty).Replace("\r", "").Replace("\n", "\\n");
+		}
+
+		/// <summary>Every active object under the active roots, in tree order, with the path the commands use.</summary>
+		private static List<ScreenObject> ActiveScreenObjects()
+		{
+			List<ScreenObject> result = new List<ScreenObject>();
+			List<GameObject> roots = new List<GameObject>();
+			foreach (GameObject root in RootObjects)
+				if (root != null && root.activeSelf)
+					roots.Add(root);
+			AddScreenObjects(roots, null, result);
+			return result;
+		}
+
+		private static void AddScreenObjects(List<GameObject> aSiblings, ScreenObject aParent, List<ScreenObject> aResult)
+		{
+			Dictionary<string, int> counts = new Dictionary<string, int>();
+			foreach (GameObject go in aSiblings)
+				counts[go.name] = counts.TryGetValue(go.name, out int n) ? n + 1 : 1;
+			Dictionary<string, int> seen = new Dictionary<string, int>();
+			foreach (GameObject go in aSiblings)
+			{
+				string segment = go.name;
+				if (counts[go.name] > 1)
+				{
+					int index = seen.TryGetValue(go.name, out int i) ? i : 0;
+					seen[go.name] = index + 1;
+					segment += "[" + index + "]";
+				}
+				ScreenObject entry = new ScreenObject();
+				entry.Object = go;
+				entry.Path = aParent == null ? segment : aParent.Path + "/" + segment;
+				entry.PlainPath = aParent == null ? go.name : aParent.PlainPath + "/" + go.name;
+				entry.Shown = go.transform is RectTransform || (aParent != null && aParent.Shown);
+				entry.Depth = aParent != null && aParent.Shown ? aParent.Depth + 1 : 0;
+				aResult.Add(entry);
+
+				List<GameObject> children = new List<GameObject>();
+				foreach (Transform child in go.transform)
+					if (child.gameObject.activeSelf)
+						children.Add(child.gameObject);
+				AddScreenObjects(children, entry, aResult);
+			}
+		}
+
+		/// <summary>The active object whose path is aPath or ends with it; null and a message when none or several match.</summary>
+		private static ScreenObject FindScreenObject(string aPath, out string aError)
+		{
+			aError = null;
+			string path = (aPath ?? string.Empty).Trim().Trim('/');
+			List<ScreenObject> all = ActiveScreenObjects();
+			List<ScreenObject> matches = all.FindAll(e => e.Path == path || e.PlainPath == path);
+			if (matches.Count == 0)
+				matches = all.FindAll(e => e.Path.EndsWith("/" + path) || e.PlainPath.EndsWith("/" + path));
+			if (matches.Count == 1)
+				return matches[0];
+			if (matches.Count == 0)
+			{
+				aError = "no active object " + aPath;
+				return null;
+			}
+			List<string> paths = matches.ConvertAll(e => e.Path);
+			if (paths.Count > 5)
+				paths = paths.GetRange(0, 5);
+			aError = aPath + " matches " + matches.Count + " objects: " + string.Join(", ", paths) + (matches.Count > 5 ? " ..." : "");
+			return null;
+		}
+
+		/// <summary>A CanvasGroup on the object or above it that blocks raycasts or interaction keeps taps away.</summary>
+		private static bool BlockedByCanvasGroup(GameObject aObject)
+		{
+			for (Transform t = aObject.transform; t != null; t = t.parent)
+			{
+				CanvasGroup group = t.GetComponent<CanvasGroup>();
+				if (group != null && (!group.interactable || !group.blocksRaycasts))
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>The object that handles event T for aObject: the nearest one, it or a parent, with an enabled handler.</summary>
+		private static GameObject EventHandlerObject<T>(GameObject aObject) where T : class, IEventSystemHandler
+		{
+			for (Transform t = aObject.transform; t != null; t = t.parent)
+				if (Handlers<T>(t.gameObject).Count > 0)
+					return t.gameObject;
+			return null;
+		}
+
+		private static List<T> Handlers<T>(GameObject aObject) where T : class, IEventSystemHandler
+		{
+			List<T> result = new List<T>();
+			if (aObject == null)
+				return result;
+			foreach (Component component in aObject.GetComponents<Component>())
+			{
+				Behaviour behaviour = component as Behaviour;
+				if (component is T handler && (behaviour == null || behaviour.enabled))
+					result.Add(handler);
+			}
+			return result;
+		}
+
+		/// <summary>Calls every handler of T on aObject; an exception is logged and noted, as the event system goes on after it.</summary>
+		private static void SendEvent<T>(GameObject aObject, Action<T> aCall, List<string> aErrors) where T : class, IEventSystemHandler
+		{
+			foreach (T handler in Handlers<T>(aObject))
+			{
+				try
+				{
+					aCall(handler);
+				}
+				catch (Exception e)
+				{
+					Debug.LogError(e.ToString());
+					aErrors.Add(e.Message);
+				}
+			}
+		}
+	}
+}
