@@ -1,0 +1,189 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using alsanex.ralleria.model.enums;
+using alsanex.ralleria.model.proxies;
+using PureMVC.Interfaces;
+using RalleriaHost;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Ralleria.Tests
+{
+	/// <summary>
+	/// One run of the program, started the way the host starts it, in a fresh data folder; online
+	/// with the server stand-in on a free loopback port, or offline with API_BASE_URL pointing at a
+	/// loopback port where nothing listens.
+	/// </summary>
+	public sealed class AppRun : IDisposable
+	{
+		public readonly string ServerUrl;
+		private readonly Process _Server;
+		private readonly string _DataRoot;
+
+		public AppRun(bool aOnline = false, params string[] aServerArgs)
+		{
+			_DataRoot = Path.Combine(Path.GetTempPath(), "ralleria-test-" + Guid.NewGuid().ToString("N"));
+			Host.DataRoot = _DataRoot;
+			// A new program has no WebApiProxy singleton yet.
+			typeof(WebApiProxy).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			ServerUrl = "http://127.0.0.1:" + FreePort();
+			if (aOnline)
+			{
+				_Server = StartServer(ServerUrl, aServerArgs);
+			}
+			Environment.SetEnvironmentVariable("API_BASE_URL", ServerUrl);
+			Main = AppStart.Start();
+		}
+
+		public MainBehaviour Main { get; private set; }
+
+		public IFacade Facade { get { return Main.Facade; } }
+
+		public T Proxy<T>(string aName) where T : class
+		{
+			return Facade == null ? null : Facade.RetrieveProxy(aName) as T;
+		}
+
+		public AppStateVOState State
+		{
+			get { return new AppStateVOState(Proxy<ApplicationStateProxy>(ApplicationStateProxy.NAME)); }
+		}
+
+		/// <summary>Runs frames (with real time for the web calls) until the condition holds.</summary>
+		public void RunUntil(Func<bool> aCondition, string aWhat, int aTimeoutMs = 30000)
+		{
+			Stopwatch theClock = Stopwatch.StartNew();
+			while (!aCondition())
+			{
+				if (theClock.ElapsedMilliseconds > aTimeoutMs)
+				{
+					throw new TimeoutException("Not reached: " + aWhat + "\n" + Host.Tree());
+				}
+				Host.RunFrame();
+				Thread.Sleep(2);
+			}
+		}
+
+		/// <summary>Runs frames for about that much game time, then a little real time.</summary>
+		public void Run(float aSeconds)
+		{
+			int theFrames = (int)(aSeconds / Host.FrameStep) + 1;
+			for (int i = 0; i < theFrames; i++)
+			{
+				Host.RunFrame();
+				Thread.Sleep(2);
+			}
+		}
+
+		public void WaitForHome()
+		{
+			RunUntil(() => State.Is(ApplicationState.Home) && Proxy<ProductDataProxy>(ProductDataProxy.NAME).isComplete, "Home with the product data");
+		}
+
+		public string Click(string aPath)
+		{
+			string theResult = Host.Click(aPath);
+			Xunit.Assert.StartsWith("clicked", theResult);
+			Run(1f);
+			return theResult;
+		}
+
+		public void Type(string aPath, string aText)
+		{
+			Xunit.Assert.StartsWith("typed", Host.Type(aPath, aText));
+			Host.RunFrame();
+		}
+
+		public string Tree { get { return Host.Tree(); } }
+
+		public void Dispose()
+		{
+			Host.Reset();
+			Environment.SetEnvironmentVariable("API_BASE_URL", null);
+			if (_Server != null && !_Server.HasExited)
+			{
+				_Server.Kill(true);
+				_Server.WaitForExit();
+			}
+			try { Directory.Delete(_DataRoot, true); } catch (IOException) { }
+		}
+
+		private static int FreePort()
+		{
+			TcpListener theListener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+			theListener.Start();
+			int thePort = ((System.Net.IPEndPoint)theListener.LocalEndpoint).Port;
+			theListener.Stop();
+			return thePort;
+		}
+
+		private static Process StartServer(string aUrl, string[] aArgs)
+		{
+			// tests/Ralleria.Tests/bin/<configuration>/net10.0/ → the repository root
+			DirectoryInfo theOutput = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+			string theConfiguration = theOutput.Parent.Name;
+			string theRoot = theOutput.Parent.Parent.Parent.Parent.Parent.FullName;
+			string theDll = Path.Combine(theRoot, "stubs", "ApiServer", "bin", theConfiguration, "net10.0", "ApiServer.dll");
+			ProcessStartInfo theInfo = new ProcessStartInfo("dotnet");
+			theInfo.ArgumentList.Add(theDll);
+			theInfo.ArgumentList.Add("--urls");
+			theInfo.ArgumentList.Add(aUrl);
+			foreach (string theArg in aArgs)
+			{
+				theInfo.ArgumentList.Add(theArg);
+			}
+			theInfo.RedirectStandardOutput = true;
+			theInfo.RedirectStandardError = true;
+			Process theServer = Process.Start(theInfo);
+			theServer.OutputDataReceived += (s, e) => { };
+			theServer.ErrorDataReceived += (s, e) => { };
+			theServer.BeginOutputReadLine();
+			theServer.BeginErrorReadLine();
+			using (HttpClient theClient = new HttpClient())
+			{
+				Stopwatch theClock = Stopwatch.StartNew();
+				while (theClock.ElapsedMilliseconds < 20000)
+				{
+					try
+					{
+						if (theClient.GetAsync(aUrl + "/api/SiteSettings").Result.IsSuccessStatusCode)
+						{
+							return theServer;
+						}
+					}
+					catch (AggregateException) { }
+					Thread.Sleep(100);
+				}
+			}
+			theServer.Kill(true);
+			throw new TimeoutException("The server stand-in did not start.");
+		}
+	}
+
+	/// <summary>The application state, for assertions.</summary>
+	public sealed class AppStateVOState
+	{
+		private readonly ApplicationStateProxy _Proxy;
+
+		public AppStateVOState(ApplicationStateProxy aProxy)
+		{
+			_Proxy = aProxy;
+		}
+
+		public bool Is(ApplicationState aState)
+		{
+			return _Proxy != null && _Proxy.State.State == aState;
+		}
+
+		public override string ToString()
+		{
+			return _Proxy == null ? "(none)" : _Proxy.State.State + "/" + _Proxy.State.SubState;
+		}
+	}
+}

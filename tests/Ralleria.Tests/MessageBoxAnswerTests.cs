@@ -1,0 +1,27 @@
+using alsanex.ralleria.model.enums;
+using Xunit;
+
+namespace Ralleria.Tests
+{
+	public class MessageBoxAnswerTests
+	{
+		[Fact]
+		public void AnswersOfTheEmptyGaragePromptReachTheirBranches()
+		{
+			using (AppRun theApp = new AppRun(true))
+			{
+				theApp.WaitForHome();
+				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+
+				theApp.Click("MainView/MyGarageBtn");
+				Assert.Contains("Caption text=\"Your garage is empty. Configure a bike?\"", theApp.Tree);
+				theApp.Click("MessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.RangeSelect), "range select after Skip");
+
+				theApp.Click("MainMenuView/Garage");
+				theApp.Click("MessageBoxView/BackPanel/TopSection/ButtonArea/YesButton");
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.Login), "log in after Log in");
+			}
+		}
+	}
+}
