@@ -26,9 +26,9 @@ namespace Ralleria.Tests
 		private readonly Process _Server;
 		private readonly string _DataRoot;
 
-		public AppRun(bool aOnline = false, params string[] aServerArgs)
+		public AppRun(bool aOnline = false, string aDataRoot = null, params string[] aServerArgs)
 		{
-			_DataRoot = Path.Combine(Path.GetTempPath(), "ralleria-test-" + Guid.NewGuid().ToString("N"));
+			_DataRoot = aDataRoot ?? Path.Combine(Path.GetTempPath(), "ralleria-test-" + Guid.NewGuid().ToString("N"));
 			Host.DataRoot = _DataRoot;
 			// A new program has no WebApiProxy singleton yet.
 			typeof(WebApiProxy).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -101,6 +101,16 @@ namespace Ralleria.Tests
 		}
 
 		public string Tree { get { return Host.Tree(); } }
+
+		/// <summary>The program's data folder (Application.persistentDataPath).</summary>
+		public string DataPath { get { return Path.Combine(_DataRoot, "persistent"); } }
+
+		/// <summary>Ends the program and keeps its data folder, for a restart.</summary>
+		public string Stop()
+		{
+			Host.Reset();
+			return _DataRoot;
+		}
 
 		public void Dispose()
 		{

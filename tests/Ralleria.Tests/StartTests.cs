@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using alsanex.ralleria.model.proxies;
 using Xunit;
@@ -30,6 +31,26 @@ namespace Ralleria.Tests
 				Assert.StartsWith(theApp.ServerUrl + "/api/", theLoader.ServerPath);
 				Assert.True(theLoader.HasInternet);
 				Assert.Equal(3, theApp.Proxy<ProductDataProxy>(ProductDataProxy.NAME).CurrentSegment.Models.Count);
+			}
+		}
+
+		[Fact]
+		public void OfflineStartDoesNotKeepTheSavedSessionsInternetFlag()
+		{
+			string theDataRoot;
+			using (AppRun theFirst = new AppRun())
+			{
+				theFirst.WaitForHome();
+				string theSettings = Path.Combine(theFirst.DataPath, "settings.json");
+				File.WriteAllText(theSettings, File.ReadAllText(theSettings).Replace("\"loginData\":null", "\"loginData\":\"{\\\"internetAvailable\\\":\\\"True\\\"}\""));
+				theDataRoot = theFirst.Stop();
+
+				using (AppRun theSecond = new AppRun(false, theDataRoot))
+				{
+					theSecond.WaitForHome();
+					theSecond.RunUntil(() => !theSecond.Proxy<CachingLoaderProxy>(CachingLoaderProxy.NAME).HasInternet, "the offline path");
+					Assert.Contains("\"internetAvailable\":\"False\"", WebApiProxy.Instance.serialize());
+				}
 			}
 		}
 	}

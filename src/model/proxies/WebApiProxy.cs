@@ -894,6 +894,8 @@ namespace alsanex.ralleria.model.proxies
 									// state is restored so the app can continue offline with the
 									// previous session.
 									deserialize(userProfileProxy.UserSettings.LoginData);
+									// The session's saved flag is stale: the server was not reached.
+									internetAvailable = false;
 								}
 
 								if (aOnNoInternet != null)
