@@ -165,7 +165,7 @@ namespace alsanex.ralleria.view.mediators
 			_MainView.MyGarageButton.SetData(new Hashtable{{"id", "garage"}, {"icon", "MyGarage"}, {"label", localizationProxy.GetText("MAIN_MENU_MY_GARAGE")}});
 			
 			
-			// Any user type other than CONSUMER turns the middle button into the transfer-code
+			// Any user type other than TYPE_USER turns the middle button into the transfer-code
 			// entry, with id "enter_transfer_code" that OnClickHandler handles.
 			if (wepApiProxy.UserType == WebApiProxy.USER_TYPE.TYPE_USER)
 			{
