@@ -40,7 +40,7 @@ namespace alsanex.ralleria.controller.commands
 			}
 
 			RalleriaApplicationFacade theFacade = (RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade);
-			theFacade.AppBehavior.StartCoroutine(LoadModel(theModelVO, false));
+			theFacade.AppBehavior.StartCoroutine(LoadModel(theModelVO, isConfigScreenshot));
 		}
 
 		protected IEnumerator LoadModel(ModelVO aModel, bool aLoadForScreenshot = false)

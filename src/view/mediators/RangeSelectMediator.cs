@@ -143,10 +143,9 @@ namespace alsanex.ralleria.view.mediators
 				return;
 			}
 
-			// If several models match, the loop keeps the last one, since break only leaves the
-			// inner loop.
+			// The first model of the segment that belongs to the family is picked.
 			_SelectedBikeIndex = -1;
-			for(int i=0; i<dataProxy.CurrentSegment.Models.Count; i++) {
+			for(int i=0; i<dataProxy.CurrentSegment.Models.Count && _SelectedBikeIndex == -1; i++) {
 				// RangeButtons[index] lists the model codes that belong to this family button.
 				for(int j=0; j<appProxy.RangeButtons[index].Count; j++) {
 					bikeName = appProxy.RangeButtons[index][j];
