@@ -102,6 +102,32 @@ namespace Ralleria.Tests
 
 		public string Tree { get { return Host.Tree(); } }
 
+		/// <summary>From now on, keeps every notification with one of these names, in order.</summary>
+		public System.Collections.Generic.List<INotification> Record(params string[] aNames)
+		{
+			NoteRecorder theRecorder = new NoteRecorder(aNames);
+			Facade.RegisterMediator(theRecorder);
+			return theRecorder.Notes;
+		}
+
+		private sealed class NoteRecorder : PureMVC.Patterns.Mediator
+		{
+			public readonly System.Collections.Generic.List<INotification> Notes = new System.Collections.Generic.List<INotification>();
+			private readonly string[] _Names;
+
+			public NoteRecorder(string[] aNames) : base("NoteRecorder" + Guid.NewGuid().ToString("N"))
+			{
+				_Names = aNames;
+			}
+
+			public override System.Collections.Generic.IEnumerable<string> ListNotificationInterests { get { return _Names; } }
+
+			public override void HandleNotification(INotification aNote)
+			{
+				Notes.Add(aNote);
+			}
+		}
+
 		/// <summary>The program's data folder (Application.persistentDataPath).</summary>
 		public string DataPath { get { return Path.Combine(_DataRoot, "persistent"); } }
 

@@ -138,8 +138,6 @@ namespace alsanex.ralleria.controller.commands
 						if(thePubId == null || thePubId == string.Empty)
 						{
 							thePubId = LocaleProxy.GetPubIdBySystemLanguage();
-							theUserProfileProxy.UserSettings.PublicationID = thePubId;
-							theUserProfileProxy.SaveSettings();
 						}
 					}
 				}

@@ -128,7 +128,7 @@ namespace alsanex.ralleria.controller.commands
 			// for example "CommunityMainPage:RideOverview".
 			string state = aState.State.ToString();
             
-			if (aState.SubState != alsanex.ralleria.model.enums.ApplicationSubState.None)
+			if (aState.SubState != alsanex.ralleria.model.enums.ApplicationSubState.None && aState.SubState != alsanex.ralleria.model.enums.ApplicationSubState.Default)
 			{
 				state += ":" + aState.SubState.ToString();
 			}
@@ -143,11 +143,9 @@ namespace alsanex.ralleria.controller.commands
             yield return null;
         }
 
-        /// <summary>
-        /// Unlike the Unity path, this path sends no "LoadingFinish" for the internet check.
-        /// </summary>
         private IEnumerator changeStateForUniWebView()
         {
+            SendNotification("LoadingFinish", "INTERNET_CHECK");
             SetState((alsanex.ralleria.model.vo.AppStateVO)_Note.Body);
             yield return null;
         }

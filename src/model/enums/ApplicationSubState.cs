@@ -2,7 +2,7 @@ namespace alsanex.ralleria.model.enums
 {
 	/// <summary>
 	/// The part of a screen that is shown. Default is the screen's first part; None is no
-	/// sub-state, which SetApplicationStateCommand leaves out of the tracked page name.
+	/// sub-state. SetApplicationStateCommand leaves both out of the tracked page name.
 	/// </summary>
 	public enum ApplicationSubState
 	{

@@ -11,8 +11,8 @@ using alsanex.ralleria.model.proxies;
 namespace alsanex.ralleria.view.mediators
 {	
 	/// <summary>
-	/// Shows one message box at a time. Requests that arrive while it is visible are queued and
-	/// shown in arrival order after it closes.
+	/// Shows one message box at a time. Requests that arrive while it is visible or closing are
+	/// queued and shown in arrival order after it closes.
 	/// </summary>
 	public class MessageBoxMediator : BaseViewMediator
 	{
@@ -129,9 +129,9 @@ namespace alsanex.ralleria.view.mediators
 
 		protected void HandleShowMessage(MessageBoxParams aParams)
 		{
-			// While a box is visible the request is only queued. Its callback and result
-			// notification fire once the box is shown and answered.
-			if (IsActive)
+			// While a box is visible or still closing the request is only queued. Its callback and
+			// result notification fire once the box is shown and answered.
+			if (IsActive || IsInstantiated)
 			{
                 // Queue further messages when there alreas a message box displayed
 
