@@ -1091,6 +1091,9 @@ namespace alsanex.ralleria.model.proxies
 
 						loggedIn = true;
 						loggedInTime = DateTime.Now;
+						// The signed-in credentials, for the in-store credentials popup (an MD5 hash, as it checks).
+						storedEmail = email;
+						storedPassword = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(password)));
 						// Both expiry times are taken from a single timestamp. With the defaults,
 						// the access token expires 1800 s (30 min) and the refresh token 864000 s
 						// (10 days) after login.
@@ -1261,11 +1264,11 @@ namespace alsanex.ralleria.model.proxies
 				int count = proxy.GetStoredConfigurationCount();
 				if (count > 0)
 				{
-					// Slots 0 to count-1 are deleted; the stored configuration count is read once,
-					// before the loop starts.
-					for (int count2 = 0; count2 < count; count2++)
+					// Each stored configuration is deleted by its own slot number, so a garage with
+					// gaps (e.g. a bike in slot 8) is emptied too.
+					foreach (ModelConfigVO config in proxy.GetLocalConfigs())
 					{
-						proxy.DeleteConfiguration(count2, true, true);
+						proxy.DeleteConfiguration(config.index, true, true);
 					}
 
 					Logger.Log("Garage list is empty now");

@@ -549,7 +549,7 @@ namespace alsanex.ralleria.view.mediators
 							modelName = modelVO.ModelDetails.ProductName;
 							lastDate = modDate;
 						}
-						else if(modDate.CompareTo(lastDate) < 0)
+						else if(modDate.CompareTo(lastDate) > 0)
 						{
 							id = theId;
 							modelName = modelVO.ModelDetails.ProductName;
