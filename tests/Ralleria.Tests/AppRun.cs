@@ -30,8 +30,9 @@ namespace Ralleria.Tests
 		{
 			_DataRoot = aDataRoot ?? Path.Combine(Path.GetTempPath(), "ralleria-test-" + Guid.NewGuid().ToString("N"));
 			Host.DataRoot = _DataRoot;
-			// A new program has no WebApiProxy singleton yet.
+			// A new program has no singletons yet.
 			typeof(WebApiProxy).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(alsanex.ralleria.utilities.input.InputController).GetField("_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			ServerUrl = "http://127.0.0.1:" + FreePort();
 			if (aOnline)
 			{
