@@ -39,7 +39,7 @@ namespace alsanex.ralleria.model.proxies
 
             UserProfileProxy userProfileProxy = (UserProfileProxy)Facade.RetrieveProxy("UserProfileProxy");
 
-            for (int i = 0, n = userProfileProxy.GetStoredConfigurationCount(); i < n; i++)
+            foreach (int i in userProfileProxy.GetLocalConfigs().ConvertAll(aConfig => aConfig.index))
             {
                 if (userProfileProxy.IsConfiguration(i))
                 {

@@ -133,8 +133,6 @@ namespace alsanex.ralleria.view.components
 			}
 			
 			_compareParams = compareParams;
-			// ClearBikesList does nothing until the previous fill has finished, so calling this
-			// mid-fill leaves the old items and counters in place.
 			ClearBikesList();
 
 			CompareProxy lCompareProxy = RalleriaApplicationFacade.GetInstance().RetrieveProxy("CompareProxy") as CompareProxy;
@@ -153,8 +151,7 @@ namespace alsanex.ralleria.view.components
 		}
 		
 		/// <summary>
-		/// Adds at most one bike per frame. Once bikeIndex reaches the count, _isPopulated is set,
-		/// and that is what allows ClearBikesList to run.
+		/// Adds at most one bike per frame. Once bikeIndex reaches the count, _isPopulated is set.
 		/// </summary>
 		void Update()
 		{
@@ -232,10 +229,6 @@ namespace alsanex.ralleria.view.components
 		
 		public void ClearBikesList()
 		{
-			// Returns early while the list is still being filled, so items created so far are
-			// kept.
-			if (!_isPopulated) return;
-		
 			if (_bikeItems != null && _bikeItems.Count > 0) 
 			{
 				foreach(GameObject lOjb in _bikeItems) 

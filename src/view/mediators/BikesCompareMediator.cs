@@ -305,11 +305,8 @@ namespace alsanex.ralleria.view.mediators
                     _specificationsList.ClearSpecifications();
 
                     // Specs are paired by index and labelled with the left bike's description.
-                    // Rows are added only when the right bike has at least as many specs, so no
-                    // index runs past its list.
-                    if (rightBike.ModelData.Specs.Count >= leftBike.ModelData.Specs.Count)
-                    {
-                        for (int i = 0; i < leftBike.ModelData.Specs.Count; i++)
+                    // Groups are added up to the shorter list, so no index runs past either list.
+                        for (int i = 0; i < Math.Min(leftBike.ModelData.Specs.Count, rightBike.ModelData.Specs.Count); i++)
                         {
                             // space between optional accessories only applies to the first specification
                             if (i > 0)
@@ -319,7 +316,6 @@ namespace alsanex.ralleria.view.mediators
 
                             _specificationsList.AddBikeSpecifications(leftBike.ModelData.Specs[i], rightBike.ModelData.Specs[i], leftBike.ModelData.Specs[i].Description, optionalSpacing);
                         }
-                    }
                 }
             }
         }
