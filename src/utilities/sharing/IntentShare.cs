@@ -18,7 +18,7 @@ namespace alsanex.ralleria.utilities.sharing
             if (aImagePath != null)
             {
                 AndroidJavaClass theUriClass = new AndroidJavaClass("android.net.Uri");
-                AndroidJavaObject theUri = theUriClass.CallStatic<AndroidJavaObject>("parse", "file:///" + aImagePath);
+                AndroidJavaObject theUri = theUriClass.CallStatic<AndroidJavaObject>("parse", "file://" + aImagePath);
                 theIntentObject.Call<AndroidJavaObject>("putExtra", theIntentClass.GetStatic<string>("EXTRA_STREAM"), theUri);
             }
             if (aTitle != null)
