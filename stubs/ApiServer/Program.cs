@@ -288,7 +288,7 @@ app.MapPut("/api/Transfer", async (HttpContext c) =>
 		store.ConfigurationMails.Add(new JsonObject
 		{
 			["from"] = u.Email, ["to"] = to.Email, ["firstName"] = (string?)body!["user"]!["firstName"], ["lastName"] = (string?)body["user"]!["lastName"],
-			["configurationId"] = configId, ["newId"] = copy.Id, ["message"] = (string?)body["message"], ["isTemporary"] = to.IsTemporary,
+			["configurationId"] = configId, ["newId"] = copy.Id, ["message"] = (string?)body["message"], ["locale"] = (string?)body["locale"], ["isTemporary"] = to.IsTemporary,
 			["temporaryPassword"] = temporaryPassword, ["date"] = Store.Now(),
 		});
 		return Json(new JsonObject { ["request"] = 200, ["isTemporary"] = to.IsTemporary });

@@ -602,6 +602,7 @@ namespace alsanex.ralleria.model.proxies
 			content["bikeConfigurationId"] = id;
 			content["user"] = user;
 			content["message"] = string.Empty;
+			content["locale"] = aLocale;
 			string data = MiniJSON.jsonEncode(content);
 
 			var downloadThread = new DownloadThread(aCompleteHandler, aErrorHandler);

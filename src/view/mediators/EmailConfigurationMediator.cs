@@ -463,9 +463,7 @@ namespace alsanex.ralleria.view.mediators
 			
 			LocalizationProxy localizationProxy = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			
-			// yield return null only pauses for a frame and does not end the coroutine, so the
-			// lines after it still run with a null proxy.
-			if (localizationProxy == null){ yield return null; }
+			if (localizationProxy == null){ yield break; }
 			
 			MessageBoxParams theParams = new MessageBoxParams();
 			theParams.Body = localizationProxy.GetText("IN_STORE_EMAIL_CONFIGURATION_ERROR", "NA");

@@ -354,7 +354,7 @@ namespace alsanex.ralleria.view.mediators
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
-				yield return null;
+				yield break;
 
 			// Show message box
 			MessageBoxParams theParams = new MessageBoxParams();
@@ -381,7 +381,7 @@ namespace alsanex.ralleria.view.mediators
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
-				yield return null;
+				yield break;
 
 			// Show message box
 			MessageBoxParams theParams = new MessageBoxParams();
@@ -544,7 +544,7 @@ namespace alsanex.ralleria.view.mediators
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
-				yield return null;
+				yield break;
 
 			// Show message box
 			MessageBoxParams theParams = new MessageBoxParams();

@@ -320,7 +320,7 @@ namespace alsanex.ralleria.view.mediators
 
 			LocalizationProxy theLocalization = Facade.RetrieveProxy(LocalizationProxy.NAME) as LocalizationProxy;
 			if (theLocalization == null)
-				yield return null;
+				yield break;
 
 			// Show message box
 			MessageBoxParams theParams = new MessageBoxParams();
