@@ -318,6 +318,7 @@ app.MapPost("/api/DealerMails", async (HttpContext c) =>
 		JsonObject? dealer = Dealer(form?["vicinityId"]);
 		int configId = int.TryParse(form?["configurationId"], out int i) ? i : 0;
 		if (dealer == null) return Json(new JsonObject { ["request"] = 404, ["message"] = "Dealer not found." });
+		if (string.IsNullOrEmpty((string?)dealer["Email"])) return Json(new JsonObject { ["request"] = 422, ["message"] = "The dealer has no e-mail address." });
 		if (store.OwnedConfig(u, configId) == null) return Json(new JsonObject { ["request"] = 404, ["message"] = "Configuration not found." });
 		store.DealerMails.Add(new JsonObject
 		{

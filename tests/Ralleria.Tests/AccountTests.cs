@@ -129,7 +129,7 @@ namespace Ralleria.Tests
 		}
 
 		/// <summary>The dealer e-mails one of its bikes to a user (the server's record of it); the copy's id.</summary>
-		private static int DealerSendsBike(string aServerUrl, int aConfigId, string aTo)
+		internal static int DealerSendsBike(string aServerUrl, int aConfigId, string aTo)
 		{
 			using (HttpClient theClient = new HttpClient())
 			{

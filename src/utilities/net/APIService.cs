@@ -9,7 +9,7 @@ namespace alsanex.ralleria.utilities.net
 {
 	public class APIService
 	{
-		public static readonly string API_URL = ApiBaseUrl.Apply("http://api.dealer-directory.example/api/");
+		public static string API_URL { get { return ApiBaseUrl.Apply("http://api.dealer-directory.example/api/"); } }
 		public const string API_URI_DEALERS_LIST = "dealers";
 		public const string API_URI_DEALERS_COUNTRIES = "countries";
 		public const string API_URI_NEWS = "news";

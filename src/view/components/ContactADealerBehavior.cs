@@ -676,7 +676,7 @@ namespace alsanex.ralleria.view.components
 
                     DealerList.Populate(dealers);
                     DealerList.Selected = selectedIndex;
-                    selectedDealerVicinityId = string.Empty;
+                    if (OnResetMapDealerData != null) { OnResetMapDealerData(); }
                 }
                 else if (lastUsedDealer != null)
                 {

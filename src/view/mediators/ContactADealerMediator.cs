@@ -718,8 +718,8 @@ namespace alsanex.ralleria.view.mediators
 				msgboxParams.ResizeByTextSize = true;
 				msgboxParams.Callback = OnContactDealerErrorPopupResult;
 				msgboxParams.ButtonLabels = new Dictionary<uint, string>();
-				msgboxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, localizationProxy.GetText("VIEW_CONTACT_DEALER_BACK_DEALER_MAP", "NA"));
-				msgboxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("VIEW_CONTACT_DEALER_BACK_HOME", "NA"));
+				msgboxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, localizationProxy.GetText("VIEW_CONTACT_DEALER_BACK_HOME", "NA"));
+				msgboxParams.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, localizationProxy.GetText("VIEW_CONTACT_DEALER_BACK_DEALER_MAP", "NA"));
 				
 				this.SendNotification("ShowMessageBox", msgboxParams);
 			}

@@ -7,7 +7,8 @@
 // Prefab format: one line an object, indented by depth (tabs or spaces, consistently), the first line the root:
 //     Name: ComponentType, ComponentType
 // The part after ':' is optional; "Name (inactive)" starts the object inactive; blank lines and lines starting
-// with '#' are ignored. Component types are found
+// with '#' are ignored. "ComponentType(Field=value; Field=value)" sets inspector values (a bool, number or string).
+// Component types are found
 // by simple name (or full name) in the loaded assemblies. An object gets a RectTransform when it lists
 // RectTransform or a UnityEngine.UI component, or its parent has one.
 // Binding, when the template is loaded: a field of an app component (public or [SerializeField]) typed GameObject,
@@ -139,26 +140,40 @@ namespace UnityEngine
 				bool inactive = objName.EndsWith("(inactive)");
 				if (inactive) objName = objName.Substring(0, objName.Length - 10).TrimEnd();
 				List<Type> types = new List<Type>();
+				List<string> values = new List<string>();
 				if (colon >= 0)
-					foreach (string tn in text.Substring(colon + 1).Split(','))
+					foreach (string entry in text.Substring(colon + 1).Split(','))
 					{
-						if (tn.Trim().Length == 0) continue;
-						Type t = FindType(tn.Trim());
-						if (t == null) Debug.LogError(file + ":" + lineNo + ": unknown component type " + tn.Trim());
-						else types.Add(t);
+						string tn = entry.Split('(')[0].Trim();
+						if (tn.Length == 0) continue;
+						Type t = FindType(tn);
+						if (t == null) Debug.LogError(file + ":" + lineNo + ": unknown component type " + tn);
+						else { types.Add(t); values.Add(entry.Contains("(") ? entry.Substring(entry.IndexOf('(') + 1).Trim().TrimEnd(')') : ""); }
 					}
 				bool rect = (parent != null && parent.transform is RectTransform)
 					|| types.Any(t => t == typeof(RectTransform) || t.Namespace == "UnityEngine.UI");
 				GameObject go = new GameObject(objName, true, rect);
 				go._activeSelf = !inactive;
 				if (parent != null) Engine.Reparent(go.transform, parent.transform, -1);
-				foreach (Type t in types) Engine.AddComponent(go, t);
+				for (int i = 0; i < types.Count; i++) SetValues(Engine.AddComponent(go, types[i]), values[i]);
 				if (root == null) root = go;
 				stack.Add(new KeyValuePair<int, GameObject>(indent, go));
 			}
 			if (root == null) throw new FormatException(file + ": empty prefab");
 			Bind(root);
 			return root;
+		}
+
+		/// Sets the "Field=value; Field=value" inspector values on a component of the template.
+		static void SetValues(Component c, string values)
+		{
+			foreach (string pair in values.Split(';'))
+			{
+				if (pair.Trim().Length == 0) continue;
+				string[] kv = pair.Split('=');
+				FieldInfo f = c.GetType().GetField(kv[0].Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				f.SetValue(c, Convert.ChangeType(kv[1].Trim(), f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+			}
 		}
 
 		internal static Type FindType(string name)
