@@ -32,11 +32,11 @@ namespace RalleriaHost
 			theCamera.AddComponent<CameraMotionController>();
 
 			// The showroom: found by type; the ghosting settings are inspector values, one for each
-			// GhostingBehavior.EFFECT_TYPE.
+			// GhostingBehavior.EFFECT_TYPE: the global ghost fades, a part selection keeps its parts solid.
 			GameObject theEnvironment = new GameObject("Environment");
 			theEnvironment.AddComponent<EnvironmentBehavior>();
 			GhostingBehavior theGhosting = theEnvironment.AddComponent<GhostingBehavior>();
-			theGhosting.SettingTypes = new AssetProject.GhostingSettings[] { new AssetProject.GhostingSettings(), new AssetProject.GhostingSettings() };
+			theGhosting.SettingTypes = new AssetProject.GhostingSettings[] { new AssetProject.GhostingSettings(), new AssetProject.GhostingSettings { GhostAlpha = 1f } };
 
 			// The web view's holder, found by type.
 			new GameObject("UniWebView").AddComponent<UniWebViewBehavior>();

@@ -1,6 +1,7 @@
 // Stand-in for the FingerGestures plug-in's static FingerGestures class: the move threshold, the
 // list of touches it tracks, and the finger and gesture events the app subscribes to. There is no
-// touch device here, so no touch is ever tracked and nothing raises these events.
+// touch device here: only the host's touch command (Host.FingerTap) raises a one-finger tap (finger
+// down, up, tap); no touch stays tracked.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -20,12 +21,23 @@ public static class FingerGestures
 	/// </summary>
 	public static float GlobalMoveThreshold;
 
+	static FingerGestures()
+	{
+		Host.FingerTap = aPosition =>
+		{
+			if (OnFingerDown != null) OnFingerDown(0, aPosition);
+			if (OnFingerUp != null) OnFingerUp(0, aPosition, 0.1f);
+			if (OnFingerTap != null) OnFingerTap(0, aPosition, 1);
+			if (OnTap != null) OnTap(aPosition, 1);
+		};
+	}
+
 	/// <summary>
 	/// Positions of the fingers currently down: none, with no touch device.
 	/// </summary>
 	public static readonly IList<Vector2> Touches = new List<Vector2>().AsReadOnly();
 
-#pragma warning disable 0067 // no touch device, so nothing raises these
+#pragma warning disable 0067 // no touch device: only the tap above raises any of these
 	// finger: (finger index, position[, time or tap count])
 	public static event Action<int, Vector2> OnFingerDown;
 	public static event Action<int, Vector2, float> OnFingerUp;

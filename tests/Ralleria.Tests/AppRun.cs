@@ -100,6 +100,37 @@ namespace Ralleria.Tests
 			Host.RunFrame();
 		}
 
+		/// <summary>Drags a finger over the object (Host.Drag, points from its centre), then runs ~1 s of frames.</summary>
+		public void Drag(string aPath, float aX1, float aY1, float aX2, float aY2)
+		{
+			Xunit.Assert.StartsWith("dragged", Host.Drag(aPath, new Vector2(aX1, aY1), new Vector2(aX2, aY2)));
+			Run(1f);
+		}
+
+		/// <summary>Taps the screen at that offset from the object's centre through the touch input (Host.Touch), then runs ~1 s of frames.</summary>
+		public void Touch(string aPath, float aX, float aY)
+		{
+			Xunit.Assert.StartsWith("touched", Host.Touch(aPath, new Vector2(aX, aY)));
+			Run(1f);
+		}
+
+		/// <summary>
+		/// What a swipe does on the part editor's 3D carousel (the host makes no finger drags, and the camera, which
+		/// listens first, would take them): shows the next part, or with a negative count the one before, that many
+		/// times.
+		/// </summary>
+		public void SwipeParts(int aSteps)
+		{
+			foreach (alsanex.ralleria.view.components.configurator.PartsCarousel3D theCarousel in UnityEngine.Object.FindObjectsOfType<alsanex.ralleria.view.components.configurator.PartsCarousel3D>())
+			{
+				for (int i = 0; theCarousel.name.EndsWith("(Clone)") && i < Math.Abs(aSteps); i++)
+				{
+					if (aSteps > 0) theCarousel.AdvanceRight(); else theCarousel.AdvanceLeft();
+				}
+			}
+			Run(1f);
+		}
+
 		public string Tree { get { return Host.Tree(); } }
 
 		/// <summary>The program's data folder (Application.persistentDataPath).</summary>

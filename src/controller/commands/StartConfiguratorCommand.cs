@@ -58,6 +58,9 @@ namespace alsanex.ralleria.controller.commands
                     modelConfigVO.Segment = productProxy.CurrentSegment.Title;
                     modelConfigVO.ModelData = configProxy.CurrentModelData;
                     modelConfigVO.ModelId = configProxy.CurrentModelData.Code;
+                    // The bike shown in bike select is destroyed with its carousel there, so a new
+                    // configuration starts on a freshly loaded default bike.
+                    ((ModelLoaderProxy)Facade.RetrieveProxy(ModelLoaderProxy.NAME)).LoadDefaultModel(modelConfigVO.ModelId);
 
                     // IsABSModel is only set to true here, never cleared, so a fresh config has it
                     // only when the model has an ABS option.

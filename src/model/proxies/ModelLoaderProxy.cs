@@ -729,6 +729,12 @@ namespace alsanex.ralleria.model.proxies
                     showParts.Add(assetPart);
                 }
 
+                // A part hidden by its HideIf comes back once that part is gone.
+                if (assetPart.HideIf != null && !_currentBikeList.ContainsKey(assetPart.Prefab) && !_currentBikeList.ContainsKey(assetPart.HideIf))
+                {
+                    showParts.Add(assetPart);
+                }
+
             }
 
             // Dependent parts are shown only if they are default or configured, so a satisfied

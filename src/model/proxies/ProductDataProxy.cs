@@ -886,6 +886,7 @@ namespace alsanex.ralleria.model.proxies
                                         }
 
                                         PartVO _part_ReqC = (PartVO)_part_Req.Clone();
+                                        addPartLogic(_model, _part_ReqC);
 
                                         if (theRequired.ContainsKey("parent")) {
                                             _part_ReqC.ParentID = (string)theRequired["parent"];
@@ -939,8 +940,7 @@ namespace alsanex.ralleria.model.proxies
                                     }
                                 }
 
-                                // Each optional is cloned and given its parent, but the clone is
-                                // never added to _part.Optionals. Only the empty list is created.
+                                // Each optional is cloned, given its parent and added to _part.Optionals.
                                 if(_optionals != null){
                                     foreach (string theOptionalsKey in _optionals.Keys) {
                                         Hashtable theOptionals = (Hashtable)_optionals[theOptionalsKey];
@@ -950,6 +950,7 @@ namespace alsanex.ralleria.model.proxies
                                         }
 
                                         PartVO _part_OptionalsC = (PartVO)_part_Optionals.Clone();
+                                        addPartLogic(_model, _part_OptionalsC);
 
                                         if (theOptionals.ContainsKey("parent")) {
                                             _part_OptionalsC.ParentID = (string)theOptionals["parent"];
@@ -958,6 +959,7 @@ namespace alsanex.ralleria.model.proxies
                                         if (_part.Optionals == null) {
                                             _part.Optionals = new List<PartVO>();
                                         }
+                                        _part.Optionals.Add(_part_OptionalsC);
                                     }
                                 }
                                 //

@@ -395,9 +395,9 @@ namespace alsanex.ralleria.view.components
 			// update state
 			if(state == STATE.SNAP_TO_ITEM)
 			{
-				// Only the track rotation is checked; the rings may still be lerping when the
-				// state drops to IDLE. Once IDLE, Update stops driving both of them.
-				if(Mathf.Abs(currentRotation-targetRotation) < 0.1 && Mathf.Abs(currentRotation-targetRotation) < 0.1 )
+				// The state drops to IDLE once both the track and the rings have reached their
+				// targets; from then on Update stops driving them.
+				if(Mathf.Abs(currentRotation-targetRotation) < 0.1 && Mathf.Abs(currentRingsRotation-targetRingsRotation) < 0.1 )
 				{
 					state = STATE.IDLE;
 				}

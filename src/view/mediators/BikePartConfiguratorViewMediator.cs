@@ -622,8 +622,8 @@ namespace alsanex.ralleria.view.mediators
                         {
                             List<string> partTypes = new List<string>();
 
-                            // Distinct optional part types are collected here, but the list is not
-                            // used after the loop.
+                            // The distinct optional part types open in the editor, as a picked
+                            // category does.
                             foreach(PartVO optional in part.Optionals)
                             {
                                 if (!partTypes.Contains(optional.PartType))
@@ -631,6 +631,7 @@ namespace alsanex.ralleria.view.mediators
                                     partTypes.Add(optional.PartType);
                                 }
                             }
+                            this.SendNotification("EditorPartTypeSelected", new PartTypesParam(partTypes));
                         }
                     }
                     break;

@@ -446,7 +446,7 @@ namespace alsanex.ralleria.view.mediators {
 			CameraMotionController cameraController = Camera.main.GetComponent<CameraMotionController>() as CameraMotionController;
 			if(IsActive) {
 				InstantiateComponent();
-				if(cameraController && !cameraController) {
+				if(cameraController && !cameraController.enabled) {
 					cameraController.enabled = true;
 				}
 			}

@@ -7,9 +7,10 @@
 // Prefab format: one line an object, indented by depth (tabs or spaces, consistently), the first line the root:
 //     Name: ComponentType, ComponentType
 // The part after ':' is optional; "Name (inactive)" starts the object inactive; blank lines and lines starting
-// with '#' are ignored. Component types are found
+// with '#' are ignored. "ComponentType(Field=value; Field=value)" sets inspector values: a number, bool or
+// string (without spaces), or an array of those, its items separated by spaces. Component types are found
 // by simple name (or full name) in the loaded assemblies. An object gets a RectTransform when it lists
-// RectTransform or a UnityEngine.UI component, or its parent has one.
+// RectTransform or a UnityEngine.UI component, or its parent has one. A renderer gets one blank material.
 // Binding, when the template is loaded: a field of an app component (public or [SerializeField]) typed GameObject,
 // Transform or a Component type (or an array / List<> of those) whose value is null binds to the object named
 // like the field (case ignored, a leading "_" or "m_" stripped from both): the nearest among the holder's
@@ -139,26 +140,51 @@ namespace UnityEngine
 				bool inactive = objName.EndsWith("(inactive)");
 				if (inactive) objName = objName.Substring(0, objName.Length - 10).TrimEnd();
 				List<Type> types = new List<Type>();
+				List<string> values = new List<string>();
 				if (colon >= 0)
-					foreach (string tn in text.Substring(colon + 1).Split(','))
+					foreach (string entry in text.Substring(colon + 1).Split(','))
 					{
-						if (tn.Trim().Length == 0) continue;
-						Type t = FindType(tn.Trim());
-						if (t == null) Debug.LogError(file + ":" + lineNo + ": unknown component type " + tn.Trim());
-						else types.Add(t);
+						string tn = entry.Split('(')[0].Trim();
+						if (tn.Length == 0) continue;
+						Type t = FindType(tn);
+						if (t == null) Debug.LogError(file + ":" + lineNo + ": unknown component type " + tn);
+						else { types.Add(t); values.Add(entry.Contains("(") ? entry.Substring(entry.IndexOf('(') + 1).TrimEnd().TrimEnd(')') : ""); }
 					}
 				bool rect = (parent != null && parent.transform is RectTransform)
 					|| types.Any(t => t == typeof(RectTransform) || t.Namespace == "UnityEngine.UI");
 				GameObject go = new GameObject(objName, true, rect);
 				go._activeSelf = !inactive;
 				if (parent != null) Engine.Reparent(go.transform, parent.transform, -1);
-				foreach (Type t in types) Engine.AddComponent(go, t);
+				for (int i = 0; i < types.Count; i++)
+				{
+					Component comp = Engine.AddComponent(go, types[i]);
+					// A renderer from the art carries a material; a blank one stands in for it.
+					if (comp is Renderer) ((Renderer)comp).materials = new Material[] { new Material((Shader)null) { name = objName } };
+					SetValues(comp, values[i]);
+				}
 				if (root == null) root = go;
 				stack.Add(new KeyValuePair<int, GameObject>(indent, go));
 			}
 			if (root == null) throw new FormatException(file + ": empty prefab");
 			Bind(root);
 			return root;
+		}
+
+		/// Sets the "Field=value; Field=value" inspector values on a component of the template.
+		static void SetValues(Component c, string values)
+		{
+			foreach (string pair in values.Split(';'))
+			{
+				if (pair.Trim().Length == 0) continue;
+				string[] kv = pair.Split('=');
+				FieldInfo f = c.GetType().GetField(kv[0].Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				Type et = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+				string[] items = kv[1].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				Array array = Array.CreateInstance(et, items.Length);
+				for (int i = 0; i < items.Length; i++)
+					array.SetValue(Convert.ChangeType(items[i], et, System.Globalization.CultureInfo.InvariantCulture), i);
+				f.SetValue(c, f.FieldType.IsArray ? array : array.GetValue(0));
+			}
 		}
 
 		internal static Type FindType(string name)

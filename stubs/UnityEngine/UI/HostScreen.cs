@@ -1,6 +1,6 @@
 // Stand-in's own host API (not Unity API): the screen-and-touch commands. Prints the active UI tree and
-// drives it as a user would: taps (pointer handlers, Button.onClick, Toggle), typing into an InputField
-// (text, then onEndEdit), and running frames.
+// drives it as a user would: taps (pointer handlers, Button.onClick, Toggle), drags (drag handlers), touches that
+// the finger-gesture plug-in reports, typing into an InputField (text, then onEndEdit), and running frames.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -24,6 +24,10 @@ namespace UnityEngine
 		private const string ScreenHelp =
 			"tree                  print the active UI: each object's path, text=, input=, on=, interactable=false, [button]\n" +
 			"click <path>          tap the object (pointer handlers, Button.onClick, Toggle)\n" +
+			"drag <path> <x1> <y1> <x2> <y2>  drag a finger over the object from one point to another (offsets from its\n" +
+			"                      centre, y up), hold it there for half a second, then lift it (drag handlers)\n" +
+			"touch <path> <x> <y>  tap the screen at that offset from the object's centre, as the finger-gesture\n" +
+			"                      plug-in reports it (finger down, up, tap), for what listens to touches, not to the UI\n" +
 			"type <path> <text>    set the InputField's text, then end the edit (onEndEdit)\n" +
 			"frames <n>            run n frames\n" +
 			"help                  this list\n" +
@@ -87,6 +91,57 @@ namespace UnityEngine
 			return errors.Count == 0 ? result : result + " (error: " + string.Join("; ", errors) + ")";
 		}
 
+		/// <summary>
+		/// Drags over the object at aPath (or its nearest parent with a drag handler): begin-drag at aFrom, drag to aTo,
+		/// frames for half a second with the finger held there, then end-drag; points are screen offsets from the
+		/// object's centre.
+		/// </summary>
+		public static string Drag(string aPath, Vector2 aFrom, Vector2 aTo)
+		{
+			string error;
+			ScreenObject entry = FindScreenObject(aPath, out error);
+			if (entry == null)
+				return error;
+			GameObject target = EventHandlerObject<IDragHandler>(entry.Object);
+			if (target == null)
+				return "nothing at " + entry.Path + " takes a drag";
+
+			Vector2 centre = ScreenCentre(target);
+			PointerEventData data = new PointerEventData();
+			List<string> errors = new List<string>();
+			data.position = centre + aFrom;
+			SendEvent<IBeginDragHandler>(target, h => h.OnBeginDrag(data), errors);
+			data.position = centre + aTo;
+			SendEvent<IDragHandler>(target, h => h.OnDrag(data), errors);
+			RunFrames((int)(0.5f / FrameStep));
+			SendEvent<IEndDragHandler>(target, h => h.OnEndDrag(data), errors);
+			string result = "dragged " + target.name;
+			return errors.Count == 0 ? result : result + " (error: " + string.Join("; ", errors) + ")";
+		}
+
+		/// <summary>Set by the finger-gesture plug-in's stand-in: reports a tap of one finger at a screen point.</summary>
+		public static Action<Vector2> FingerTap;
+
+		/// <summary>Taps the screen at aAt from the centre of the object at aPath, through FingerTap.</summary>
+		public static string Touch(string aPath, Vector2 aAt)
+		{
+			string error;
+			ScreenObject entry = FindScreenObject(aPath, out error);
+			if (entry == null)
+				return error;
+			if (FingerTap == null)
+				return "no touch input";
+			FingerTap(ScreenCentre(entry.Object) + aAt);
+			return "touched " + entry.Path;
+		}
+
+		/// <summary>The screen point of an object's position: its offset from its root plus the screen's centre (RectTransformUtility).</summary>
+		private static Vector2 ScreenCentre(GameObject aObject)
+		{
+			Vector3 offset = aObject.transform.position - aObject.transform.root.position;
+			return new Vector2(offset.x + Screen.width / 2f, offset.y + Screen.height / 2f);
+		}
+
 		/// <summary>Types aText into the InputField at aPath (or its nearest child or parent field): sets text, then calls onEndEdit.</summary>
 		public static string Type(string aPath, string aText)
 		{
@@ -133,6 +188,24 @@ namespace UnityEngine
 					if (rest.Length == 0)
 						return "usage: click <path>";
 					return Click(rest.StartsWith("\"") ? NextWord(ref rest) : rest);
+				case "drag":
+				{
+					string path = NextWord(ref rest);
+					string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					float x1, y1, x2, y2;
+					if (p.Length != 4 || !float.TryParse(p[0], out x1) || !float.TryParse(p[1], out y1) || !float.TryParse(p[2], out x2) || !float.TryParse(p[3], out y2))
+						return "usage: drag <path> <x1> <y1> <x2> <y2>";
+					return Drag(path, new Vector2(x1, y1), new Vector2(x2, y2));
+				}
+				case "touch":
+				{
+					string path = NextWord(ref rest);
+					string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					float x, y;
+					if (p.Length != 2 || !float.TryParse(p[0], out x) || !float.TryParse(p[1], out y))
+						return "usage: touch <path> <x> <y>";
+					return Touch(path, new Vector2(x, y));
+				}
 				case "type":
 				{
 					string path = NextWord(ref rest);
