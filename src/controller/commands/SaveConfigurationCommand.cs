@@ -227,6 +227,7 @@ namespace alsanex.ralleria.controller.commands
             // this runs.
             if (aSentToAPI && !saveParams.SaveSuccessful)
             {
+                SendNotification(ApplicationNotes.LOADING_FINISH, "SaveConfigurationCommand");
                 ShowErrorMessage();
                 return;
             }

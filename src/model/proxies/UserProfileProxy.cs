@@ -740,11 +740,10 @@ namespace alsanex.ralleria.model.proxies
 			List<ModelConfigVO> savedConfigs = GetLocalConfigs();
 			for (int i = 0; i < savedConfigs.Count; i++)
 			{
-				// Slots 0 to 6 go to the garage list and every slot from 7 upward goes to the
-				// overflow list, because the bound is MAX_GARAGE_CONFIGS - 1. With
-				// MAX_GARAGE_CONFIGS = 8, a build in slot 7 counts as overflow. Both lists are
-				// cleared first, so callers can reuse the same lists between calls.
-				if (savedConfigs[i].index < MAX_GARAGE_CONFIGS - 1)
+				// Slots 0 to 7 (the garage's eight places) go to the garage list and every slot
+				// from 8 upward goes to the overflow list. Both lists are cleared first, so
+				// callers can reuse the same lists between calls.
+				if (savedConfigs[i].index < MAX_GARAGE_CONFIGS)
 				{
 					mostRecentIndices.Add(savedConfigs[i]);
 				}

@@ -1799,17 +1799,12 @@ namespace alsanex.ralleria.model.proxies
 										Logger.Log("WebApiProxy.getAllBikeConfigurations() Sending data to API");
 										foreach (ModelConfigVO localConfig in localConfiguredBikes)
 										{
-											//we need to find a place to save it in no the remote end
-											localConfig.index = proxy.GetNextAvailableConfigurationSlot();
-
 											Logger.Log("WebApiProxy.getAllBikeConfigurations(): Saving local config to remote at index: " + localConfig.index);
 
 											saveBikeConfiguration(localConfig.index, proxy.ModelConfigToJSON(localConfig));
 										}
 										Logger.Log("WebApiProxy.getAllBikeConfigurations() Finished sending data to API");
 									}
-
-									this.SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.USER_REGENERATE_END_ALL_BIKES, afterScreenShotsCompleteRedirectTo);
 								}
 							}
 
@@ -1870,7 +1865,7 @@ namespace alsanex.ralleria.model.proxies
 				string modelCode = (string)config["model"];
 
 				//we don't support the light variants anymore
-				ModelVO c = productDataProxy.GetModelByCode(modelCode);
+				ModelVO c = productDataProxy.GetModelByCode(modelCode, Convert.ToInt32(config["year"]));
 				if (c != null)
 				{
 					listSortByDateIncLightingModels.Add(config);
@@ -2094,12 +2089,14 @@ namespace alsanex.ralleria.model.proxies
 								if (id != -1)
 								{
 									ConfiguratorProxy proxy = Facade.RetrieveProxy(ConfiguratorProxy.NAME) as ConfiguratorProxy;
-									if (proxy != null && proxy.CurrentConfig != null)
+									if (proxy != null && proxy.CurrentConfig != null && proxy.CurrentConfig.index == slotIndex)
 									{
 										proxy.CurrentConfig.Id = id;
 									}
 
 									UserProfileProxy userProfileProxy = Facade.RetrieveProxy(UserProfileProxy.NAME) as UserProfileProxy;
+									if (userProfileProxy != null && aParams == null)
+										userProfileProxy.UpdateConfiguration(slotIndex, id, lastModDate);
 
 									if (userProfileProxy != null && aParams != null && aParams.ModelConfigVO != null)
 									{

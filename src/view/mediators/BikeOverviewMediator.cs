@@ -209,7 +209,7 @@ namespace alsanex.ralleria.view.mediators
             // This compares against the untrimmed input. A name that differs only by surrounding
             // spaces therefore passes here, is trimmed below, and is saved even if the trimmed
             // text equals the old name.
-            if (found && oldName == bikeName)
+            if (oldName == bikeName)
             {
                 return;
             }

@@ -708,7 +708,7 @@ namespace alsanex.ralleria.view.mediators
             string previousBikeName = userProfileProxy.GetBikeName(index, ref bikeNameIsDefined);
 
             //if name was changed to same thing, ignore
-            if (bikeNameIsDefined && previousBikeName == bikeName)
+            if (previousBikeName == bikeName)
             {
                 return;
             }
@@ -941,8 +941,8 @@ namespace alsanex.ralleria.view.mediators
                     List<DealerGarageViewBehavior.ConfigListItem> listItems = new List<DealerGarageViewBehavior.ConfigListItem>();
 
 
-                    List<ModelConfigVO> mainConfigs = null;
-                    List<ModelConfigVO> moreConfigs = null;
+                    List<ModelConfigVO> mainConfigs = new List<ModelConfigVO>();
+                    List<ModelConfigVO> moreConfigs = new List<ModelConfigVO>();
 
                     // Only the overflow part of the split is shown in the popup; the main
                     // configurations stay in the garage view.
