@@ -42,6 +42,7 @@ namespace Ralleria.Tests
 		private static void SignIn(AppRun aApp, string aEmail, string aPassword)
 		{
 			aApp.Click("MainMenuView/Login");
+			aApp.RunUntil(() => aApp.Tree.Contains("LogInView/UserNameEditBox"), "the login view");
 			aApp.Type("LogInView/UserNameEditBox", aEmail);
 			aApp.Type("LogInView/PasswordEditBox", aPassword);
 			aApp.Click("LogInView/SignInButton");
@@ -108,7 +109,7 @@ namespace Ralleria.Tests
 				SignIn(theApp, "rider@example.com", "Rider123!");
 				theApp.Click("MainMenuView/Garage");
 
-				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && ServerBikes(theApp, "rider@example.com").Length == 1 && (int)Slot(theApp, 0)["id"] > 0, "the uploaded bike's id in its slot");
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && ServerBikes(theApp, "rider@example.com").Length == 1 && (int?)Slot(theApp, 0)?["id"] > 0, "the uploaded bike's id in its slot");
 				Assert.Equal((int)ServerBikes(theApp, "rider@example.com")[0]["id"], (int)Slot(theApp, 0)["id"]);
 				Assert.Null(Slot(theApp, 1));
 			}
@@ -133,26 +134,38 @@ namespace Ralleria.Tests
 		[Fact]
 		public void RenamingKeepsTheNameOnDiskAndOnTheServerAndAnUnchangedNameSendsNothing()
 		{
-			using (AppRun theApp = Start(1))
+			using (AppRun theApp = Start(2))
 			{
 				SignIn(theApp, "rider@example.com", "Rider123!");
 				theApp.Click("MainMenuView/Garage");
-				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && (int)Slot(theApp, 0)["id"] > 0, "the synced garage");
+				theApp.RunUntil(() => theApp.Tree.Contains("GarageView/Logos/Logo_1") && (int?)Slot(theApp, 0)?["id"] > 0 && (int?)Slot(theApp, 1)?["id"] > 0, "the synced garage");
+				int theFirst = (int)Slot(theApp, 0)["id"];
+				int theSecond = (int)Slot(theApp, 1)["id"];
 
-				theApp.Type("GarageView/Logos/Logo_0/NameEdit/InputField", "Weekend");
-				theApp.RunUntil(() => (string)ServerBikes(theApp, "rider@example.com")[0]["modelName"] == "WEEKEND", "the renamed server record");
-				Assert.Equal("WEEKEND", (string)Slot(theApp, 0)["modelName"]);
-				Assert.Single(ServerBikes(theApp, "rider@example.com"));
-
-				// The same name again, in the garage and in the overview: no server save.
-				string theDate = (string)ServerBikes(theApp, "rider@example.com")[0]["lastModDate"];
-				theApp.Type("GarageView/Logos/Logo_0/NameEdit/InputField", "weekend");
 				theApp.Click("GarageView/BikeButtons_0");
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the overview");
-				theApp.Type("BikeOverviewView/Logo/Background/Name", "weekend");
-				theApp.Run(1);
-				Assert.Equal(theDate, (string)ServerBikes(theApp, "rider@example.com")[0]["lastModDate"]);
+				Rename(theApp, "BikeOverviewView/Logo/Background/Name", "Weekend", 0, theFirst);
+				theApp.Click("BikeOverviewView/close");
+				theApp.RunUntil(() => theApp.Tree.Contains("GarageView/Logos/Logo_1"), "the garage");
+				Rename(theApp, "GarageView/Logos/Logo_1/NameEdit/InputField", "Commute", 1, theSecond);
+
+				Assert.Equal(theFirst, theApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME).CurrentConfig.Id);
+				Assert.Equal(2, ServerBikes(theApp, "rider@example.com").Length);
 			}
+		}
+
+		/// <summary>Renames, then enters the same name again, which must not reach the server.</summary>
+		private static void Rename(AppRun aApp, string aField, string aName, int aSlot, int aId)
+		{
+			Func<JsonObject> theRecord = () => ServerBikes(aApp, "rider@example.com").Single(x => (int)x["id"] == aId);
+			aApp.Type(aField, aName);
+			aApp.RunUntil(() => (string)theRecord()["modelName"] == aName.ToUpper() && (string)Slot(aApp, aSlot)["lastModDate"] == (string)theRecord()["lastModDate"], "the renamed record and its date in the slot");
+			Assert.Equal(aName.ToUpper(), (string)Slot(aApp, aSlot)["modelName"]);
+
+			string theDate = (string)theRecord()["lastModDate"];
+			aApp.Type(aField, aName.ToLower());
+			aApp.Run(1);
+			Assert.Equal(theDate, (string)theRecord()["lastModDate"]);
 		}
 
 		[Fact]
@@ -167,7 +180,7 @@ namespace Ralleria.Tests
 				theApp.Click("DealerGarageView/UpdateFavouritesButton");
 
 				theApp.RunUntil(() => (bool)ServerBikes(theApp, "dealer@example.com").Single(x => (int)x["id"] == 900)["isFavourite"], "the favourite on the server");
-				Assert.True((bool)Slot(theApp, 1)["isFavourite"]);
+				Assert.True((bool)new[] { Slot(theApp, 0), Slot(theApp, 1) }.Single(x => (int)x["id"] == 900)["isFavourite"]);
 				theApp.Click("MainMenuView/Home");
 				theApp.Click("MainMenuView/Garage");
 				theApp.RunUntil(() => theApp.Tree.Contains(DEALER_ITEM + "/ActiveFavouriteIcon"), "the favourite after the sync");
@@ -181,7 +194,7 @@ namespace Ralleria.Tests
 			{
 				SignIn(theApp, "rider@example.com", "Rider123!");
 				theApp.Click("MainMenuView/Garage");
-				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && (int)Slot(theApp, 0)["id"] > 0, "the synced garage");
+				theApp.RunUntil(() => theApp.Tree.Contains("GarageView/BikeButtons_0") && (int?)Slot(theApp, 0)?["id"] > 0, "the synced garage");
 				theApp.Click("GarageView/BikeButtons_0");
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the overview");
 				theApp.Click("BikeOverviewView/DeleteButton");

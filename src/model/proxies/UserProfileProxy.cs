@@ -685,7 +685,11 @@ namespace alsanex.ralleria.model.proxies
 						AddEmptyConfiguration(index);
 					}
 					Logger.LogWarning("SaveConfiguration: " + index + " - contents: " + contents);
-					File.WriteAllText(GetConfigurationFile(index), contents);
+					// Written beside the slot file, then moved over it: the web answers write slots
+					// from their own thread, and a reader must never find the file half written.
+					string theTemp = GetConfigurationFile(index) + "." + Guid.NewGuid().ToString("N");
+					File.WriteAllText(theTemp, contents);
+					File.Move(theTemp, GetConfigurationFile(index), true);
 					_localCacheNeedsUpdating = true;
 				}
 			}
