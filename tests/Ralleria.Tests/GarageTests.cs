@@ -106,8 +106,18 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = Start(1))
 			{
-				SignIn(theApp, "rider@example.com", "Rider123!");
-				theApp.Click("MainMenuView/Garage");
+				// Signing in from the overview's transfer-code prompt leads back to the garage through a sync.
+				theApp.Click("MainView/MyGarageBtn");
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage), "the garage");
+				theApp.Click("GarageView/BikeButtons_0");
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the overview");
+				theApp.Click("BikeOverviewView/GenerateTransferCodeButton");
+				theApp.Click(YES);
+				theApp.Type("LogInView/UserNameEditBox", "rider@example.com");
+				theApp.Type("LogInView/PasswordEditBox", "Rider123!");
+				theApp.Click("LogInView/SignInButton");
+				theApp.RunUntil(() => theApp.Tree.Contains("Caption text=\"You are logged in.\""), "signed in");
+				theApp.Click(OK);
 
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && ServerBikes(theApp, "rider@example.com").Length == 1 && (int?)Slot(theApp, 0)?["id"] > 0, "the uploaded bike's id in its slot");
 				Assert.Equal((int)ServerBikes(theApp, "rider@example.com")[0]["id"], (int)Slot(theApp, 0)["id"]);
@@ -126,8 +136,9 @@ namespace Ralleria.Tests
 
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the overview");
 				theApp.Run(1);
-				Assert.Equal(1, theApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME).CurrentConfig.index);
-				Assert.Contains("BikeOverviewView/Logo/Background/Name input=\"", theApp.Tree);
+				alsanex.ralleria.model.vo.ModelConfigVO theLoaded = theApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME).CurrentConfig;
+				Assert.Equal(1, theLoaded.index);
+				Assert.Equal("MT9", theLoaded.ModelId);
 			}
 		}
 
