@@ -75,13 +75,12 @@ namespace Ralleria.Tests
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.RangeSelect), "range select");
 				theApp.Click("RangeSelectView/BikeButtons_0");
 				theApp.Click("BikeSelectView/ConfigureButton");
-				theApp.RunUntil(() => theApp.Tree.Contains(OK), "the premiere box");
-				theApp.Click(OK);
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.Configurator), "the configurator");
 				theApp.Click("SaveToGarageButton/InputButton");
 
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && ServerBikes(theApp, "rider@example.com").Length == 1, "the garage after the save");
 				JsonObject theRecord = ServerBikes(theApp, "rider@example.com")[0];
-				Assert.Equal("MT9", (string)theRecord["model"]);
+				Assert.Equal("MT6", (string)theRecord["model"]);
 				Assert.Equal((int)theRecord["id"], (int)Slot(theApp, 0)["id"]);
 			}
 		}

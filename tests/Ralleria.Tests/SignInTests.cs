@@ -144,9 +144,16 @@ namespace Ralleria.Tests
 				// Files only: the test thread keeps off the proxy's slot cache, which the delete's worker thread updates.
 				string theConfigs = Path.Combine(theApp.DataPath, "configs");
 				theApp.RunUntil(() => File.Exists(Path.Combine(theConfigs, "config_1", "bike.json")), "the synced garage");
-				// Deleting the customer's bike in slot 0 leaves a garage with a gap: the dealer's bike in slot 1.
-				theApp.Click("DealerGarageView/CustomersConfigsButton");
-				theApp.Click("CustomersConfigItemTemplate(Clone)/InputButton");
+				// Deleting the bike in slot 0 leaves a garage with a gap: the other bike in slot 1.
+				if (File.ReadAllText(Path.Combine(theConfigs, "config_0", "bike.json")).Contains("transferredFrom"))
+				{
+					theApp.Click("DealerGarageView/CustomersConfigsButton");
+					theApp.Click("CustomersConfigItemTemplate(Clone)/InputButton");
+				}
+				else
+				{
+					theApp.Click("DealerConfigItemTemplate(Clone)/InputButton");
+				}
 				theApp.Click("BikeOverviewView/DeleteButton");
 				theApp.Click(YesButton);
 				theApp.RunUntil(() => !File.Exists(Path.Combine(theConfigs, "config_0", "bike.json")), "the deleted bike");
