@@ -1,10 +1,10 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using alsanex.ralleria.model.enums;
-using alsanex.ralleria.view.components;
 using alsanex.ralleria.view.components.camera;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Ralleria.Tests
@@ -34,23 +34,10 @@ namespace Ralleria.Tests
 			return theApp;
 		}
 
-		/// <summary>
-		/// Turns the studio's photo-angle wheel to its last angle (index 3 of four: straight left of
-		/// the wheel's centre). The host has no drag command: the wheel's drag handlers get the
-		/// pointer as the host's click gets it, screen points from the wheel's place on the screen.
-		/// </summary>
+		/// <summary>Turns the studio's photo-angle wheel to its last angle (index 3 of four).</summary>
 		private static void TurnToLastAngle(AppRun theApp)
 		{
-			GameObject theWheel = GameObject.Find("PhotoStudioView/PhotoAnglesEditWheel");
-			EditWheelBehavior theHandler = theWheel.GetComponent<EditWheelBehavior>();
-			Vector3 theOffset = theWheel.transform.position - GameObject.Find("UI").transform.position;
-			PointerEventData theData = new PointerEventData();
-			theData.position = new Vector2(theOffset.x + Screen.width / 2f, theOffset.y + Screen.height / 2f);
-			theHandler.OnBeginDrag(theData);
-			theData.position += new Vector2(-100f, 0f);
-			theHandler.OnDrag(theData);
-			theHandler.OnEndDrag(theData);
-			theApp.Run(1f);
+			theApp.Drag("PhotoStudioView/PhotoAnglesEditWheel", 0, 0, -100, 0);
 		}
 
 		[Fact]
@@ -84,6 +71,22 @@ namespace Ralleria.Tests
 				AmplifyColorEffect theEffect = Camera.main.GetComponent<AmplifyColorEffect>();
 				Assert.True(theEffect.enabled);
 				Assert.Equal("filter_2", theEffect.LutTexture.name);
+			}
+		}
+
+		[Fact]
+		public void RenamingInTheStudioKeepsTheNameAndAnUnchangedNameIsNotSavedAgain()
+		{
+			using (AppRun theApp = StartInPhotoStudio())
+			{
+				string theFile = Path.Combine(theApp.DataPath, "configs", "config_0", "bike.json");
+				theApp.Type("PhotoStudioView/Logo/Background/Name", "Track day");
+				theApp.RunUntil(() => File.ReadAllText(theFile).Contains("TRACK DAY"), "the renamed slot");
+				DateTime theWritten = File.GetLastWriteTimeUtc(theFile);
+				Thread.Sleep(50);
+				theApp.Type("PhotoStudioView/Logo/Background/Name", "track day");
+				theApp.Run(1f);
+				Assert.Equal(theWritten, File.GetLastWriteTimeUtc(theFile));
 			}
 		}
 

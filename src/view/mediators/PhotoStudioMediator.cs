@@ -342,10 +342,9 @@ namespace alsanex.ralleria.view.mediators
 			UserProfileProxy userProfileProxy = base.Facade.RetrieveProxy("UserProfileProxy") as UserProfileProxy;
 			bool flag = false;
 			string bikeName2 = userProfileProxy.GetBikeName(this._slotIndex, ref flag);
-			// Skips the save when a stored name exists and the incoming text matches it exactly.
-			// The check runs before trimming, so a name differing only in surrounding spaces is
-			// still saved.
-			if (flag && bikeName2 == bikeName)
+			// Skips the save when the incoming text matches the shown name exactly. The check runs
+			// before trimming, so a name differing only in surrounding spaces is still saved.
+			if (bikeName2 == bikeName)
 			{
 				return;
 			}
