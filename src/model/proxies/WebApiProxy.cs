@@ -1094,7 +1094,7 @@ namespace alsanex.ralleria.model.proxies
 						loggedInTime = DateTime.Now;
 						// The signed-in credentials, for the in-store credentials popup (an MD5 hash, as it checks).
 						storedEmail = email;
-						storedPassword = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(password)));
+						storedPassword = alsanex.ralleria.utilities.md5.MD5HashUtility.GetMD5Hash(password);
 						// Both expiry times are taken from a single timestamp. With the defaults,
 						// the access token expires 1800 s (30 min) and the refresh token 864000 s
 						// (10 days) after login.

@@ -5,10 +5,22 @@ using System.Text;
 namespace alsanex.ralleria.utilities.md5
 {
 	/// <summary>
-	/// Checks a text against a stored MD5 hash written as hexadecimal digits.
+	/// MD5 hashes written as hexadecimal digits: made from a text, and a text checked against one.
 	/// </summary>
 	public static class MD5HashUtility
 	{
+		/// <summary>
+		/// The MD5 hash of aPlain (UTF-8), as 32 upper-case hex digits.
+		/// </summary>
+		public static string GetMD5Hash(string aPlain)
+		{
+			using(MD5 theMD5 = MD5.Create())
+			{
+				byte[] theBytes = theMD5.ComputeHash(Encoding.UTF8.GetBytes(aPlain));
+				return BitConverter.ToString(theBytes).Replace("-", string.Empty);
+			}
+		}
+
 		/// <summary>
 		/// True when the MD5 hash of aPlain (UTF-8) equals aHash; the case of the hex digits
 		/// does not matter.
@@ -22,12 +34,7 @@ namespace alsanex.ralleria.utilities.md5
 				return false;
 			}
 
-			using(MD5 theMD5 = MD5.Create())
-			{
-				byte[] theBytes = theMD5.ComputeHash(Encoding.UTF8.GetBytes(aPlain));
-				string theHex = BitConverter.ToString(theBytes).Replace("-", string.Empty);
-				return string.Equals(theHex, aHash.Trim(), StringComparison.OrdinalIgnoreCase);
-			}
+			return string.Equals(GetMD5Hash(aPlain), aHash.Trim(), StringComparison.OrdinalIgnoreCase);
 		}
 	}
 }
