@@ -18,8 +18,8 @@ namespace Ralleria.Tests
 	/// </summary>
 	public class AccountTests
 	{
-		private const string OkButton = "MessageBoxView/BackPanel/TopSection/ButtonArea/OKButton";
-		private const string Caption = "MessageBoxView/BackPanel/TopSection/CaptionSection/Caption text=";
+		private const string OkButton = AppRun.OkButton;
+		private const string Caption = AppRun.Caption;
 
 		[Fact]
 		public void TemporaryAccountChangesItsPasswordAndIsShownItsNewestDealerBike()

@@ -22,6 +22,13 @@ namespace Ralleria.Tests
 	/// </summary>
 	public sealed class AppRun : IDisposable
 	{
+		/// <summary>Paths of the message box's buttons and caption in the UI tree.</summary>
+		public const string MessageBoxButtons = "MessageBoxView/BackPanel/TopSection/ButtonArea/";
+		public const string OkButton = MessageBoxButtons + "OKButton";
+		public const string YesButton = MessageBoxButtons + "YesButton";
+		public const string NoButton = MessageBoxButtons + "NoButton";
+		public const string Caption = "MessageBoxView/BackPanel/TopSection/CaptionSection/Caption text=";
+
 		public readonly string ServerUrl;
 		private readonly Process _Server;
 		private readonly string _DataRoot;

@@ -43,7 +43,7 @@ namespace Ralleria.Tests
 				// XT7, the third range, has no model in the feed.
 				theApp.Click("RangeSelectView/BikeButtons_2");
 				Assert.Contains("Caption text=\"This bike is not available in your country.\"", theApp.Tree);
-				theApp.Click("MessageBoxView/BackPanel/TopSection/ButtonArea/OKButton");
+				theApp.Click(AppRun.OkButton);
 				Assert.True(theApp.State.Is(ApplicationState.RangeSelect));
 
 				// MT6 and MT9 of the first range are both on sale: the first of the segment is shown.

@@ -15,8 +15,8 @@ namespace Ralleria.Tests
 	/// </summary>
 	public class ConfiguratorTests
 	{
-		private const string Yes = "MessageBoxView/BackPanel/TopSection/ButtonArea/YesButton";
-		private const string No = "MessageBoxView/BackPanel/TopSection/ButtonArea/NoButton";
+		private const string Yes = AppRun.YesButton;
+		private const string No = AppRun.NoButton;
 
 		[Fact]
 		public void StartsForAModelFromBikeSelect()

@@ -17,7 +17,7 @@ namespace Ralleria.Tests
 	{
 		private const string Rows = "DealerList/MiddleSection/ScrollList/ItemList/";
 		private const string FindDealerRow = Rows + "LastItemTemplate(Clone)";
-		private const string Buttons = "MessageBoxView/BackPanel/TopSection/ButtonArea/";
+		private const string Buttons = AppRun.MessageBoxButtons;
 
 		/// <summary>
 		/// The rider signed in, with Germany (131) as country, contacts a dealer from the

@@ -12,9 +12,9 @@ namespace Ralleria.Tests
 	/// <summary>The garage jobs: save, sync, open, rename, favourite, delete.</summary>
 	public class GarageTests
 	{
-		private const string OK = "MessageBoxView/BackPanel/TopSection/ButtonArea/OKButton";
-		private const string YES = "MessageBoxView/BackPanel/TopSection/ButtonArea/YesButton";
-		private const string NO = "MessageBoxView/BackPanel/TopSection/ButtonArea/NoButton";
+		private const string OK = AppRun.OkButton;
+		private const string YES = AppRun.YesButton;
+		private const string NO = AppRun.NoButton;
 		private const string DEALER_ITEM = "DealerGarageView/DealerList/DealerConfigList/DealerConfigItemTemplate(Clone)";
 
 		/// <summary>Starts online with aBikes MT-9 builds already in slots 0.., past the welcome box.</summary>
@@ -43,10 +43,7 @@ namespace Ralleria.Tests
 		{
 			aApp.Click("MainMenuView/Login");
 			aApp.RunUntil(() => aApp.Tree.Contains("LogInView/UserNameEditBox"), "the login view");
-			aApp.Type("LogInView/UserNameEditBox", aEmail);
-			aApp.Type("LogInView/PasswordEditBox", aPassword);
-			aApp.Click("LogInView/SignInButton");
-			aApp.RunUntil(() => aApp.Tree.Contains("Caption text=\"You are logged in.\""), "signed in");
+			SignInTests.SignIn(aApp, aEmail, aPassword);
 			aApp.Click(OK);
 		}
 
@@ -112,10 +109,7 @@ namespace Ralleria.Tests
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the overview");
 				theApp.Click("BikeOverviewView/GenerateTransferCodeButton");
 				theApp.Click(YES);
-				theApp.Type("LogInView/UserNameEditBox", "rider@example.com");
-				theApp.Type("LogInView/PasswordEditBox", "Rider123!");
-				theApp.Click("LogInView/SignInButton");
-				theApp.RunUntil(() => theApp.Tree.Contains("Caption text=\"You are logged in.\""), "signed in");
+				SignInTests.SignIn(theApp, "rider@example.com", "Rider123!");
 				theApp.Click(OK);
 
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage) && ServerBikes(theApp, "rider@example.com").Length == 1 && (int?)Slot(theApp, 0)?["id"] > 0, "the uploaded bike's id in its slot");

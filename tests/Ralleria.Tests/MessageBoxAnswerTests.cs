@@ -15,11 +15,11 @@ namespace Ralleria.Tests
 
 				theApp.Click("MainView/MyGarageBtn");
 				Assert.Contains("Caption text=\"Your garage is empty. Configure a bike?\"", theApp.Tree);
-				theApp.Click("MessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.Click(AppRun.NoButton);
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.RangeSelect), "range select after Skip");
 
 				theApp.Click("MainMenuView/Garage");
-				theApp.Click("MessageBoxView/BackPanel/TopSection/ButtonArea/YesButton");
+				theApp.Click(AppRun.YesButton);
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.Login), "log in after Log in");
 			}
 		}

@@ -10,7 +10,7 @@ namespace Ralleria.Tests
 	/// <summary>The welcome box and the queue of message boxes with their answers.</summary>
 	public class MessageBoxTests
 	{
-		private const string Buttons = "MessageBoxView/BackPanel/TopSection/ButtonArea/";
+		private const string Buttons = AppRun.MessageBoxButtons;
 
 		[Fact]
 		public void WelcomeBoxOfTheFirstStartLeadsToRegistrationAndDoesNotComeBack()

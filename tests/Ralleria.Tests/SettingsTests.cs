@@ -103,7 +103,7 @@ namespace Ralleria.Tests
 
 				theApp.Click(Box + "ResetTutorialsButton");
 
-				Assert.Contains("MessageBoxView/BackPanel/TopSection/CaptionSection/Caption text=\"Show all tutorials again?\"", theApp.Tree);
+				Assert.Contains(AppRun.Caption + "\"Show all tutorials again?\"", theApp.Tree);
 				Assert.DoesNotContain("\"shown\":true", Settings(theApp));
 				Assert.Contains(Camera.main.GetComponent<GoogleAnalyticsV3>().Events, e => e.Category == "Tutorials" && e.Action == "reset");
 			}

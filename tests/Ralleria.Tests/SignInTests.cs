@@ -9,9 +9,9 @@ namespace Ralleria.Tests
 	/// <summary>Sign in, sign out and the profile view, driven through the login and profile views.</summary>
 	public class SignInTests
 	{
-		private const string OkButton = "MessageBoxView/BackPanel/TopSection/ButtonArea/OKButton";
-		private const string YesButton = "MessageBoxView/BackPanel/TopSection/ButtonArea/YesButton";
-		private const string Caption = "MessageBoxView/BackPanel/TopSection/CaptionSection/Caption text=";
+		private const string OkButton = AppRun.OkButton;
+		private const string YesButton = AppRun.YesButton;
+		private const string Caption = AppRun.Caption;
 
 		/// <summary>Home with the welcome box answered, then the login view from the main menu.</summary>
 		internal static AppRun StartAtLogin(params string[] aServerArgs)

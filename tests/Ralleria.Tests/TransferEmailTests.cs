@@ -13,8 +13,8 @@ namespace Ralleria.Tests
 	/// <summary>Transfer codes and configuration e-mails, driven through the garage, overview, configurator and popups.</summary>
 	public class TransferEmailTests
 	{
-		private const string OkButton = "MessageBoxView/BackPanel/TopSection/ButtonArea/OKButton";
-		private const string Caption = "MessageBoxView/BackPanel/TopSection/CaptionSection/Caption text=";
+		private const string OkButton = AppRun.OkButton;
+		private const string Caption = AppRun.Caption;
 
 		/// <summary>The dealer signed in, back on Home.</summary>
 		private static AppRun StartAsDealer()
