@@ -94,6 +94,13 @@ namespace Ralleria.Tests
 			RunUntil(() => State.Is(ApplicationState.Home) && Proxy<ProductDataProxy>(ProductDataProxy.NAME).isComplete, "Home with the product data");
 		}
 
+		/// <summary>Home, with the first start's welcome box answered "OK".</summary>
+		public void WaitForHomePastWelcome()
+		{
+			WaitForHome();
+			Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+		}
+
 		public string Click(string aPath)
 		{
 			string theResult = Host.Click(aPath);

@@ -18,8 +18,7 @@ namespace Ralleria.Tests
 		private static AppRun StartAtRangeSelect()
 		{
 			AppRun theApp = new AppRun();
-			theApp.WaitForHome();
-			theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+			theApp.WaitForHomePastWelcome();
 			theApp.Click("MainView/ConfigureBikeBtn");
 			theApp.RunUntil(() => theApp.State.Is(ApplicationState.RangeSelect), "range select");
 			return theApp;

@@ -210,8 +210,7 @@ namespace Ralleria.Tests
 		/// </summary>
 		private static void Start(AppRun aApp, string aModel)
 		{
-			aApp.WaitForHome();
-			aApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+			aApp.WaitForHomePastWelcome();
 			aApp.Click("MainView/ConfigureBikeBtn");
 			aApp.Click(aModel == "MT1" ? "RangeSelectView/BikeButtons_1" : "RangeSelectView/BikeButtons_0");
 			ConfiguratorProxy theConfigurator = aApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME);

@@ -141,8 +141,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun(true))
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				theApp.Click("MainMenuView/OpenButton");
 				theApp.Click("MainMenuView/Dealer");
 				PickOnTheMap(theApp, "V1002");

@@ -26,8 +26,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				ApplicationStateProxy theState = theApp.Proxy<ApplicationStateProxy>(ApplicationStateProxy.NAME);
 
 				theApp.Click("MainMenuView/OpenButton");
@@ -45,8 +44,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun(true))
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				theApp.Click("MainMenuView/OpenButton");
 				List<INotification> theLoader = theApp.Record("LoadingStart", "LoadingStartForced", "LoadingFinish");
 				theApp.Click("MainMenuView/Dealer");
@@ -63,8 +61,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				theApp.Click("MainMenuView/OpenButton");
 				List<INotification> theLoader = theApp.Record("LoadingStart", "LoadingStartForced", "LoadingFinish");
 				theApp.Click("MainMenuView/Login");

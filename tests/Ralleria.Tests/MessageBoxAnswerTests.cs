@@ -10,8 +10,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun(true))
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 
 				theApp.Click("MainView/MyGarageBtn");
 				Assert.Contains("Caption text=\"Your garage is empty. Configure a bike?\"", theApp.Tree);

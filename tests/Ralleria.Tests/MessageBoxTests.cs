@@ -35,8 +35,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				theApp.Click("MainView/MyGarageBtn");
 				// "Log in" while offline: the no-internet box is asked for while this one fades out.
 				theApp.Click(Buttons + "YesButton");
@@ -53,8 +52,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				List<string> theAnswers = new List<string>();
 				List<INotification> theResults = theApp.Record("SecondBoxYes", "SecondBoxNo");
 

@@ -19,8 +19,7 @@ namespace Ralleria.Tests
 		private static AppRun StartInPhotoStudio()
 		{
 			AppRun theApp = new AppRun();
-			theApp.WaitForHome();
-			theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+			theApp.WaitForHomePastWelcome();
 			theApp.Click("MainView/ConfigureBikeBtn");
 			theApp.RunUntil(() => theApp.State.Is(ApplicationState.RangeSelect), "range select");
 			theApp.Click("RangeSelectView/BikeButtons_0");

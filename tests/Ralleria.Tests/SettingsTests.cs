@@ -35,8 +35,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun(true))
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				OpenSettings(theApp);
 				theApp.Click(Box + "CountriesList/ExpandButton");
 				theApp.Click("ItemList/ItemTemplate(Clone)[1]");
@@ -58,8 +57,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				Assert.NotNull(Music());
 				OpenSettings(theApp);
 				theApp.Click(AudioToggle + "/InputAreaButton");
@@ -94,8 +92,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				UserProfileProxy theProfile = theApp.Proxy<UserProfileProxy>(UserProfileProxy.NAME);
 				theProfile.UserSettings.TutorialsShown["TUTORIAL_GARAGE"] = true;
 				theProfile.SaveSettings();

@@ -17,8 +17,7 @@ namespace Ralleria.Tests
 		internal static AppRun StartAtLogin(params string[] aServerArgs)
 		{
 			AppRun theApp = new AppRun(true, null, aServerArgs);
-			theApp.WaitForHome();
-			theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+			theApp.WaitForHomePastWelcome();
 			theApp.Click("MainMenuView/Login");
 			theApp.RunUntil(() => theApp.State.Is(ApplicationState.Login), "the login view");
 			return theApp;
@@ -96,8 +95,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun(true))
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				// What BikeOverviewMediator sends when a signed-out user asks to contact the dealer.
 				AppStateVO theLogin = new AppStateVO(ApplicationState.Login);
 				theLogin.NextState = new AppStateVO(ApplicationState.MyGarage);

@@ -12,8 +12,7 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = new AppRun())
 			{
-				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/NoButton");
+				theApp.WaitForHomePastWelcome();
 				theApp.Click("MainMenuView/OpenButton");
 				theApp.Click("MainMenuView/Settings");
 
