@@ -1,7 +1,8 @@
 // Stand-in for the FingerGestures plug-in's static FingerGestures class: the move threshold, the
 // list of touches it tracks, and the finger and gesture events the app subscribes to. There is no
-// touch device here: only the host's touch command (Host.FingerTap) raises a one-finger tap (finger
-// down, up, tap); no touch stays tracked.
+// touch device here: the host's touch and swipe commands move one finger (Host.Finger), from which
+// this raises what the plug-in would: finger down, a drag once the finger has moved past the
+// threshold (begin, a move each step, end), finger up, and a tap when it went up without dragging.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -21,23 +22,51 @@ public static class FingerGestures
 	/// </summary>
 	public static float GlobalMoveThreshold;
 
+	// The host's finger: where it went down, when, where it was last, whether it is dragging.
+	private static Vector2 _DownPosition, _LastPosition;
+	private static float _DownTime;
+	private static bool _Dragging;
+	private static readonly List<Vector2> _Touches = new List<Vector2>();
+
 	static FingerGestures()
 	{
-		Host.FingerTap = aPosition =>
+		Host.Finger = (aPhase, aPosition) =>
 		{
-			if (OnFingerDown != null) OnFingerDown(0, aPosition);
-			if (OnFingerUp != null) OnFingerUp(0, aPosition, 0.1f);
-			if (OnFingerTap != null) OnFingerTap(0, aPosition, 1);
-			if (OnTap != null) OnTap(aPosition, 1);
+			switch (aPhase)
+			{
+				case TouchPhase.Began:
+					_DownPosition = _LastPosition = aPosition;
+					_DownTime = Time.time;
+					_Dragging = false;
+					_Touches.Add(aPosition);
+					if (OnFingerDown != null) OnFingerDown(0, aPosition);
+					break;
+				case TouchPhase.Moved:
+					if (!_Dragging && (aPosition - _DownPosition).magnitude > GlobalMoveThreshold)
+					{
+						_Dragging = true;
+						if (OnDragBegin != null) OnDragBegin(aPosition, _DownPosition);
+					}
+					if (_Dragging && OnDragMove != null) OnDragMove(aPosition, aPosition - _LastPosition);
+					_LastPosition = _Touches[0] = aPosition;
+					break;
+				case TouchPhase.Ended:
+					_Touches.Clear();
+					if (_Dragging && OnDragEnd != null) OnDragEnd(aPosition);
+					if (OnFingerUp != null) OnFingerUp(0, aPosition, Time.time - _DownTime);
+					if (!_Dragging && OnFingerTap != null) OnFingerTap(0, aPosition, 1);
+					if (!_Dragging && OnTap != null) OnTap(aPosition, 1);
+					break;
+			}
 		};
 	}
 
 	/// <summary>
-	/// Positions of the fingers currently down: none, with no touch device.
+	/// Positions of the fingers currently down: the host's finger while it is down.
 	/// </summary>
-	public static readonly IList<Vector2> Touches = new List<Vector2>().AsReadOnly();
+	public static readonly IList<Vector2> Touches = _Touches.AsReadOnly();
 
-#pragma warning disable 0067 // no touch device: only the tap above raises any of these
+#pragma warning disable 0067 // no touch device: only the host's finger above raises any of these
 	// finger: (finger index, position[, time or tap count])
 	public static event Action<int, Vector2> OnFingerDown;
 	public static event Action<int, Vector2, float> OnFingerUp;

@@ -78,13 +78,13 @@ namespace Ralleria.Tests
 			{
 				theApp.Click("LogInView/RegisterButton");
 				Assert.True(theApp.State.Is(ApplicationState.Register));
-				Assert.Equal("file:///android_asset/app/index.html", WebView().url);
-				Assert.Contains("window.uniwebview.dataService.openPage(\"register\");", WebView().EvaluatedScripts);
+				Assert.Contains(AppRun.WebPage + "\"file:///android_asset/app/index.html\"", theApp.Tree);
+				Assert.Contains(AppRun.Script + "window.uniwebview.dataService.openPage(\"register\");", theApp.Tree);
 
 				theApp.Click("MainMenuView/Login");
 				theApp.Click("LogInView/ForgotPasswordButton");
 				Assert.True(theApp.State.Is(ApplicationState.ForgotPassword));
-				Assert.Contains("window.uniwebview.dataService.openPage(\"forgotPassword\");", WebView().EvaluatedScripts);
+				Assert.Contains(AppRun.Script + "window.uniwebview.dataService.openPage(\"forgotPassword\");", theApp.Tree);
 
 				theApp.Click("MainMenuView/Login");
 				SignInTests.SignIn(theApp, "rider@example.com", "Rider123!");
@@ -92,7 +92,7 @@ namespace Ralleria.Tests
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.Profile), "the profile");
 				theApp.Click("ProfileView/EditButton");
 				Assert.True(theApp.State.Is(ApplicationState.EditProfile));
-				Assert.Contains("window.uniwebview.dataService.openPage(\"editProfile\");", WebView().EvaluatedScripts);
+				Assert.Contains(AppRun.Script + "window.uniwebview.dataService.openPage(\"editProfile\");", theApp.Tree);
 				string theLoginData = theApp.Proxy<UserProfileProxy>(UserProfileProxy.NAME).UserSettings.LoginData;
 				Assert.Contains("\"simpleprofileurl\":\"" + theApp.ServerUrl + "/en-GB/simpleprofile?token=" + WebApiProxy.Instance.GetAccessToken() + "\"", theLoginData);
 				Assert.Contains("\"registrationurl\":\"" + theApp.ServerUrl + "/en-GB/simpleregistration\"", theLoginData);
@@ -120,12 +120,6 @@ namespace Ralleria.Tests
 				theApp.Click("CredentialsView/OKButton");
 				Assert.True(theApp.State.Is(ApplicationState.Settings));
 			}
-		}
-
-		/// <summary>The web view the app opened last (it makes a new one for each page).</summary>
-		private static UniWebView WebView()
-		{
-			return GameObject.Find("UniWebView").GetComponent<UniWebView>();
 		}
 
 		/// <summary>The dealer e-mails one of its bikes to a user (the server's record of it); the copy's id.</summary>

@@ -28,6 +28,9 @@ namespace Ralleria.Tests
 		public const string YesButton = MessageBoxButtons + "YesButton";
 		public const string NoButton = MessageBoxButtons + "NoButton";
 		public const string Caption = "MessageBoxView/BackPanel/TopSection/CaptionSection/Caption text=";
+		/// <summary>How the tree shows the open web page, and a script the app ran on it.</summary>
+		public const string WebPage = "UniWebView web page url=";
+		public const string Script = "\n  script: ";
 
 		public readonly string ServerUrl;
 		private readonly Process _Server;
@@ -130,20 +133,23 @@ namespace Ralleria.Tests
 		}
 
 		/// <summary>
-		/// What a swipe does on the part editor's 3D carousel (the host makes no finger drags, and the camera, which
-		/// listens first, would take them): shows the next part, or with a negative count the one before, that many
-		/// times.
+		/// Swipes a finger across the middle of the screen with the host's swipe command, right to left (a carousel's
+		/// next bike or part) or, with a negative count, left to right, that many times.
 		/// </summary>
-		public void SwipeParts(int aSteps)
+		public void Swipe(int aSteps)
 		{
-			foreach (alsanex.ralleria.view.components.configurator.PartsCarousel3D theCarousel in UnityEngine.Object.FindObjectsOfType<alsanex.ralleria.view.components.configurator.PartsCarousel3D>())
+			for (int i = 0; i < Math.Abs(aSteps); i++)
 			{
-				for (int i = 0; theCarousel.name.EndsWith("(Clone)") && i < Math.Abs(aSteps); i++)
-				{
-					if (aSteps > 0) theCarousel.AdvanceRight(); else theCarousel.AdvanceLeft();
-				}
+				Xunit.Assert.StartsWith("swiped", Command(aSteps > 0 ? "swipe UI 300 0 -300 0" : "swipe UI -300 0 300 0"));
 			}
+		}
+
+		/// <summary>Runs a screen-and-touch command line as the host reads it, then ~1 s of frames; returns what it printed.</summary>
+		public string Command(string aLine)
+		{
+			string theResult = Host.Execute(aLine);
 			Run(1f);
+			return theResult;
 		}
 
 		public string Tree { get { return Host.Tree(); } }

@@ -53,6 +53,23 @@ namespace Ralleria.Tests
 		}
 
 		[Fact]
+		public void SwipingTheBikeSelectShowsTheNextBikeAndBack()
+		{
+			using (AppRun theApp = StartAtRangeSelect())
+			{
+				theApp.Click("RangeSelectView/BikeButtons_0");
+				Assert.Equal("MT6", LoadedModel(theApp));
+
+				theApp.Swipe(1);
+				Assert.Equal("MT9", LoadedModel(theApp, "MT6"));
+				Assert.Contains("BikeSelectView/DescriptionLabel/TitleLabel text=\"MT-9 overview\"", theApp.Tree);
+
+				theApp.Swipe(-1);
+				Assert.Equal("MT6", LoadedModel(theApp, "MT9"));
+			}
+		}
+
+		[Fact]
 		public void LicenceAndEngineFiltersFadeAndSortTheRangeOverview()
 		{
 			using (AppRun theApp = StartAtRangeSelect())
@@ -73,8 +90,9 @@ namespace Ralleria.Tests
 
 				// Triple (engine button 2) moves MT9, the second card, to the first slot.
 				theApp.Click("EngineButtonGroup/RadioButton_2/InputButton");
-				Transform theList = GameObject.Find("ItemList").transform;
-				float[] theX = Enumerable.Range(0, 3).Select(i => ((RectTransform)theList.GetChild(i)).anchoredPosition.x).ToArray();
+				string[] theLines = theApp.Tree.Split('\n');
+				float[] theX = Enumerable.Range(0, 3).Select(i => float.Parse(theLines.Single(l => l.Contains(Items + "ItemTemplate(Clone)[" + i + "] pos=("))
+					.Split("pos=(")[1].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 				Assert.True(theX[1] < theX[0] && theX[0] < theX[2], string.Join(", ", theX));
 			}
 		}

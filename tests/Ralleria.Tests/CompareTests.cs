@@ -60,7 +60,7 @@ namespace Ralleria.Tests
 				Assert.Contains("valueLeft text=\"1430 mm\"", theTree);
 				Assert.Contains("SpecsItemTemplate(Clone)[5]/valueRight text=\"Steel tube\"", theTree);
 				// The scales share the segment's largest engine: MT9 880 cc, MT6 690 cc.
-				Assert.Equal(690f / 880f, GameObject.Find("RightBike/engineSizeLabel/engineSlider").GetComponent<Slider>().value, 3);
+				Assert.Contains("RightBike/engineSizeLabel/engineSlider value=" + (690f / 880f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture), theTree);
 			}
 		}
 

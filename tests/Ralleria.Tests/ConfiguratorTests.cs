@@ -165,7 +165,7 @@ namespace Ralleria.Tests
 
 				// The required part joined under its own part type, so its carousel's standard entry swaps it out.
 				Pick(theApp, "TOURING (4)", "Side case stays");
-				theApp.SwipeParts(-1);
+				theApp.Swipe(-1);
 				theApp.Click("BikePartConfiguratorView/DoneButton");
 				Assert.Equal("ACC-LUG-01", Accessories(theApp));
 
@@ -191,7 +191,7 @@ namespace Ralleria.Tests
 
 				Pick(theApp, "TOURING (4)", "Top case");
 				theApp.Click("ReplacementPartUI/Details/add_optional_parts");
-				theApp.SwipeParts(1);
+				theApp.Swipe(1);
 				Assert.Contains("ReplacementPartUI/Details/NameLabel text=\"Top case inner bag\"", theApp.Tree);
 				theApp.Click("BikePartConfiguratorView/DoneButton");
 				Assert.Equal("ACC-LUG-03,ACC-LUG-04", Accessories(theApp));
@@ -206,7 +206,7 @@ namespace Ralleria.Tests
 
 		/// <summary>
 		/// From Home to the configurator through range and bike select; a bike the range button doesn't show is
-		/// brought up by the notification the bike carousel sends when it settles on it.
+		/// swiped to on the bike carousel.
 		/// </summary>
 		private static void Start(AppRun aApp, string aModel)
 		{
@@ -214,11 +214,11 @@ namespace Ralleria.Tests
 			aApp.Click("MainView/ConfigureBikeBtn");
 			aApp.Click(aModel == "MT1" ? "RangeSelectView/BikeButtons_1" : "RangeSelectView/BikeButtons_0");
 			ConfiguratorProxy theConfigurator = aApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME);
-			if (theConfigurator.CurrentModelData.Code != aModel)
+			for (int i = 0; i < 3 && theConfigurator.CurrentModelData.Code != aModel; i++)
 			{
-				aApp.Facade.SendNotification("ModelLoad", aModel);
-				aApp.RunUntil(() => theConfigurator.CurrentModelData.Code == aModel, aModel + " in bike select");
+				aApp.Swipe(1);
 			}
+			aApp.RunUntil(() => theConfigurator.CurrentModelData.Code == aModel, aModel + " in bike select");
 			aApp.Click("BikeSelectView/ConfigureButton");
 		}
 
@@ -241,7 +241,7 @@ namespace Ralleria.Tests
 			}
 			for (int i = 0; i < 3 && !aApp.Tree.Contains("ReplacementPartUI/Details/NameLabel text=\"" + aPart + "\""); i++)
 			{
-				aApp.SwipeParts(1);
+				aApp.Swipe(1);
 			}
 		}
 

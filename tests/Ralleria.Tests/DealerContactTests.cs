@@ -41,28 +41,21 @@ namespace Ralleria.Tests
 			theApp.RunUntil(() => theApp.Tree.Contains("BikeSelectView/ConfigureButton"), "bike select");
 			theApp.Click("BikeSelectView/ConfigureButton");
 			theApp.RunUntil(() => theApp.Tree.Contains("ContactDealerButton/InputButton"), "the configurator");
-			Host.LocationEnabledByUser = aLocation;
-			Host.SetLocation(52.09f, 5.12f, 0f, 10f);
+			theApp.Command(aLocation ? "location 52.09 5.12" : "location off");
 			theApp.Click("ContactDealerButton/InputButton");
 			theApp.RunUntil(() => theApp.Tree.Contains(FindDealerRow), "the dealer list");
 			return theApp;
 		}
 
-		private static UniWebView WebView()
-		{
-			return GameObject.Find("UniWebView").GetComponent<UniWebView>();
-		}
-
 		/// <summary>What the map page does: a search for a place, whose position it gives when asked, then a tap on a dealer.</summary>
 		private static void PickOnTheMap(AppRun aApp, string aVicinityId)
 		{
-			aApp.RunUntil(() => aApp.State.Is(ApplicationState.FindDealers) && WebView() != null, "the dealer map");
-			aApp.Run(1f);
-			WebView().OnReceivedMessage(WebView(), new UniWebViewMessage("uniwebview://search"));
-			aApp.RunUntil(() => WebView().EvaluatedScripts.Contains("getData(\"position\");"), "the position asked for");
-			WebView().OnEvalJavaScriptFinished(WebView(), "position:NL 52.09 5.12");
-			aApp.RunUntil(() => WebView().EvaluatedScripts.Contains("window.uniwebview.dataService.endData(\"dealers\");"), "the dealers on the map");
-			WebView().OnReceivedMessage(WebView(), new UniWebViewMessage("uniwebview://selectDealer?dealerId=" + aVicinityId));
+			aApp.RunUntil(() => aApp.State.Is(ApplicationState.FindDealers) && aApp.Tree.Contains(AppRun.WebPage), "the dealer map");
+			Assert.StartsWith("page sent", aApp.Command("page uniwebview://search"));
+			aApp.RunUntil(() => aApp.Tree.Contains(AppRun.Script + "getData(\"position\");"), "the position asked for");
+			aApp.Command("answer position:NL 52.09 5.12");
+			aApp.RunUntil(() => aApp.Tree.Contains(AppRun.Script + "window.uniwebview.dataService.endData(\"dealers\");"), "the dealers on the map");
+			aApp.Command("page uniwebview://selectDealer?dealerId=" + aVicinityId);
 			aApp.RunUntil(() => aApp.State.Is(ApplicationState.Configurator), "the contact form");
 			aApp.Run(1f);
 		}
@@ -121,7 +114,7 @@ namespace Ralleria.Tests
 				theApp.Type("MessageBox/Message", "Is it in stock?");
 				theApp.Click("RequestTestDriveCheckbox");
 				theApp.Type("DateInput/Day/DayValue", "32");
-				Assert.Equal(Color.red, GameObject.Find("DayValue").GetComponent<UnityEngine.UI.InputField>().textComponent.color);
+				Assert.Contains("DateInput/Day/DayValue/Text text=\"32\" color=#FF0000FF", theApp.Tree);
 				theApp.Type("DateInput/Day/DayValue", "12");
 				theApp.Type("DateInput/Month/MonthValue", "5");
 				theApp.Type("DateInput/Year/YearValue", DateTime.Now.Year.ToString());
@@ -178,7 +171,7 @@ namespace Ralleria.Tests
 				theApp.Click("DealerList/ExpandButton");
 				theApp.Click(FindDealerRow);
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.FindDealers), "the dealer map");
-				WebView().OnReceivedMessage(WebView(), new UniWebViewMessage("uniwebview://goBack"));
+				theApp.Command("page uniwebview://goBack");
 				theApp.RunUntil(() => theApp.Tree.Contains(FindDealerRow), "the contact form");
 				Assert.Contains("DealerList/SelectedLabel text=\"47.7 KM Harbour Moto\"", theApp.Tree);
 			}

@@ -25,9 +25,9 @@ namespace Ralleria.Tests
 			return File.ReadAllText(Path.Combine(aApp.DataPath, "settings.json"));
 		}
 
-		private static AudioClip Music()
+		private static bool MusicPlays(AppRun aApp)
 		{
-			return GameObject.Find("UI/AudioContainer/Music").GetComponent<AudioSource>().clip;
+			return aApp.Tree.Contains("UI/AudioContainer/Music playing=\"");
 		}
 
 		[Fact]
@@ -58,12 +58,12 @@ namespace Ralleria.Tests
 			using (AppRun theApp = new AppRun())
 			{
 				theApp.WaitForHomePastWelcome();
-				Assert.NotNull(Music());
+				Assert.True(MusicPlays(theApp));
 				OpenSettings(theApp);
 				theApp.Click(AudioToggle + "/InputAreaButton");
 				theApp.Click(Box + "NotificationsToggleButton/InputAreaButton");
 
-				Assert.Null(Music());
+				Assert.False(MusicPlays(theApp));
 				Assert.Contains("\"audioOn\":false", Settings(theApp));
 				Assert.Contains("\"receiveNotifications\":false", Settings(theApp));
 				string theFile = Path.Combine(theApp.DataPath, "settings.json");
@@ -72,14 +72,14 @@ namespace Ralleria.Tests
 				using (AppRun theSecond = new AppRun(false, theApp.Stop()))
 				{
 					theSecond.WaitForHome();
-					Assert.Null(Music());
+					Assert.False(MusicPlays(theSecond));
 					OpenSettings(theSecond);
 					Assert.Equal(1u, GameObject.Find("UI/" + AudioToggle).GetComponent<ToggleButtonBehavior>().State);
 					Assert.Equal(1u, GameObject.Find("UI/" + Box + "NotificationsToggleButton").GetComponent<ToggleButtonBehavior>().State);
 
 					List<INotification> theSounds = theSecond.Record("PlaySound");
 					theSecond.Click(AudioToggle + "/InputAreaButton");
-					Assert.NotNull(Music());
+					Assert.True(MusicPlays(theSecond));
 					Assert.Contains(theSounds, n => ((alsanex.ralleria.model.param.SoundPlayParams)n.Body).sndName == "MUSIC");
 					Assert.Contains("\"audioOn\":true", Settings(theSecond));
 					Assert.Contains("\"units\":1", Settings(theSecond));

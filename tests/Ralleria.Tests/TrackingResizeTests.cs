@@ -32,8 +32,7 @@ namespace Ralleria.Tests
 				Transform theBackground = GameObject.Find("UI/MainView/Background").transform;
 				Assert.Equal(1.2f, theBackground.localScale.x, 3);
 
-				Host.SetScreen(768, 1024, 160f);
-				theApp.Run(0.5f);
+				theApp.Command("screen 768 1024");
 
 				Assert.Equal(1.778f, theBackground.localScale.x, 3);
 			}

@@ -30,10 +30,9 @@ namespace alsanex.ralleria.utilities.input
                     // inside a listener edits a copy.
                     _MutableList = new List<InvocationListItem>(_InvocationList);
                 }
-                _MutableList.Add(new InvocationListItem(aListener));
-                // List.Sort is not stable, so listeners with equal priority have no guaranteed
-                // call order.
-                _MutableList.Sort(InvocationListItem.Compare);
+                // Goes before the listeners of its own priority, so the newest of them (the view
+                // now on screen) is asked first.
+                _MutableList.Insert(InvocationListItem.IndexFor(_MutableList, 0), new InvocationListItem(aListener));
             }
         }
 
@@ -45,8 +44,7 @@ namespace alsanex.ralleria.utilities.input
                 {
                     _MutableList = new List<InvocationListItem>(_InvocationList);
                 }
-                _MutableList.Add(new InvocationListItem(aListener, aPriority));
-                _MutableList.Sort(InvocationListItem.Compare);
+                _MutableList.Insert(InvocationListItem.IndexFor(_MutableList, aPriority), new InvocationListItem(aListener, aPriority));
             }
         }
 
@@ -118,10 +116,14 @@ namespace alsanex.ralleria.utilities.input
                 Priority = aPriority;
             }
 
-            public static int Compare(InvocationListItem aItemA, InvocationListItem aItemB)
+            /// <summary>
+            /// Where a new listener of that priority goes: before the first with no higher
+            /// priority. Priority 5 runs before 0, and 0 before -3.
+            /// </summary>
+            public static int IndexFor(List<InvocationListItem> aList, int aPriority)
             {
-                // Sorts descending: priority 5 runs before 0, and 0 before -3.
-                return aItemA.Priority < aItemB.Priority ? 1 : aItemA.Priority > aItemB.Priority ? -1 : 0;
+                int theIndex = aList.FindIndex(theItem => theItem.Priority <= aPriority);
+                return theIndex < 0 ? aList.Count : theIndex;
             }
         }
     }

@@ -106,12 +106,21 @@ namespace UnityEngine
 		public bool GetBool(string name) { bool v; lock (m_Bools) return m_Bools.TryGetValue(name, out v) && v; }
 	}
 
+	/// Plays nothing aloud: a sound that starts unmuted is printed ("sound: <clip>"), and a looping source (the
+	/// music; loop is set in its prefab) shows in the host's tree as playing until it is stopped.
 	public sealed class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
 		public bool mute { get; set; }
-		public void Play() { }
-		public void Stop() { }
+		public bool loop;
+		internal bool m_Playing;
+		public void Play()
+		{
+			if (clip == null) return;
+			m_Playing = loop;
+			if (!mute) Debug.Log("sound: " + clip.name);
+		}
+		public void Stop() { m_Playing = false; }
 	}
 
 	public sealed class RenderTexture : Texture

@@ -120,6 +120,8 @@ namespace UnityEngine
 
 	public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
 
+	public enum TouchPhase { Began = 0, Moved = 1, Ended = 3 }
+
 	public struct LocationInfo
 	{
 		public LocationInfo(float latitude, float longitude, float altitude, float horizontalAccuracy, double timestamp) : this()

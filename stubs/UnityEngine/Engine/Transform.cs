@@ -103,8 +103,10 @@ namespace UnityEngine
 		public Vector2 anchoredPosition
 		{
 			get { return _anchoredPosition; }
-			set { _localPosition += (Vector3)(value - _anchoredPosition); _anchoredPosition = value; }
+			set { _localPosition += (Vector3)(value - _anchoredPosition); _anchoredPosition = value; m_Placed = true; }
 		}
+		/// Set once the code places it (anchoredPosition), so the host's tree shows where, zero too.
+		internal bool m_Placed;
 		public Vector2 offsetMin
 		{
 			get { return _anchoredPosition - Vector2.Scale(_sizeDelta, _pivot); }

@@ -1,8 +1,9 @@
 // Stand-in's own host API (not Unity API): the screen-and-touch commands. Prints the active UI tree and
-// drives it as a user would: taps (pointer handlers, Button.onClick, Toggle), drags (drag handlers), touches that
-// the finger-gesture plug-in reports, typing into an InputField (text, then onEndEdit), and running frames.
+// drives it as a user would: taps (pointer handlers, Button.onClick, Toggle), drags (drag handlers), touches and
+// swipes that the finger-gesture plug-in reports, typing into an InputField (text, then onEndEdit), and running frames.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -22,24 +23,49 @@ namespace UnityEngine
 		}
 
 		private const string ScreenHelp =
-			"tree                  print the active UI: each object's path, text=, input=, on=, interactable=false, [button]\n" +
+			"tree                  print the active UI: each object's path, text=, input=, on=, value=, pos=, color=,\n" +
+			"                      interactable=false, [button], playing=; then the open web page: url=, its scripts\n" +
 			"click <path>          tap the object (pointer handlers, Button.onClick, Toggle)\n" +
 			"drag <path> <x1> <y1> <x2> <y2>  drag a finger over the object from one point to another (offsets from its\n" +
 			"                      centre, y up), hold it there for half a second, then lift it (drag handlers)\n" +
 			"touch <path> <x> <y>  tap the screen at that offset from the object's centre, as the finger-gesture\n" +
 			"                      plug-in reports it (finger down, up, tap), for what listens to touches, not to the UI\n" +
+			"swipe <path> <x1> <y1> <x2> <y2>  swipe a finger over the screen from one point to the other (offsets from the\n" +
+			"                      object's centre, y up) in a third of a second, as the finger-gesture plug-in reports it\n" +
+			"                      (finger down, drag begin, moves, drag end, finger up), for what listens to drags, not to the UI\n" +
 			"type <path> <text>    set the InputField's text, then end the edit (onEndEdit)\n" +
+			"page <url>            the open web page goes to the url: a uniwebview://... url is a message to the app\n" +
+			"answer <result>       the open web page answers a script the app ran on it with that result (OnEvalJavaScriptFinished)\n" +
+			"location <lat> <lon>  switch the device's location on, at that position; location off switches it off\n" +
+			"screen <w> <h>        resize the screen to w x h pixels\n" +
 			"frames <n>            run n frames\n" +
 			"help                  this list\n" +
 			"A path is the full path from a root or its end (unique among active objects); in type, quote it with \"...\" when it has spaces;\n" +
 			"siblings sharing a name are told apart as Name[0], Name[1] ...";
 
-		/// <summary>The active UI tree as text, one object a line, indented by depth.</summary>
+		/// <summary>
+		/// A plug-in's stand-in that shows a web page over the UI (not Unity API): tree prints what it shows, and the
+		/// page and answer commands act as the page.
+		/// </summary>
+		public interface IHostWebPage
+		{
+			/// <summary>What tree prints of the open page (its url, the scripts the app ran on it); null while none is open.</summary>
+			string Shown { get; }
+			/// <summary>The page goes to aUrl: a message to the app when the app catches its scheme. Returns what to print.</summary>
+			string Navigate(string aUrl);
+			/// <summary>The page answers a script the app ran on it with aResult. Returns what to print.</summary>
+			string Answer(string aResult);
+		}
+
+		/// <summary>The active UI tree as text, one object a line, indented by depth; then the open web page.</summary>
 		public static string Tree()
 		{
 			StringBuilder sb = new StringBuilder();
 			foreach (ScreenObject entry in ActiveScreenObjects())
 			{
+				IHostWebPage page = WebPage(entry.Object);
+				if (page != null)
+					sb.Append(entry.Path).Append(' ').Append(page.Shown).Append('\n');
 				if (!entry.Shown)
 					continue;
 				sb.Append(' ', entry.Depth * 2).Append(entry.Path);
@@ -119,20 +145,49 @@ namespace UnityEngine
 			return errors.Count == 0 ? result : result + " (error: " + string.Join("; ", errors) + ")";
 		}
 
-		/// <summary>Set by the finger-gesture plug-in's stand-in: reports a tap of one finger at a screen point.</summary>
-		public static Action<Vector2> FingerTap;
+		/// <summary>
+		/// Set by the finger-gesture plug-in's stand-in: reports the one finger going down on the screen at a point
+		/// (Began), moving to a point (Moved) and lifting there (Ended).
+		/// </summary>
+		public static Action<TouchPhase, Vector2> Finger;
 
-		/// <summary>Taps the screen at aAt from the centre of the object at aPath, through FingerTap.</summary>
+		/// <summary>Frames a swipe takes from the first point to the last, the finger moving a step each frame.</summary>
+		private const int SwipeFrames = 10;
+
+		/// <summary>Taps the screen at aAt from the centre of the object at aPath: the finger goes down and up there.</summary>
 		public static string Touch(string aPath, Vector2 aAt)
+		{
+			return MoveFinger(aPath, aAt, aAt, 0, "touched ");
+		}
+
+		/// <summary>
+		/// Swipes a finger over the screen from aFrom to aTo (offsets from the centre of the object at aPath): down at
+		/// the first point, a step further each frame for SwipeFrames frames, up at the last point.
+		/// </summary>
+		public static string Swipe(string aPath, Vector2 aFrom, Vector2 aTo)
+		{
+			return MoveFinger(aPath, aFrom, aTo, SwipeFrames, "swiped ");
+		}
+
+		private static string MoveFinger(string aPath, Vector2 aFrom, Vector2 aTo, int aFrames, string aDone)
 		{
 			string error;
 			ScreenObject entry = FindScreenObject(aPath, out error);
 			if (entry == null)
 				return error;
-			if (FingerTap == null)
+			if (Finger == null)
 				return "no touch input";
-			FingerTap(ScreenCentre(entry.Object) + aAt);
-			return "touched " + entry.Path;
+			Vector2 centre = ScreenCentre(entry.Object);
+			Finger(TouchPhase.Began, centre + aFrom);
+			for (int i = 1; i <= aFrames; i++)
+			{
+				RunFrame();
+				Finger(TouchPhase.Moved, centre + Vector2.Lerp(aFrom, aTo, (float)i / aFrames));
+			}
+			if (aFrames > 0)
+				RunFrame();
+			Finger(TouchPhase.Ended, centre + aTo);
+			return aDone + entry.Path;
 		}
 
 		/// <summary>The screen point of an object's position: its offset from its root plus the screen's centre (RectTransformUtility).</summary>
@@ -171,6 +226,27 @@ namespace UnityEngine
 			return "typed into " + entry.Path;
 		}
 
+		/// <summary>The open web page a stand-in shows on aObject, or null.</summary>
+		private static IHostWebPage WebPage(GameObject aObject)
+		{
+			foreach (Component component in aObject.GetComponents<Component>())
+				if (component is IHostWebPage page && page.Shown != null)
+					return page;
+			return null;
+		}
+
+		/// <summary>The open web page, or null.</summary>
+		private static IHostWebPage OpenWebPage()
+		{
+			foreach (ScreenObject entry in ActiveScreenObjects())
+			{
+				IHostWebPage page = WebPage(entry.Object);
+				if (page != null)
+					return page;
+			}
+			return null;
+		}
+
 		/// <summary>Runs one screen-and-touch command line (tree, click, type, frames, help) and returns what to print.</summary>
 		public static string Execute(string aCommandLine)
 		{
@@ -189,12 +265,15 @@ namespace UnityEngine
 						return "usage: click <path>";
 					return Click(rest.StartsWith("\"") ? NextWord(ref rest) : rest);
 				case "drag":
+				case "swipe":
 				{
 					string path = NextWord(ref rest);
 					string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 					float x1, y1, x2, y2;
 					if (p.Length != 4 || !float.TryParse(p[0], out x1) || !float.TryParse(p[1], out y1) || !float.TryParse(p[2], out x2) || !float.TryParse(p[3], out y2))
-						return "usage: drag <path> <x1> <y1> <x2> <y2>";
+						return "usage: " + command + " <path> <x1> <y1> <x2> <y2>";
+					if (command == "swipe")
+						return Swipe(path, new Vector2(x1, y1), new Vector2(x2, y2));
 					return Drag(path, new Vector2(x1, y1), new Vector2(x2, y2));
 				}
 				case "touch":
@@ -214,6 +293,40 @@ namespace UnityEngine
 					if (rest.Length >= 2 && rest[0] == '"' && rest[rest.Length - 1] == '"')
 						rest = rest.Substring(1, rest.Length - 2);
 					return Type(path, rest);
+				}
+				case "page":
+				case "answer":
+				{
+					IHostWebPage page = OpenWebPage();
+					if (rest.Length == 0)
+						return command == "page" ? "usage: page <url>" : "usage: answer <result>";
+					if (page == null)
+						return "no web page is open";
+					return command == "page" ? page.Navigate(rest) : page.Answer(rest);
+				}
+				case "location":
+				{
+					string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					float latitude, longitude;
+					if (rest == "off")
+					{
+						LocationEnabledByUser = false;
+						return "location off";
+					}
+					if (p.Length != 2 || !float.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude) || !float.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
+						return "usage: location <latitude> <longitude> | location off";
+					LocationEnabledByUser = true;
+					SetLocation(latitude, longitude, 0f, 10f);
+					return "location on at " + latitude.ToString(CultureInfo.InvariantCulture) + " " + longitude.ToString(CultureInfo.InvariantCulture);
+				}
+				case "screen":
+				{
+					string[] p = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					int width, height;
+					if (p.Length != 2 || !int.TryParse(p[0], out width) || !int.TryParse(p[1], out height) || width <= 0 || height <= 0)
+						return "usage: screen <width> <height>";
+					SetScreen(width, height, Screen.dpi);
+					return "screen " + width + "x" + height;
 				}
 				case "frames":
 				{
@@ -263,11 +376,28 @@ namespace UnityEngine
 			Toggle toggle = aObject.GetComponent<Toggle>();
 			if (toggle != null)
 				aBuilder.Append(toggle.isOn ? " on=true" : " on=false");
+			Slider slider = aObject.GetComponent<Slider>();
+			if (slider != null)
+				aBuilder.Append(" value=").Append(slider.value.ToString("0.###", CultureInfo.InvariantCulture));
+			RectTransform rect = aObject.transform as RectTransform;
+			if (rect != null && (rect.m_Placed || rect.anchoredPosition != Vector2.zero))
+				aBuilder.Append(" pos=(").Append(rect.anchoredPosition.x.ToString("0.#", CultureInfo.InvariantCulture)).Append(", ")
+					.Append(rect.anchoredPosition.y.ToString("0.#", CultureInfo.InvariantCulture)).Append(')');
+			if (label != null && label.enabled && label.color != Color.white)
+				aBuilder.Append(" color=#").Append(Hex(label.color.r)).Append(Hex(label.color.g)).Append(Hex(label.color.b)).Append(Hex(label.color.a));
+			AudioSource source = aObject.GetComponent<AudioSource>();
+			if (source != null && source.m_Playing && source.clip != null)
+				aBuilder.Append(" playing=\"").Append(source.clip.name).Append('"');
 			Selectable control = aObject.GetComponent<Selectable>();
 			if (control != null && !control.IsInteractable())
 				aBuilder.Append(" interactable=false");
 			if (aObject.GetComponent<Button>() != null)
 				aBuilder.Append(" [button]");
+		}
+
+		private static string Hex(float aChannel)
+		{
+			return ((int)Math.Round(Mathf.Clamp01(aChannel) * 255)).ToString("X2");
 		}
 
 		private static string Escape(string aText)
