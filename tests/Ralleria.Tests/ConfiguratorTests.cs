@@ -132,6 +132,8 @@ namespace Ralleria.Tests
 
 				Assert.Equal("black", Config(theApp).ModelColor);
 				Assert.NotNull(GameObject.Find("MT6_tank_black"));
+				// The bike mapping's material for the black frame.
+				Assert.StartsWith("Frame_Black", GameObject.Find("MT6_frame").GetComponent<MeshRenderer>().materials[0].name);
 				Assert.Contains("Details/PriceLabel text=\"£7,349.00\"", theApp.Tree);
 
 				Pick(theApp, "COMFORT (2)", "Comfort seat");

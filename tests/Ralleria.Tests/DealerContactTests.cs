@@ -93,6 +93,12 @@ namespace Ralleria.Tests
 				Assert.Equal(theApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME).CurrentConfig.Id, (int)theMail["configurationId"]);
 				Assert.Equal("DE Please call me: +31 6 1234 5678", (string)theMail["message"]);
 				Assert.Equal("V1001", theApp.Proxy<UserProfileProxy>(UserProfileProxy.NAME).UserSettings.LastUsedDealer.VicinityId);
+
+				// Back in the configurator, the saved bike is still shown.
+				theApp.Click(Buttons + "OKButton");
+				theApp.Click("ContactADealerView/close");
+				theApp.RunUntil(() => theApp.Tree.Contains("EditWheelView/EditWheel"), "the configurator");
+				Assert.NotNull(GameObject.Find("MT6_frame"));
 			}
 		}
 

@@ -218,6 +218,8 @@ namespace Ralleria.Tests
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.MyGarage), "the garage");
 				Assert.Contains("GarageView/MoreConfigsButton/Dot/Count text=\"1\"", theApp.Tree);
 				theApp.Click("GarageView/MoreConfigsButton");
+				// An unnamed bike is named after its slot, as everywhere else.
+				Assert.Contains("UserConfigListView/ConfigList/ConfigItemTemplate(Clone)/ConfigName text=\"My MT 9\"", theApp.Tree);
 				theApp.Click("UserConfigListView/ConfigList/ConfigItemTemplate(Clone)/InputButton");
 
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the overview");

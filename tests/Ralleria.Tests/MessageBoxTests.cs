@@ -3,6 +3,7 @@ using alsanex.ralleria.model.enums;
 using alsanex.ralleria.model.param;
 using alsanex.ralleria.view.components;
 using PureMVC.Interfaces;
+using UnityEngine;
 using Xunit;
 
 namespace Ralleria.Tests
@@ -11,15 +12,17 @@ namespace Ralleria.Tests
 	public class MessageBoxTests
 	{
 		private const string Buttons = AppRun.MessageBoxButtons;
+		private const string WelcomeYes = "WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/YesButton";
 
 		[Fact]
 		public void WelcomeBoxOfTheFirstStartLeadsToRegistrationAndDoesNotComeBack()
 		{
-			using (AppRun theApp = new AppRun())
+			using (AppRun theApp = new AppRun(true))
 			{
 				theApp.WaitForHome();
-				theApp.Click("WelcomeMessageBoxView/BackPanel/TopSection/ButtonArea/YesButton");
-				theApp.RunUntil(() => theApp.State.Is(ApplicationState.Registration), "the registration state");
+				theApp.Click(WelcomeYes);
+				theApp.RunUntil(() => theApp.State.Is(ApplicationState.Register)
+					&& theApp.Tree.Contains(AppRun.Script + "window.uniwebview.dataService.openPage(\"register\");"), "the register page");
 
 				using (AppRun theSecond = new AppRun(false, theApp.Stop()))
 				{
@@ -27,6 +30,26 @@ namespace Ralleria.Tests
 					theSecond.Run(1f);
 					Assert.DoesNotContain("WelcomeMessageBoxView", theSecond.Tree);
 				}
+			}
+		}
+
+		[Fact]
+		public void WelcomeBoxOfAFirstStartInAnotherCountryLeadsToTheSettings()
+		{
+			Host.Language = SystemLanguage.German;
+			try
+			{
+				using (AppRun theApp = new AppRun())
+				{
+					theApp.WaitForHome();
+					Assert.Contains(WelcomeYes + "/Label text=\"Settings\"", theApp.Tree);
+					theApp.Click(WelcomeYes);
+					theApp.RunUntil(() => theApp.State.Is(ApplicationState.Settings) && theApp.Tree.Contains("SettingsView/SettingsBox"), "the settings");
+				}
+			}
+			finally
+			{
+				Host.Language = SystemLanguage.English;
 			}
 		}
 

@@ -44,6 +44,8 @@ namespace Ralleria.Tests
 		{
 			using (AppRun theApp = StartInPhotoStudio())
 			{
+				// The save's garage screenshot hands the configurator's bike back for the studio.
+				Assert.NotNull(GameObject.Find("MT6_frame"));
 				TurnToLastAngle(theApp);
 				// phototargets.json, fourth target: position (0, 4, -1), zoom 4.
 				CameraMotionController theCamera = Camera.main.GetComponent<CameraMotionController>();
@@ -53,6 +55,21 @@ namespace Ralleria.Tests
 
 				theApp.Click("PhotoStudioView/back");
 				Assert.True(theApp.State.Is(ApplicationState.Configurator), theApp.State.ToString());
+				Assert.NotNull(GameObject.Find("MT6_frame"));
+			}
+		}
+
+		[Fact]
+		public void TheSecondAngleCanBeShot()
+		{
+			using (AppRun theApp = StartInPhotoStudio())
+			{
+				Assert.Contains("PhotoAnglesEditWheel/ButtonItem interactable=false", theApp.Tree);
+				theApp.Drag("PhotoStudioView/PhotoAnglesEditWheel", 0, 0, 100, 0);
+				// phototargets.json, second target: position (-4, 1, 0).
+				Assert.Equal(new Vector3(-4f, 1f, 0f), Camera.main.GetComponent<CameraMotionController>().cameraPosition);
+				theApp.Click("PhotoStudioView/PhotoAnglesEditWheel/ButtonItem");
+				Assert.True(theApp.State.Is(ApplicationState.PhotoFilters), theApp.State.ToString());
 			}
 		}
 

@@ -119,7 +119,7 @@ namespace alsanex.ralleria.controller.commands
 			if(lUPP != null && lUPP.UserSettings != null && lUPP.UserSettings.FirstStartup)
 			{
 				// Publication ID "114" picks the international welcome text, buttons and
-				// Registration target; anything else gets the country text and Resell.
+				// Register target; anything else gets the country text and Settings.
 				ShowWelcomeNotification( lUPP.UserSettings.PublicationID == "114" );
 				
 				lUPP.UserSettings.FirstStartup = false;
@@ -149,8 +149,8 @@ namespace alsanex.ralleria.controller.commands
 			lPars.IsWelcome = true;
 			lPars.ResultNotification = new Dictionary<uint, model.param.NotificationParams>();
 			
-			var lState = new AppStateVO(aIsInternational ? ApplicationState.Registration : 
-							ApplicationState.Resell, 
+			var lState = new AppStateVO(aIsInternational ? ApplicationState.Register : 
+							ApplicationState.Settings, 
 							ApplicationSubState.Default);
 			
 			// Only YES is mapped to a state change; NO closes the prompt with no notification.

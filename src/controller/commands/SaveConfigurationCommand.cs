@@ -268,9 +268,9 @@ namespace alsanex.ralleria.controller.commands
                         // scale, all others at three quarters.
                         float screenshotmultplier = (Memory.LowMemoryDevice && Screen.width > 1024) ? 0.5f : 0.75f;
                         camera.screenshotMultplier = screenshotmultplier;
-                        // The camera destroys the model on close only when a next state will be
-                        // entered.
-                        camera.destroyModelOnClose = saveParams.NextStateVO != null;
+                        // The camera destroys the model on close only when the next state does not
+                        // show it (the photo studio and the configurator do).
+                        camera.destroyModelOnClose = saveParams.NextStateVO != null && saveParams.NextStateVO.State != ApplicationState.PhotoStudio && saveParams.NextStateVO.State != ApplicationState.Configurator;
                         // With GenerateScreenshots the camera chains to the next bike instead of
                         // finishing the save.
                         if (saveParams != null && saveParams.GenerateScreenshots)

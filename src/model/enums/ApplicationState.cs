@@ -28,8 +28,6 @@ namespace alsanex.ralleria.model.enums
 		EditProfile,
 		AccessoriesGallery,
 		Settings,
-		CommunityMainPage,
-		Registration,
-		Resell
+		CommunityMainPage
 	}
 }

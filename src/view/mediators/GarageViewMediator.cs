@@ -316,7 +316,7 @@ namespace alsanex.ralleria.view.mediators
                 ModelConfigVO mCfg = configList[i];
 
                 DealerGarageViewBehavior.ConfigListItem listItem = new DealerGarageViewBehavior.ConfigListItem(mCfg.index);
-                listItem.ConfigName = string.IsNullOrEmpty(mCfg.ModelName) ? localizationProxy.GetText("BIKE_DEFAULT_NAME", "NA") : mCfg.ModelName;
+                listItem.ConfigName = string.IsNullOrEmpty(mCfg.ModelName) ? userProxy.GetDefaultBikeName(mCfg.index) : mCfg.ModelName;
                 listItem.CustomerName = mCfg.UserInfo.FirstName + " " + mCfg.UserInfo.LastName;
 
                 listItem.APIDate = mCfg.LastModDate;
@@ -954,7 +954,7 @@ namespace alsanex.ralleria.view.mediators
                         ModelConfigVO mCfg = moreConfigs[i];
 
                         DealerGarageViewBehavior.ConfigListItem listItem = new DealerGarageViewBehavior.ConfigListItem(mCfg.index);
-                        listItem.ConfigName = string.IsNullOrEmpty(mCfg.ModelName) ? localizationProxy.GetText("BIKE_DEFAULT_NAME", "NA") : mCfg.ModelName;
+                        listItem.ConfigName = string.IsNullOrEmpty(mCfg.ModelName) ? userProfileProxy.GetDefaultBikeName(mCfg.index) : mCfg.ModelName;
                         listItem.CustomerName = mCfg.UserInfo.FirstName + " " + mCfg.UserInfo.LastName;
                         listItem.APIDate = mCfg.LastModDate;
                         // Unlike the main list, an empty date stays empty here instead of

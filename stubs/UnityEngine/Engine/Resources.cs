@@ -2,7 +2,8 @@
 // extension. A prefab is the text file "<path>.prefab" (format below) and loads as a GameObject template that is
 // not in the scene (its components don't run; Instantiate makes the live copy). A text asset is "<path>.<any
 // extension>" (TextAsset); a missing one is null. Art types asked for by type (Sprite, Texture, AudioClip, Font,
-// Material, Shader ...) with no file are blank placeholders named after the path (a PNG file loads as itself).
+// Material, Shader ...) with no file are blank placeholders named after the path (a PNG file loads as itself); a
+// material asked for without a type is the file "<path>.mat" (not read), a blank placeholder too.
 //
 // Prefab format: one line an object, indented by depth (tabs or spaces, consistently), the first line the root:
 //     Name: ComponentType, ComponentType
@@ -87,6 +88,8 @@ namespace UnityEngine
 				if (type != typeof(Object)) return null;
 			}
 			string file = File(path, null);
+			if (type == typeof(Object) && file != null && file.EndsWith(".mat"))
+				return Placeholder(typeof(Material), name, file);
 			if (type == typeof(Object) || type == typeof(TextAsset))
 				return file != null ? new TextAsset(name, System.IO.File.ReadAllBytes(file)) : null;
 			if (!typeof(Object).IsAssignableFrom(type)) return null;

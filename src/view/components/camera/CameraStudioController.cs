@@ -62,6 +62,10 @@ namespace alsanex.ralleria.view.components.camera
 		private int _slotIndex;
 		
 		private GameObject _bikeModel ;
+		// Where the model was before the studio took it, to hand it back on close.
+		private Transform _bikeParent;
+		private Vector3 _bikeLocalPosition;
+		private Quaternion _bikeLocalRotation;
 		private Camera _camera;
 		private Camera _compareCamera;
 		private GameObject[] _bikeRefPoints;
@@ -143,6 +147,9 @@ namespace alsanex.ralleria.view.components.camera
 			{
 				// This requires a child named "Camera". When there is no model, nothing is
 				// parented.
+				_bikeParent = _bikeModel.transform.parent;
+				_bikeLocalPosition = _bikeModel.transform.localPosition;
+				_bikeLocalRotation = _bikeModel.transform.localRotation;
 				_bikeModel.transform.parent = _camera.gameObject.transform;
 				_bikeModel.transform.localPosition = Vector3.zero;
 				_bikeModel.transform.localRotation = Quaternion.identity;
@@ -384,12 +391,18 @@ namespace alsanex.ralleria.view.components.camera
 				break;
 
 			case STATES.CLOSING:
-				// The model is destroyed only when destroyModelOnClose is set. Otherwise it stays
-				// wherever it was last parented.
+				// The model is destroyed only when destroyModelOnClose is set. Otherwise it goes
+				// back where it was, so it outlives the studio object.
 				if ( _bikeModel != null && destroyModelOnClose )
 				{
 					DestroyImmediate( _bikeModel );
 					_bikeModel = null;
+				}
+				else if ( _bikeModel != null )
+				{
+					_bikeModel.transform.parent = _bikeParent;
+					_bikeModel.transform.localPosition = _bikeLocalPosition;
+					_bikeModel.transform.localRotation = _bikeLocalRotation;
 				}
 
 				if ( _camera != null )
