@@ -13,7 +13,7 @@ namespace Ralleria.Tests
 {
 	/// <summary>
 	/// The account jobs after sign in: the temporary password and first-login welcome, the token
-	/// refresh, the web pages (register, forgot password, edit profile) and the in-store
+	/// refresh, the terms link, the web pages (register, forgot password, edit profile) and the in-store
 	/// credentials popup.
 	/// </summary>
 	public class AccountTests
@@ -47,6 +47,20 @@ namespace Ralleria.Tests
 				theApp.RunUntil(() => theApp.State.Is(ApplicationState.BikeOverview), "the bike's overview");
 				ConfiguratorProxy theConfigurator = theApp.Proxy<ConfiguratorProxy>(ConfiguratorProxy.NAME);
 				Assert.Equal(theNewest, theConfigurator.CurrentConfig.Id);
+			}
+		}
+
+		[Fact]
+		public void TermsAndConditionsButtonOpensTheServersLinkForThePublication()
+		{
+			using (AppRun theApp = SignInTests.StartAtLogin())
+			{
+				SignInTests.SignIn(theApp, "temp@example.com", "Temp123!");
+				theApp.Click(OkButton);
+				theApp.RunUntil(() => theApp.Tree.Contains("ChangePasswordView/Title"), "the change-password popup");
+
+				theApp.Click("ChangePasswordView/TermsAndConditionsButton");
+				theApp.RunUntil(() => Host.OpenedUrls.Contains(theApp.ServerUrl + "/terms/114"), "the terms opened");
 			}
 		}
 

@@ -8,7 +8,7 @@ namespace Ralleria.Tests
 {
 	/// <summary>
 	/// Choosing a bike: the range buttons, the range overview and its filters, the bike selection
-	/// with its model load, the specs, and the catalogue checks of the first start.
+	/// with its model load, the specs, the gallery, and the catalogue checks of the first start.
 	/// </summary>
 	public class BikeChoiceTests
 	{
@@ -130,6 +130,42 @@ namespace Ralleria.Tests
 				Assert.Equal(5, theTree.Split('\n').Count(l => l.Contains("/LeftSideLabel text=")));
 				Assert.Contains("LeftSideLabel text=\"Displacement\"", theTree);
 				Assert.Contains("RightSideLabel text=\"125 cc\"", theTree);
+
+				// The first chapter opens expanded; the second starts closed and toggles.
+				const string theSecond = "ChapterContent/ChapterTemplate(Clone)/";
+				Assert.Contains(theSecond + "ExpandButton [button]", theTree);
+				Assert.DoesNotContain(theSecond + "CollapseButton", theTree);
+				theApp.Click(theSecond + "ExpandButton");
+				Assert.Contains(theSecond + "CollapseButton [button]", theApp.Tree);
+				Assert.DoesNotContain(theSecond + "ExpandButton", theApp.Tree);
+			}
+		}
+
+		[Fact]
+		public void GalleryButtonOpensTheImpressionsPageWithTheBikesImagesAndGoesBackToTheBike()
+		{
+			// Web pages open only online.
+			using (AppRun theApp = new AppRun(true))
+			{
+				theApp.WaitForHomePastWelcome();
+				theApp.Click("MainView/ConfigureBikeBtn");
+				theApp.Click("RangeSelectView/BikeButtons_0");
+				Assert.Equal("MT6", LoadedModel(theApp));
+				theApp.Click("DescriptionLabel/Separator/GalleryButton");
+				theApp.RunUntil(() => theApp.Tree.Contains(AppRun.Script + "window.uniwebview.dataService.openPage(\"impressions\");"), "the gallery page");
+
+				theApp.Command("page uniwebview://requestdata?type=localized&view=impressions");
+				theApp.Command("page uniwebview://requestdata?type=impressions");
+				theApp.RunUntil(() => Host.Execute("scripts").Contains("endData(\"impressions\")"), "the gallery's data");
+				string theScripts = Host.Execute("scripts");
+				Assert.Contains("^VIEW_IMPRESSIONS_HEADER^:^MT-6 gallery^", theScripts);
+				Assert.Contains("^images^:[{^url^:^gallery/MT6_1.jpg^},{^url^:^gallery/MT6_2.jpg^}]", theScripts);
+				Assert.Contains("^video^:[{^id^:^vid-mt6^}]", theScripts);
+
+				theApp.Command("page uniwebview://bikeselectview");
+				Assert.True(theApp.State.Is(ApplicationState.BikeSelect));
+				Assert.DoesNotContain(AppRun.WebPage, theApp.Tree);
+				Assert.Contains("BikeSelectView/DescriptionLabel/TitleLabel text=\"MT-6 overview\"", theApp.Tree);
 			}
 		}
 

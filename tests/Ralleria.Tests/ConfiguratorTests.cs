@@ -11,7 +11,7 @@ namespace Ralleria.Tests
 {
 	/// <summary>
 	/// Configuring a bike: starting the configurator, the edit wheel and part editor, parts with their dependency
-	/// dialogs, bike and part colours, ghosting.
+	/// dialogs, bike and part colours, ghosting, the accessories gallery.
 	/// </summary>
 	public class ConfiguratorTests
 	{
@@ -145,6 +145,37 @@ namespace Ralleria.Tests
 
 				Assert.Equal(theRed ? "red" : "black", Config(theApp).Parts.Single(p => p.ID == "ACC-SEA-01").SelectedColorKey);
 				Assert.Contains("Details/PriceLabel text=\"£" + (theRed ? "7,598.00" : "7,578.00") + "\"", theApp.Tree);
+			}
+		}
+
+		[Fact]
+		public void PriceListPartOpensTheAccessoriesGalleryWithTheConfigurationsPartsInTheirColours()
+		{
+			using (AppRun theApp = new AppRun(true))
+			{
+				Start(theApp, "MT6");
+				Pick(theApp, "PERFORMANCE (2)", "Sport exhaust");
+				theApp.Click("BikePartConfiguratorView/DoneButton");
+				theApp.Click(Yes);
+				Pick(theApp, "COMFORT (2)", "Comfort seat");
+				theApp.Click("ReplacementPartUI/Details/color");
+				if (!theApp.Tree.Contains("ColorNameLabel text=\"RED\""))
+				{
+					theApp.Drag("ColorWheelView/ColorWheel", 0, 40, 0, -40);
+				}
+				theApp.Click("ColorWheelView/ColorWheel/confirm_color");
+				theApp.Click("BikePartConfiguratorView/DoneButton");
+
+				theApp.Click("EditWheelView/Details/InputButton");
+				theApp.Click(PathOf(theApp, "Comfort seat").Replace("/PartDescription", "") + "/ItemInputButton");
+				theApp.RunUntil(() => theApp.Tree.Contains(AppRun.Script + "window.uniwebview.dataService.openPage(\"accessoriesGallery/ACC-SEA-01-R\");"), "the seat's gallery");
+				theApp.Command("page uniwebview://requestdata?type=accessoriesGallery");
+				string theScripts = theApp.Command("scripts");
+
+				foreach (string thePart in new[] { "^PartCode^:^ACC-SEA-01-R^", "^Name^:^Red^", "^FormattedPrice^:^£249.00^", "^PartCode^:^ACC-EXH-01^", "^PartCode^:^ACC-DBK-01^" })
+				{
+					Assert.Contains(thePart, theScripts);
+				}
 			}
 		}
 

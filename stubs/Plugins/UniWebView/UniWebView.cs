@@ -2,8 +2,9 @@
 // There is no web view here: nothing is shown and no page loads. A Load reports, one frame later,
 // that the page failed to load; each script given to EvaluatingJavaScript is kept, in order, and
 // reported finished one frame later with an empty result, as no page ran it. The host acts as the
-// page: tree prints the open page's url and scripts, "page <url>" sends a url of a caught scheme
-// to OnReceivedMessage, and "answer <result>" answers a script with that result (OnEvalJavaScriptFinished).
+// page: tree prints the open page's url and scripts ("scripts" prints them in full), "page <url>"
+// sends a url of a caught scheme to OnReceivedMessage, and "answer <result>" answers a script
+// with that result (OnEvalJavaScriptFinished).
 // Compiled by the app's project, not Plugins.csproj: its callbacks take UniWebViewMessage, which
 // the app declares in src/view/components/UniWebViewBehavior.cs (with UniWebViewEdgeInsets).
 using System.Collections;
@@ -104,6 +105,8 @@ public class UniWebView : MonoBehaviour, Host.IHostWebPage
 			return theLines.ToString();
 		}
 	}
+
+	IEnumerable<string> Host.IHostWebPage.Scripts { get { return EvaluatedScripts; } }
 
 	string Host.IHostWebPage.Navigate(string aUrl)
 	{

@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static RuntimePlatform Platform { get; set; } = DefaultPlatform();
 		/// What Application.systemLanguage answers.
 		public static SystemLanguage Language { get; set; } = SystemLanguage.English;
-		/// Every URL given to Application.OpenURL, in order.
+		/// Every URL given to Application.OpenURL, in order (each is also printed: "opened url: <url>").
 		public static List<string> OpenedUrls { get; } = new List<string>();
 		/// Input.location.isEnabledByUser.
 		public static bool LocationEnabledByUser { get; set; }
@@ -93,7 +93,7 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return Host.Platform; } }
 		public static SystemLanguage systemLanguage { get { return Host.Language; } }
-		public static void OpenURL(string url) { lock (Host.OpenedUrls) Host.OpenedUrls.Add(url); }
+		public static void OpenURL(string url) { lock (Host.OpenedUrls) Host.OpenedUrls.Add(url); Debug.Log("opened url: " + url); }
 	}
 
 	public static class SystemInfo

@@ -35,6 +35,7 @@ namespace UnityEngine
 			"                      (finger down, drag begin, moves, drag end, finger up), for what listens to drags, not to the UI\n" +
 			"type <path> <text>    set the InputField's text, then end the edit (onEndEdit)\n" +
 			"page <url>            the open web page goes to the url: a uniwebview://... url is a message to the app\n" +
+			"scripts               print every script the app ran on the open web page in full (tree cuts them at 100 characters)\n" +
 			"answer <result>       the open web page answers a script the app ran on it with that result (OnEvalJavaScriptFinished)\n" +
 			"location <lat> <lon>  switch the device's location on, at that position; location off switches it off\n" +
 			"screen <w> <h>        resize the screen to w x h pixels\n" +
@@ -51,6 +52,8 @@ namespace UnityEngine
 		{
 			/// <summary>What tree prints of the open page (its url, the scripts the app ran on it); null while none is open.</summary>
 			string Shown { get; }
+			/// <summary>Every script the app ran on the open page, in order and in full.</summary>
+			IEnumerable<string> Scripts { get; }
 			/// <summary>The page goes to aUrl: a message to the app when the app catches its scheme. Returns what to print.</summary>
 			string Navigate(string aUrl);
 			/// <summary>The page answers a script the app ran on it with aResult. Returns what to print.</summary>
@@ -303,6 +306,11 @@ namespace UnityEngine
 					if (page == null)
 						return "no web page is open";
 					return command == "page" ? page.Navigate(rest) : page.Answer(rest);
+				}
+				case "scripts":
+				{
+					IHostWebPage page = OpenWebPage();
+					return page == null ? "no web page is open" : string.Join("\n", page.Scripts);
 				}
 				case "location":
 				{
