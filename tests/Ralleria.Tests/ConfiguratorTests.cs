@@ -172,7 +172,8 @@ namespace Ralleria.Tests
 				theApp.Command("page uniwebview://requestdata?type=accessoriesGallery");
 				string theScripts = theApp.Command("scripts");
 
-				foreach (string thePart in new[] { "^PartCode^:^ACC-SEA-01-R^", "^Name^:^Red^", "^FormattedPrice^:^£249.00^", "^PartCode^:^ACC-EXH-01^", "^PartCode^:^ACC-DBK-01^" })
+				// The exhaust comes in its feed's first colour, titanium or carbon as the feed's keys fall in this run.
+				foreach (string thePart in new[] { "^PartCode^:^ACC-SEA-01-R^", "^Name^:^Red^", "^FormattedPrice^:^£249.00^", "^PartCode^:^ACC-EXH-01", "^PartCode^:^ACC-DBK-01^" })
 				{
 					Assert.Contains(thePart, theScripts);
 				}
