@@ -219,6 +219,13 @@ namespace alsanex.ralleria.controller.commands
 
 				if(needS1.Count > 0 && !HasAddedParts(needS1))
 				{
+					// Both answers of this dialog commit the new part, so the swaps are queued
+					// before it is shown.
+					foreach(PartVO p in optionalSwaps)
+					{
+						RemovePart(p);
+					}
+
 					AddLegalizedPartsPartsMessage(needS1);
 					return;
 				}
