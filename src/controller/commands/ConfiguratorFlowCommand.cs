@@ -44,6 +44,8 @@ namespace alsanex.ralleria.controller.commands
                     // Picking a category only stores the selection; the camera and ghosting below
                     // follow the category itself.
                     HandlePartChange(param, true);
+                    if (param == null || param.partTypes == null)
+                        break;
                     ChangeCamera(param.partTypes, false);
                     SetGhostEffect(GetGhostType(param.partTypes), param);
                 break;
