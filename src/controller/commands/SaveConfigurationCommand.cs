@@ -181,7 +181,9 @@ namespace alsanex.ralleria.controller.commands
                 else
                 {
                     Logger.LogError("Something went wrong with saving bike configuration");
+                    SendNotification(ApplicationNotes.LOADING_FINISH, "SaveConfigurationCommand");
                     ShowErrorMessage();
+                    return;
                 }
 
                 // Reached when nothing was sent to the API, so the save result is not checked.
