@@ -851,6 +851,7 @@ namespace alsanex.ralleria.model.proxies
 				if (IsConfiguration(i))
 				{
 					string path = GetFileForBikeScreenshotPositionAndSize(i);
+					int countBefore = positions.Count;
 
 					if (File.Exists(path))
 					{
@@ -893,6 +894,12 @@ namespace alsanex.ralleria.model.proxies
 								}
 							}
 						}
+					}
+
+					if (positions.Count == countBefore)
+					{
+						positions.Add(new Vector2());
+						sizes.Add(new Vector2());
 					}
 				}
 				else
