@@ -1336,6 +1336,7 @@ namespace alsanex.ralleria.model.proxies
 			if (accessToken.Length == 0)
 			{
 				Logger.Log("WebApiProxy.accessTokenOperation() No access token set");
+				((AutoResetEvent)stateInfo).Set();
 				return LoginState.INIT;
 			}
 
@@ -1470,6 +1471,7 @@ namespace alsanex.ralleria.model.proxies
 				catch (Exception exception)
 				{
 					Logger.Log(exception.Message);
+					((AutoResetEvent)stateInfo).Set();
 					return LoginState.INIT;
 				}
 				finally
@@ -1696,7 +1698,13 @@ namespace alsanex.ralleria.model.proxies
 							UserProfileProxy proxy = Facade.RetrieveProxy(UserProfileProxy.NAME) as UserProfileProxy;
 							if (proxy != null)
 							{
-								ArrayList list = (ArrayList)MiniJSON.jsonDecode(messageFromServer, false);
+								ArrayList list = MiniJSON.jsonDecode(messageFromServer, false) as ArrayList;
+								if (list == null)
+								{
+									Logger.Log("WebApiProxy.getAllBikeConfigurations() error =" + messageFromServer);
+									SendNotification(ApplicationNotes.LOGIN_STATUS, LoginState.INIT);
+									return;
+								}
 
 								//NOTE: we sort them by date, newest first
 								ArrayList listSortByDate = SortByDate(list);
