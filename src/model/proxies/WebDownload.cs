@@ -6,7 +6,7 @@ namespace alsanex.ralleria.model.proxies
 	[DesignerCategory("Code")]
 	public class WebDownload: WebClient
 	{
-		public WebDownload(): this(5000, null)
+		public WebDownload(): this(5, null)
 		{
 		}
 
@@ -20,6 +20,10 @@ namespace alsanex.ralleria.model.proxies
 			{
 				// Converts seconds to milliseconds, truncating: 2.5 becomes 2500.
 				Timeout = (int)(timeout * 1000);
+			}
+			else
+			{
+				Timeout = System.Threading.Timeout.Infinite;
 			}
 			
 			if (options != null && options.ContainsKey("ContentType"))
