@@ -83,8 +83,8 @@ namespace alsanex.ralleria.model.proxies
 			get { return _CurrentPubID; }
 			set
 			{
-				// Setting the same id again does not reload the texts.
-				if (value != _CurrentPubID) 
+				// Setting the same id again does not reload the texts unless they are empty.
+				if (value != _CurrentPubID || _LocaleData.Count == 0) 
 				{
 					_CurrentPubID = value;
 					LoadNewLocaleData(value);
