@@ -27,8 +27,7 @@ namespace alsanex.ralleria.model.vo
 		}
 
 		/// <summary>
-		/// Leaves Fov at 0 and the carousel fields at their initialisers, so Clone does not keep
-		/// Fov.
+		/// Leaves Fov at 0 and the carousel fields at their initialisers.
 		/// </summary>
 		public CameraTargetVO(Vector3 cameraPosition, Vector3 att, float zoom, Vector2 rotXLimits, Vector2 rotYLimits, Vector2 zoomLimits, bool isLocked = false)
 		{
@@ -52,7 +51,15 @@ namespace alsanex.ralleria.model.vo
 
 		public CameraTargetVO Clone()
 		{
-			return new CameraTargetVO (CameraPosition, Attitude, Zoom, RotXLimits, RotYLimits, ZoomLimits, IsLocked);
+			return new CameraTargetVO (CameraPosition, Attitude, Zoom, RotXLimits, RotYLimits, ZoomLimits, IsLocked)
+			{
+				Fov = Fov,
+				orientation = orientation,
+				spacing = spacing,
+				swipeAreaMin = swipeAreaMin,
+				swipeAreaMax = swipeAreaMax,
+				centerOffset = centerOffset
+			};
 		}
 	}
 }
