@@ -12,6 +12,7 @@ namespace alsanex.ralleria.utilities.input
     {
         private List<InvocationListItem> _InvocationList;
         private List<InvocationListItem> _MutableList;
+        private int _InvokeDepth;
 
         public OrderedEventHandler()
         {
@@ -78,17 +79,26 @@ namespace alsanex.ralleria.utilities.input
                     _InvocationList = _MutableList;
                     _MutableList = null;
                 }
-                // The count is read once, and a listener that calls Use() stops the rest from
-                // running.
-                for (int i = 0, c = _InvocationList.Count; i < c && !aArgs.Used; i++)
+                List<InvocationListItem> theList = _InvocationList;
+                _InvokeDepth++;
+                try
                 {
-                    _InvocationList[i].Listener(aCaller, aArgs);
+                    // The count is read once, and a listener that calls Use() stops the rest from
+                    // running.
+                    for (int i = 0, c = theList.Count; i < c && !aArgs.Used; i++)
+                    {
+                        theList[i].Listener(aCaller, aArgs);
+                    }
                 }
-                // If a listener changed the list, that copy is kept and takes effect on the next
-                // Invoke.
-                if (_MutableList == null)
+                finally
                 {
-                    _MutableList = _InvocationList;
+                    _InvokeDepth--;
+                    // If a listener changed the list, that copy is kept and takes effect on the next
+                    // Invoke.
+                    if (_MutableList == null && _InvokeDepth == 0)
+                    {
+                        _MutableList = _InvocationList;
+                    }
                 }
             }
         }
