@@ -3,6 +3,7 @@ using System.Threading;
 using System.Text;
 using System.Net;
 using System.IO;
+using System.Globalization;
 using alsanex.ralleria.utilities.logging;
 
 namespace alsanex.ralleria.utilities.net
@@ -34,8 +35,8 @@ namespace alsanex.ralleria.utilities.net
 		public void GetDealers(string country, string services, double latitude, double longitude, DownloadThread.onDownloadComplete aCompleteHandler, DownloadThread.onDownloadError aErrorHandler)
 		{
 			// JSON is built by string concatenation, so values are not escaped. Coordinates are
-			// formatted with the current culture.
-			string thePostData = "{\"Country\":\"" + country + "\",\"Services\":[\"" + services + "\"],\"Lat\":" + latitude + ",\"Long\":" + longitude + ",\"OnlyWithEmail\":false,\"Start\":0,\"Count\":"+ MAX_DEALER_RESULTS + ",\"MaxResults\":\"1000\"}";
+			// formatted with the invariant culture.
+			string thePostData = "{\"Country\":\"" + country + "\",\"Services\":[\"" + services + "\"],\"Lat\":" + latitude.ToString(CultureInfo.InvariantCulture) + ",\"Long\":" + longitude.ToString(CultureInfo.InvariantCulture) + ",\"OnlyWithEmail\":false,\"Start\":0,\"Count\":"+ MAX_DEALER_RESULTS + ",\"MaxResults\":\"1000\"}";
 			string theURL = API_URL + CountryID + "/dealers";
 			DownloadThread theThread = new DownloadThread(aCompleteHandler, aErrorHandler);
 			
@@ -188,12 +189,26 @@ namespace alsanex.ralleria.utilities.net
 				
 				if (theResponse != null)
 				{
-					StreamReader theReader = new StreamReader(theResponse.GetResponseStream());
-					string theContent = theReader.ReadToEnd();
-					theReader.Close();
-					theResponse.Close();
+					string theContent = null;
+					try
+					{
+						using (StreamReader theReader = new StreamReader(theResponse.GetResponseStream()))
+						{
+							theContent = theReader.ReadToEnd();
+						}
+					}
+					catch (Exception theException)
+					{
+						theError = theException.Message;
+						Logger.Log("server error:" + theException.Message);
+					}
+					finally
+					{
+						theResponse.Close();
+					}
 					
-					handleSuccess(theContent);
+					if (theContent != null) handleSuccess(theContent);
+					else handleError(theError);
 				}
 				else
 				{
