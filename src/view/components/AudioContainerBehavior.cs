@@ -163,7 +163,7 @@ namespace alsanex.ralleria.view.components
 			if (soundMap.ContainsKey(name)) {
 				List<AudioSource> soundList = soundMap[name];
 				
-				if (soundList != null)
+				if (soundList != null && soundList.Count > 0)
 				{
 					// Without random, only the first registered source ever plays.
 					if (!random)
