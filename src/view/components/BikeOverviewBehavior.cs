@@ -219,7 +219,7 @@ namespace alsanex.ralleria.view.components
 
 			// Figure out left anchor
 			float left = (.5f) - Mathf.FloorToInt((count/2)) * .1f;
-			left += (count % 2 == 0) ? .05f : -.05f;
+			left += (count % 2 == 0) ? .05f : 0f;
 
 			// Figure out buttons positions
 			int index = 0;
