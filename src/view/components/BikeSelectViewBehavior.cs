@@ -291,7 +291,10 @@ namespace alsanex.ralleria.view.components
 
 		public void SetShowTutorial(int index, bool showTutorial)
 		{
-			_tutorials[index].Show(showTutorial);
+			if(index < _tutorials.Count)
+			{
+				_tutorials[index].Show(showTutorial);
+			}
 		}
 
 		public void InstantiateBikesCarousel(List<ModelVO> bikes, Dictionary<string, bool> premiereBikes)
