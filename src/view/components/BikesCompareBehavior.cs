@@ -578,25 +578,26 @@ namespace alsanex.ralleria.view.components
 				// Suspends the coroutine until the file read finishes; the texture is read only
 				// after this point.
 				yield return wwwLoad;
+				Texture2D tex = wwwLoad.texture;
 
 				if (aImage != null)
 				{
 					// The sprite covers the whole loaded texture with a centred pivot, so the
 					// localScale set below scales it about its middle.
-					aImage.sprite = Sprite.Create(wwwLoad.texture, new Rect(0, 0, wwwLoad.texture.width, wwwLoad.texture.height), new Vector2(0.5f, 0.5f));
+					aImage.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 					aImage.color  = Color.white;
 
 					float ratio = 1;
 					// The height is an int, so the division by 3 truncates before the multiply by
 					// 4. A 640x480 screenshot gives h = 640 and ratio = 1, so the image is scaled
 					// only when it is not 4:3. A 800x480 shot gives ratio 1.25.
-					float h = wwwLoad.texture.height / 3 * 4;
-					ratio = wwwLoad.texture.width / h;
+					float h = tex.height / 3 * 4;
+					ratio = tex.width / h;
 
 					aImage.transform.localScale = new Vector3(ratio, ratio, 1);
 				}
 
-				DestroyImmediate(wwwLoad.texture, true);
+				if (aImage == null) DestroyImmediate(tex, true);
 				wwwLoad.Dispose();
 				wwwLoad = null;
 			}
