@@ -114,10 +114,10 @@ namespace alsanex.ralleria.view.components
                 _targetRotation = _colorPalette.transform.localRotation;
             }
             
-            if (_colorSelectionImg != null)
+            if (_colorSelectionImg != null && _selected < _colorData.colors.Count)
             {
-                // This uses the previous _selected, before SetSelection runs. On first use it
-                // reads index 0, so an empty color list throws here.
+                // This uses the previous _selected, before SetSelection runs, and only while it
+                // is still within the new color list.
                 _colorSelectionImg.color = _colorData.colors[_selected].colorValue;
             }
             
