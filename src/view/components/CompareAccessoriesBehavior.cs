@@ -262,7 +262,9 @@ namespace alsanex.ralleria.view.components
             }
 
             // Calculate content size of custom parts
-            float finalContentHeight = (aLeftParts.Count > aRightParts.Count) ? aLeftParts.Count : aRightParts.Count;
+            int _leftShownCount = aLeftParts.FindAll(p => !p.DefaultPart).Count;
+            int _rightShownCount = aRightParts.FindAll(p => !p.DefaultPart).Count;
+            float finalContentHeight = (_leftShownCount > _rightShownCount) ? _leftShownCount : _rightShownCount;
             finalContentHeight *= _itemHeight;
 
 
