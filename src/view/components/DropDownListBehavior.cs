@@ -199,8 +199,14 @@ namespace alsanex.ralleria.view.components
 
 			// The expand and collapse buttons swap visibility, so only the one matching the next
 			// action is shown.
-			ExpandButton.gameObject.SetActive( false );
-			CollapseButton.gameObject.SetActive( true );
+			if (ExpandButton != null)
+			{
+				ExpandButton.gameObject.SetActive( false );
+			}
+			if (CollapseButton != null)
+			{
+				CollapseButton.gameObject.SetActive( true );
+			}
 			// The list is scrolled to the selected row before the expansion starts, so it opens
 			// already showing that row.
 			SetListPosition();
@@ -221,8 +227,14 @@ namespace alsanex.ralleria.view.components
 
 			_targetHeight = 0f; 
 			_targetPos = 0f;
-			ExpandButton.gameObject.SetActive( true );
-			CollapseButton.gameObject.SetActive( false );
+			if (ExpandButton != null)
+			{
+				ExpandButton.gameObject.SetActive( true );
+			}
+			if (CollapseButton != null)
+			{
+				CollapseButton.gameObject.SetActive( false );
+			}
 			_state = STATES.COLLAPSING;
 			if (OnCollapse != null)
 			{
@@ -256,9 +268,12 @@ namespace alsanex.ralleria.view.components
 				_items[index].blinkAnimation.Run();
 			}
 			// _selected changes at once, but the label, the collapse and OnSelectionChanged wait
-			// for the blink to finish. A row without a BlinkAnimation therefore only updates
-			// _selected.
+			// for the blink to finish. A row without a BlinkAnimation completes at once.
 			_selected = index;
+			if (_items[index].blinkAnimation == null)
+			{
+				OnBlinkAnimationCompleted();
+			}
 		}
 
 		void OnBlinkAnimationCompleted()
@@ -629,15 +644,16 @@ namespace alsanex.ralleria.view.components
 
 			if (aImage != null)
 			{
-				aImage.sprite 					= Sprite.Create(wwwLoad.texture, new Rect(0, 0, wwwLoad.texture.width, wwwLoad.texture.height), new Vector2(0.5f, 0.5f));
+				Texture2D aTexture 				= wwwLoad.texture;
+				aImage.sprite 					= Sprite.Create(aTexture, new Rect(0, 0, aTexture.width, aTexture.height), new Vector2(0.5f, 0.5f));
 				aImage.color 					= Color.white;
 
 				float aScale 					= 1f;
 				// The scale compares the image width with a 4:3 width derived from its height. A
 				// 400x300 texture gives 300 / 3 * 4 = 400 and a scale of 1, while an 800x300
 				// texture gives a scale of 2.
-				float height 					= (wwwLoad.texture.height / 3f * 4f);
-				aScale 							= wwwLoad.texture.width / height;
+				float height 					= (aTexture.height / 3f * 4f);
+				aScale 							= aTexture.width / height;
 
 				aImage.transform.localScale 	= new Vector3(aScale, aScale, 1f);
 
