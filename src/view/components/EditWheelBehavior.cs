@@ -381,7 +381,7 @@ namespace alsanex.ralleria.view.components
 
 			#endregion
 
-			if(state == STATE.IDLE)
+			if(state == STATE.IDLE && !_colorSelectTimerEnabled)
 			{
 				return;
 			}
