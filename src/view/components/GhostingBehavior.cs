@@ -163,7 +163,11 @@ namespace alsanex.ralleria.view.components
                 // The notification fires on the frame after the target is reached, then the
                 // setting counts as done.
                 if (theObj.onCompleteNotification != null)
-                    OnTargetReached(theObj.onCompleteNotification);
+                {
+                    var notification = theObj.onCompleteNotification;
+                    theObj.onCompleteNotification = null;
+                    OnTargetReached(notification);
+                }
 
                 return theObj;
             }
