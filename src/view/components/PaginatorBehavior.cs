@@ -102,9 +102,9 @@ namespace alsanex.ralleria.view.components
 						im.rectTransform.anchoredPosition = Vector2.zero;
 
 						// Dot i is anchored at i/(count-1); with 5 dots that gives 0, 0.25, 0.5,
-						// 0.75, 1. With count 1 this divides by zero.
-						im.rectTransform.anchorMin = new Vector2(i*(1.0f/(float)(_positionCount-1)),0.0f);
-						im.rectTransform.anchorMax = new Vector2(i*(1.0f/(float)(_positionCount-1)),1.0f);
+						// 0.75, 1. With count 1 the single dot sits at 0.
+						im.rectTransform.anchorMin = new Vector2(_positionCount > 1 ? i*(1.0f/(float)(_positionCount-1)) : 0.0f,0.0f);
+						im.rectTransform.anchorMax = new Vector2(_positionCount > 1 ? i*(1.0f/(float)(_positionCount-1)) : 0.0f,1.0f);
 						im.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, _markerDot.GetComponent<Image>().rectTransform.rect.width);
 					}
 
@@ -129,8 +129,8 @@ namespace alsanex.ralleria.view.components
 			if( im != null )
 			{
 				im.rectTransform.anchoredPosition = Vector2.zero;
-				im.rectTransform.anchorMin = new Vector2(_currentPosition*(1.0f/(float)(_positionCount-1)),0.0f);
-				im.rectTransform.anchorMax = new Vector2(_currentPosition*(1.0f/(float)(_positionCount-1)),1.0f);
+				im.rectTransform.anchorMin = new Vector2(_positionCount > 1 ? _currentPosition*(1.0f/(float)(_positionCount-1)) : 0.0f,0.0f);
+				im.rectTransform.anchorMax = new Vector2(_positionCount > 1 ? _currentPosition*(1.0f/(float)(_positionCount-1)) : 0.0f,1.0f);
 			}
 		}
 
