@@ -260,11 +260,11 @@ namespace alsanex.ralleria.view.components
 			}
 
 			ArrayList tutorials = (ArrayList)data["tutorials"];
-			if(tutorials != null && _tutorials[0] != null)
+			if(tutorials != null && _tutorials.Count > 0 && _tutorials[0] != null)
 			{
 				_tutorials[0].SetLabel((string)tutorials[0]);
 			}
-			if(tutorials != null && _tutorials[0] != null)
+			if(tutorials != null && _tutorials.Count > 1 && _tutorials[1] != null)
 			{
 				_tutorials[1].SetLabel((string)tutorials[1]);
 			}
