@@ -40,6 +40,7 @@ namespace alsanex.ralleria.view.components
 		private CompareParams					_compareParams;
 		private List<ModelConfigVO>				bikes;
 		private ArrayList						_bikeItems = new ArrayList();
+		private List<Texture2D>					_loadedTextures = new List<Texture2D>();
 		private float							itemHeight;
 		private int								loadIndex;
 		private int								bikeIndex;
@@ -239,10 +240,19 @@ namespace alsanex.ralleria.view.components
 				_bikeItems.Clear();
 			}	
 			
+			foreach (Texture2D lTexture in _loadedTextures) Destroy(lTexture);
+			_loadedTextures.Clear();
+			
 			_isPopulated = false;
 			
 			loadIndex = 0;
 			bikeIndex = 0;
+		}
+		
+		void OnDestroy()
+		{
+			foreach (Texture2D lTexture in _loadedTextures) Destroy(lTexture);
+			_loadedTextures.Clear();
 		}
 		
 		protected void ClearImage(GameObject aObject)
@@ -368,18 +378,19 @@ namespace alsanex.ralleria.view.components
 			
 				if (aImage != null)
 				{
-					aImage.sprite = Sprite.Create(wwwLoad.texture, new Rect(0, 0, wwwLoad.texture.width, wwwLoad.texture.height), new Vector2(0.5f, 0.5f));
+					Texture2D lTexture = wwwLoad.texture;
+					_loadedTextures.Add(lTexture);
+					aImage.sprite = Sprite.Create(lTexture, new Rect(0, 0, lTexture.width, lTexture.height), new Vector2(0.5f, 0.5f));
 					aImage.color = Color.white;
 					float scale = 1.0f;
 					// Scales the image so a screenshot wider than 4:3 is stretched to match.
 					// Example: 1600x900 gives width 1200 and scale 1.333. The integer division
 					// truncates height/3.
-					float width = (wwwLoad.texture.height / 3) * 4;
-					scale = wwwLoad.texture.width / width;
+					float width = (lTexture.height / 3) * 4;
+					scale = lTexture.width / width;
 					aImage.transform.localScale = new Vector3(scale, scale, 1.0f);
 
-					// The texture is destroyed right after the sprite is created from it.
-					DestroyImmediate(wwwLoad.texture, true);
+					// The texture stays in use by the sprite and is destroyed when the list is cleared.
 					wwwLoad.Dispose();
 					wwwLoad = null;
 				}
