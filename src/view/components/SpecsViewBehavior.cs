@@ -435,9 +435,9 @@ namespace alsanex.ralleria.view.components {
         return;
       }
 
-      // OnClick is called without a null check here, so expanding throws if no listener is
+      // OnClick is reached through OnClickHandler, which skips it when no listener is
       // assigned.
-      OnClick ("expand_chapter");
+      OnClickHandler ("expand_chapter");
 
       // The open flag is set before the null check, so ResizeChaptersList still counts this
       // chapter even if its object is gone.
@@ -491,8 +491,8 @@ namespace alsanex.ralleria.view.components {
         return;
       }
 
-      // OnClick is called without a null check here as well.
-      OnClick ("collapse_chapter");
+      // OnClick is reached through OnClickHandler here as well.
+      OnClickHandler ("collapse_chapter");
 
       _chapters[index].open = false;
 
