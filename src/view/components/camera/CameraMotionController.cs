@@ -230,8 +230,8 @@ namespace alsanex.ralleria.view.components.camera
 		{	
 			x = ClampAngle (x, rotXLimits.x, rotXLimits.y);
 			y = Mathf.Clamp(y, rotYLimits.x, rotYLimits.y);	
-			// z acts as a zoom offset taken off distance, then distance is clamped to zoomLimits.
-			distance = Mathf.Clamp(distance-z, zoomLimits.x, zoomLimits.y);
+			// z acts as a zoom offset taken off distance once in CopyParams; here distance is clamped to zoomLimits.
+			distance = Mathf.Clamp(distance, zoomLimits.x, zoomLimits.y);
 			// Set camera rotation
 			Quaternion targetRotation = Quaternion.Euler(y, x, 0);
 			
@@ -271,7 +271,7 @@ namespace alsanex.ralleria.view.components.camera
 			x = targetAtt.x;
 			y = targetAtt.y;
 			z = targetAtt.z;
-			distance = (float)data["Zoom"];
+			distance = (float)data["Zoom"] - z;
 			rotXLimits = (Vector2)data["RotXLimits"];
 			rotYLimits = (Vector2)data["RotYLimits"];
 			zoomLimits = (Vector2)data["ZoomLimits"];
