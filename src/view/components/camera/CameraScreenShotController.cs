@@ -285,7 +285,7 @@ namespace alsanex.ralleria.view.components.camera
 				TextureScale.Bilinear( resizedAndroidLogo, maxWidth, maxHeight );
 				
 				// The Android logo sits left of the Apple logo, with 30 pixels between them.
-				BlendTexture( resizedAndroidLogo, ref tex, tex.width - resizedAppleLogo.width - PADDING_X
+				BlendTexture( resizedAndroidLogo, ref tex, tex.width - ( resizedAppleLogo != null ? resizedAppleLogo.width : 0 ) - PADDING_X
 				             - resizedAndroidLogo.width - PADDING_BETWEEN_X, PADDING_Y );
 			}
 
@@ -471,6 +471,7 @@ namespace alsanex.ralleria.view.components.camera
 			// Passing false skips mipmap regeneration. The texture was created without mipmaps.
 			tex.Apply( false );
 			RenderTexture.active = null;
+			Destroy( rt ); // releases memory
 
 			return tex;
 		}
