@@ -42,6 +42,7 @@ namespace alsanex.ralleria.view.components.configurator
 		/// </summary>
 		private float _oldUIAlpha = -1.0f;
 		private Vector2 _oldScreenPos = new Vector2();
+		private bool _swipeActive = false;
 		
 		public PartsCarousel3D()
 		{
@@ -69,6 +70,7 @@ namespace alsanex.ralleria.view.components.configurator
 			
 			// -1 means no selection and falls back to the first part.
 			_selected = (selected != -1) ? selected : 0;
+			_orientation = float.NaN;
 			UpdatePosition();
 			
 			// Set after UpdatePosition so _dir reflects the current orientation.
@@ -139,7 +141,8 @@ namespace alsanex.ralleria.view.components.configurator
 		{
 			// Touches starting outside the swipe area are ignored; _startPosition then keeps its
 			// earlier value.
-			if (_swipeArea.Contains(aTouch.Position))
+			_swipeActive = _swipeArea.Contains(aTouch.Position);
+			if (_swipeActive)
 			{
 				base.HandleBeginSwipe(aSender, aTouch);
 				
@@ -149,6 +152,9 @@ namespace alsanex.ralleria.view.components.configurator
 
 		protected override void HandleSwipe(object aSender, MonoTouchEventArgs aTouch)
 		{
+			if (!_swipeActive)
+				return;
+			
 			base.HandleSwipe(aSender, aTouch);
 			
 			// Half the screen width of drag equals swipeSensitivity*spacing of travel; e.g. width
@@ -165,6 +171,10 @@ namespace alsanex.ralleria.view.components.configurator
 
 		protected override void HandleEndSwipe(object aSender, MonoTouchEventArgs aTouch)
 		{
+			if (!_swipeActive)
+				return;
+			_swipeActive = false;
+			
 			base.HandleEndSwipe(aSender, aTouch);
 			
 			if (_selected < 0 || _selected > _parts.Count-1)
