@@ -588,11 +588,12 @@ namespace alsanex.ralleria.view.mediators
 
 
             // MiniJSON returns a Hashtable for a JSON object. A response that does not decode to
-            // an object ends the handler here without finishing the loading overlay.
+            // an object takes the error path, which finishes the loading overlay.
             System.Collections.Hashtable results = (System.Collections.Hashtable)MiniJSON.jsonDecode(data, false);
             
             if (configProxy == null || configProxy.CurrentConfig == null || results == null)
             {
+                OnDownloadDealerInfoError("Dealer info could not be read");
                 return;
             }
             
