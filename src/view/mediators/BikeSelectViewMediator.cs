@@ -219,10 +219,14 @@ namespace alsanex.ralleria.view.mediators
 				// restored afterwards, so the view returns to the bike last picked through
 				// overview, specs, gallery or configure.
 				_behavior.InstantiateBikesCarousel(productDataProxy.CurrentSegment.Models,applicationProxy.PremiereBikes);
+				if(_toSelect >= productDataProxy.CurrentSegment.Models.Count)
+				{
+					_toSelect = 0;
+				}
 				_behavior.Selected = _toSelect;
-				// _toSelect must be a valid index into the current segment's models. It survives
-				// segment changes, so an index from a longer segment would throw here. When the
-				// list is empty this block is skipped and no load is requested.
+				// _toSelect survives segment changes, so an index from a longer segment is reset
+				// to the first model above. When the list is empty this block is skipped and no
+				// load is requested.
 				OnRequestModel(productDataProxy.CurrentSegment.Models[_toSelect].Code);
 			}
 		}
