@@ -85,7 +85,11 @@ namespace alsanex.ralleria.view.mediators
 					// reads from the target it is given.
 					if(_CameraProxy != null && _CameraController != null)
 					{
-						_CameraController.SetCameraTarget(ConvertTarget(_CameraProxy.GetDefaultCameraTarget()));
+						CameraTargetVO defaultTarget = _CameraProxy.GetDefaultCameraTarget();
+						if(defaultTarget != null)
+						{
+							_CameraController.SetCameraTarget(ConvertTarget(defaultTarget));
+						}
 					}
 					break;
 			}
