@@ -500,7 +500,7 @@ namespace alsanex.ralleria.view.mediators
 			
 			// A response that is not a JSON array goes down the error path, and the stored id and
 			// model keep their previous values.
-			ArrayList list = (ArrayList)MiniJSON.jsonDecode(data, false);
+			ArrayList list = MiniJSON.jsonDecode(data, false) as ArrayList;
 			if(list != null)
 			{
 				//GetLastList
