@@ -1024,6 +1024,7 @@ namespace alsanex.ralleria.view.mediators {
 			ConfiguratorProxy configProxy = Facade.RetrieveProxy("ConfiguratorProxy") as ConfiguratorProxy;
 			Hashtable recData = (Hashtable)MiniJSON.jsonDecode(data, false);
 			if(configProxy == null || configProxy.CurrentConfig == null || recData == null) {
+				OnDownloadDealerInfoError("Dealer info could not be read");
 				return;
 			}
 			
