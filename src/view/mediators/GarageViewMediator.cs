@@ -649,16 +649,21 @@ namespace alsanex.ralleria.view.mediators
                 // is deleted first, then an empty one is created so the JSON can be parsed into
                 // that slot and saved over it.
                 int index = 8;
+                ModelConfigVO previousCfg = userProfileProxy.LoadConfigurationFromFile(index);
                 userProfileProxy.DeleteConfiguration(index, true, true);
 
                 userProfileProxy.AddEmptyConfiguration(index);
 
                 ModelConfigVO mCfg = userProfileProxy.JSONToModelConfigVO(index, configData);
 
-                // If conversion fails after the delete, slot 8 is left holding only the empty
-                // configuration.
+                // If conversion fails after the delete, the previous configuration of slot 8 is
+                // saved back over the empty one.
                 if (mCfg == null)
                 {
+                    if (previousCfg != null)
+                    {
+                        userProfileProxy.SaveConfiguration(previousCfg, index);
+                    }
                     return;
                 }
 
