@@ -237,6 +237,11 @@ namespace alsanex.ralleria.view.mediators
 			Debug.Log("Transfer code generated");
 
 			Hashtable aData = (Hashtable)MiniJSON.jsonDecode(data);
+			if (aData == null)
+			{
+				OnTransferCodeGenerationError(data);
+				return;
+			}
 
 			// Get transfer code to display from retrieved data
 			if (aData != null)
