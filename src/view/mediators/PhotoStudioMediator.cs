@@ -164,12 +164,12 @@ namespace alsanex.ralleria.view.mediators
 					CameraMotionController component = Camera.main.GetComponent<CameraMotionController>();
 					if (component != null)
 					{
-						component.enabled = false;
+						component.enabled = !this._showOverlay;
 					}
 					RalleriaApplicationFacade ralleriaApplicationFacade = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
 					// Remembers whether mobile shaders were on so that leaving the studio can turn
 					// them back on; the flag is cleared after restoring so it happens only once.
-					this._hasShaderFallback = ralleriaApplicationFacade.AppBehavior.UseMobileShaders;
+					this._hasShaderFallback = this._hasShaderFallback || ralleriaApplicationFacade.AppBehavior.UseMobileShaders;
 					if (this._hasShaderFallback)
 					{
 						ralleriaApplicationFacade.AppBehavior.UseMobileShaders = false;
