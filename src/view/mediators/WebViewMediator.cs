@@ -183,12 +183,12 @@ namespace alsanex.ralleria.view.mediators
 			
 			if (aArgs.ContainsKey("x"))
 			{
-				v.x = float.Parse(aArgs["x"]);
+				v.x = float.Parse(aArgs["x"], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			
 			if (aArgs.ContainsKey("y"))
 			{
-				v.y = float.Parse(aArgs["y"]);
+				v.y = float.Parse(aArgs["y"], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			
 			SendNotification("MenuTouchInput", v);
@@ -650,7 +650,7 @@ namespace alsanex.ralleria.view.mediators
                     {
                         tmpStrPubCode = profileProxy.UserSettings.PublicationID;
                     }
-                    string goToUrl = "findDealers/" + (MessageUtility.IsLoggedIn() && tmpStrPubCode != "114") + "/" + _Latitude + "/" + _Longitude;
+                    string goToUrl = "findDealers/" + (MessageUtility.IsLoggedIn() && tmpStrPubCode != "114") + "/" + _Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "/" + _Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 					if (!_OpenDealersFromMenu)
 					{
 					  	goToUrl += "?headerbutton=back";
@@ -699,12 +699,12 @@ namespace alsanex.ralleria.view.mediators
 				{
 					Logger.Log("onEvalFinished:"+result);
 					string[] values = astr[1].Split(' ');
-					if (values.Length > 0 && !values[0].Equals("undefined") && !values[0].Equals("null"))
+					if (values.Length > 2 && !values[0].Equals("undefined") && !values[0].Equals("null"))
 					{
 						_ShouldGetMapPosition = false;
 						_CountryCode = values[0];
-						_Latitude = double.Parse(values[1]);
-						_Longitude = double.Parse(values[2]);
+						_Latitude = double.Parse(values[1], System.Globalization.CultureInfo.InvariantCulture);
+						_Longitude = double.Parse(values[2], System.Globalization.CultureInfo.InvariantCulture);
 						getDealers(_CountryCode, _Latitude, _Longitude);
 					}
 				}else if (astr[0].Equals("dealersLastUpdateDate")){
