@@ -108,5 +108,28 @@ namespace Ralleria.Tests
 				Assert.Equal(3, theTree.Split('\n').Count(l => l.EndsWith("/Button [button]") && l.Contains("BikeList/ItemTemplate(Clone)")));
 			}
 		}
+
+		[Fact]
+		public void BackFromTheRightBikeListReturnsWhereItOpenedAfterATwoStepPickWasLeft()
+		{
+			using (AppRun theApp = new AppRun())
+			{
+				theApp.WaitForHome();
+				SaveToGarage(theApp, "MT6", 0);
+				theApp.Click("MainView/MyGarageBtn");
+				theApp.Click("GarageView/compare");
+				// A first bike picked, then back from the second list and back again from the first.
+				theApp.Click("BikeList/ItemTemplate(Clone)[0]/Button");
+				theApp.Click("ComparePanelSelectBike/back");
+				theApp.Click("ComparePanelSelectBike/back");
+				Assert.True(theApp.State.Is(ApplicationState.MyGarage));
+
+				theApp.Click("GarageView/BikeButtons_0");
+				theApp.Click("BikeOverviewView/CompareButton");
+				theApp.Click("ComparePanelSelectBike/back");
+
+				Assert.True(theApp.State.Is(ApplicationState.BikeOverview));
+			}
+		}
 	}
 }

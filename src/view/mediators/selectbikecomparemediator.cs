@@ -158,6 +158,7 @@ namespace alsanex.ralleria.view.mediators
 				// state that opened the picker.
 				if ((this.compareParams.Side == CompareSides.Right && this.compareParams.RightBike == null) || this.compareParams.Side == CompareSides.Both)
 				{
+					this.backToFirstList = false;
 					this.SendNotification("ReqApplicationStateChange", new AppStateVO(this.compareParams.GoBackToState, ApplicationSubState.Default));
 					return;
 				}
