@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Text.Json.Nodes;
 using alsanex.ralleria.model.enums;
@@ -180,6 +181,31 @@ namespace Ralleria.Tests
 				theApp.Command("page uniwebview://goBack");
 				theApp.RunUntil(() => theApp.Tree.Contains(FindDealerRow), "the contact form");
 				Assert.Contains("DealerList/SelectedLabel text=\"47.7 KM Harbour Moto\"", theApp.Tree);
+			}
+		}
+
+		[Fact]
+		public void UnderADecimalCommaLocaleTheMapGetsItsNumbersWithPoints()
+		{
+			CultureInfo thePrevious = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				using (AppRun theApp = new AppRun(true))
+				{
+					theApp.WaitForHomePastWelcome();
+					theApp.Command("location 52.09 5.12");
+					theApp.Click("MainMenuView/OpenButton");
+					theApp.Click("MainMenuView/Dealer");
+					theApp.RunUntil(() => theApp.Tree.Contains(AppRun.Script + "window.uniwebview.dataService.openPage("), "the dealer map");
+					string theScripts = theApp.Command("scripts");
+					Assert.Contains("setUIScale(0.6);", theScripts);
+					Assert.Contains("openPage(\"findDealers/False/52.09", theScripts);
+				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = thePrevious;
 			}
 		}
 	}

@@ -189,7 +189,7 @@ namespace alsanex.ralleria.view.components
 
 		public void SetUIScale(float aUIScale)
 		{
-			GetWebView.EvaluatingJavaScript(VIEW_DATA_SERVICE + "setUIScale(" + aUIScale + ");");
+			GetWebView.EvaluatingJavaScript(VIEW_DATA_SERVICE + "setUIScale(" + aUIScale.ToString(System.Globalization.CultureInfo.InvariantCulture) + ");");
 		}
 
 		public void SetMenuState(bool aOpen)
