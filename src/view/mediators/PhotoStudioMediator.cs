@@ -102,22 +102,22 @@ namespace alsanex.ralleria.view.mediators
 				return;
 			}
 			LocalizationProxy localizationProxy = base.Facade.RetrieveProxy("LocalizationProxy") as LocalizationProxy;
-			Hashtable hashtable = new Hashtable();
-			hashtable["backButton"] = new Hashtable();
-			((Hashtable)hashtable["backButton"])["id"] = "back";
-			hashtable["overlayStartButton"] = new Hashtable();
-			((Hashtable)hashtable["overlayStartButton"])["id"] = "start";
-			((Hashtable)hashtable["overlayStartButton"])["label"] = localizationProxy.GetText("PHOTO_STUDIO_VIEW_OVERLAY_GET_STARTED", "NA");
-			hashtable["overlayTitle"] = localizationProxy.GetText("PHOTO_STUDIO_VIEW_OVERLAY_TITLE", "NA");
-			hashtable["overlaySubtitle"] = localizationProxy.GetText("PHOTO_STUDIO_VIEW_OVERLAY_SUB_TITLE", "NA");
-			hashtable["tutorials"] = new ArrayList();
-			((ArrayList)hashtable["tutorials"]).Add(localizationProxy.GetText("TUTORIAL_PHOTO_MODE_CAMERA", "NA"));
-			((ArrayList)hashtable["tutorials"]).Add(localizationProxy.GetText("TUTORIAL_PHOTO_MODE_LIGHTING", "NA"));
-			hashtable["tutorialButton_0"] = new Hashtable();
-			((Hashtable)hashtable["tutorialButton_0"])["id"] = "close_tutorial_0";
-			hashtable["tutorialButton_1"] = new Hashtable();
-			((Hashtable)hashtable["tutorialButton_1"])["id"] = "close_tutorial_1";
-			this._PhotoStudioView.SetUIData(hashtable);
+			Hashtable uiData = new Hashtable();
+			uiData["backButton"] = new Hashtable();
+			((Hashtable)uiData["backButton"])["id"] = "back";
+			uiData["overlayStartButton"] = new Hashtable();
+			((Hashtable)uiData["overlayStartButton"])["id"] = "start";
+			((Hashtable)uiData["overlayStartButton"])["label"] = localizationProxy.GetText("PHOTO_STUDIO_VIEW_OVERLAY_GET_STARTED", "NA");
+			uiData["overlayTitle"] = localizationProxy.GetText("PHOTO_STUDIO_VIEW_OVERLAY_TITLE", "NA");
+			uiData["overlaySubtitle"] = localizationProxy.GetText("PHOTO_STUDIO_VIEW_OVERLAY_SUB_TITLE", "NA");
+			uiData["tutorials"] = new ArrayList();
+			((ArrayList)uiData["tutorials"]).Add(localizationProxy.GetText("TUTORIAL_PHOTO_MODE_CAMERA", "NA"));
+			((ArrayList)uiData["tutorials"]).Add(localizationProxy.GetText("TUTORIAL_PHOTO_MODE_LIGHTING", "NA"));
+			uiData["tutorialButton_0"] = new Hashtable();
+			((Hashtable)uiData["tutorialButton_0"])["id"] = "close_tutorial_0";
+			uiData["tutorialButton_1"] = new Hashtable();
+			((Hashtable)uiData["tutorialButton_1"])["id"] = "close_tutorial_1";
+			this._PhotoStudioView.SetUIData(uiData);
 		}
 
 		protected override void HandleThemesUpdated()
@@ -129,7 +129,7 @@ namespace alsanex.ralleria.view.mediators
 			// PhotoFilters is treated apart from other states: leaving for it keeps the photo
 			// lighting and shader setting, so returning from filters finds the scene as it was.
 			this.ShowView(aState.State == ApplicationState.PhotoStudio);
-			bool flag = aState.State == ApplicationState.PhotoFilters;
+			bool isPhotoFilters = aState.State == ApplicationState.PhotoFilters;
 			if (this._PhotoStudioView != null)
 			{
 				if (this.IsActive)
@@ -161,10 +161,10 @@ namespace alsanex.ralleria.view.mediators
 					}
 					// The orbit camera stays off while the overlay is up; the "start" button turns
 					// it back on.
-					CameraMotionController component = Camera.main.GetComponent<CameraMotionController>();
-					if (component != null)
+					CameraMotionController cameraController = Camera.main.GetComponent<CameraMotionController>();
+					if (cameraController != null)
 					{
-						component.enabled = !this._showOverlay;
+						cameraController.enabled = !this._showOverlay;
 					}
 					RalleriaApplicationFacade ralleriaApplicationFacade = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
 					// Remembers whether mobile shaders were on so that leaving the studio can turn
@@ -174,13 +174,13 @@ namespace alsanex.ralleria.view.mediators
 					{
 						ralleriaApplicationFacade.AppBehavior.UseMobileShaders = false;
 					}
-					List<Hashtable> list = new List<Hashtable>();
+					List<Hashtable> angleItems = new List<Hashtable>();
 					int photoTargetsCount = cameraDataProxy.GetPhotoTargetsCount();
 					// One blank entry per photo target; both edit wheels use only the count, and
 					// an index picked on the angle wheel maps straight to GetPhotoTargetByIndex.
 					for (int i = 0; i < photoTargetsCount; i++)
 					{
-						list.Add(new Hashtable
+						angleItems.Add(new Hashtable
 						{
 							{
 								"category",
@@ -204,11 +204,11 @@ namespace alsanex.ralleria.view.mediators
 							}
 						});
 					}
-					this._PhotoStudioView.PopulatePhotoAnglesEditWheel(list);
-					this._PhotoStudioView.PopulateLightingAnglesEditWheel(list);
+					this._PhotoStudioView.PopulatePhotoAnglesEditWheel(angleItems);
+					this._PhotoStudioView.PopulateLightingAnglesEditWheel(angleItems);
 					this._PhotoStudioView.AddPhotoLighting(true, modelLoaderProxy.CurrentBike);
-					bool flag2 = false;
-					string bikeName = userProfileProxy.GetBikeName(this._slotIndex, ref flag2);
+					bool isDefaultName = false;
+					string bikeName = userProfileProxy.GetBikeName(this._slotIndex, ref isDefaultName);
 					string bikeLogoPath = configuratorProxy.CurrentConfig.GetBikeLogoPath();
 					this._PhotoStudioView.SetBikeLogo(Resources.Load<Sprite>(bikeLogoPath), bikeName);
 					// First entry shows the overlay. Coming back from filters skips it and goes on
@@ -226,13 +226,13 @@ namespace alsanex.ralleria.view.mediators
 						return;
 					}
 				}
-				else if (!flag)
+				else if (!isPhotoFilters)
 				{
 					this._PhotoStudioView.AddPhotoLighting(false, null);
 					if (this._hasShaderFallback)
 					{
-						RalleriaApplicationFacade ralleriaApplicationFacade2 = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
-						ralleriaApplicationFacade2.AppBehavior.UseMobileShaders = true;
+						RalleriaApplicationFacade ralleriaApplicationFacade = RalleriaApplicationFacade.GetInstance() as RalleriaApplicationFacade;
+						ralleriaApplicationFacade.AppBehavior.UseMobileShaders = true;
 						this._hasShaderFallback = false;
 					}
 				}
@@ -257,10 +257,10 @@ namespace alsanex.ralleria.view.mediators
 					// "start" closes the overlay, gives camera control back and begins the first
 					// tutorial.
 					this.SendNotification("PlaySound", new SoundPlayParams("CONFIGURATOR_GENERIC", false));
-					CameraMotionController component = Camera.main.GetComponent<CameraMotionController>();
-					if (component != null)
+					CameraMotionController cameraController = Camera.main.GetComponent<CameraMotionController>();
+					if (cameraController != null)
 					{
-						component.enabled = true;
+						cameraController.enabled = true;
 					}
 					if (this._PhotoStudioView != null)
 					{
@@ -340,11 +340,11 @@ namespace alsanex.ralleria.view.mediators
 				return;
 			}
 			UserProfileProxy userProfileProxy = base.Facade.RetrieveProxy("UserProfileProxy") as UserProfileProxy;
-			bool flag = false;
-			string bikeName2 = userProfileProxy.GetBikeName(this._slotIndex, ref flag);
+			bool isDefaultName = false;
+			string shownName = userProfileProxy.GetBikeName(this._slotIndex, ref isDefaultName);
 			// Skips the save when the incoming text matches the shown name exactly. The check runs
 			// before trimming, so a name differing only in surrounding spaces is still saved.
-			if (bikeName2 == bikeName)
+			if (shownName == bikeName)
 			{
 				return;
 			}

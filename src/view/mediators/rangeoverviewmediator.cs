@@ -58,10 +58,10 @@ namespace alsanex.ralleria.view.mediators
 			this.ShowView(aState.State == ApplicationState.BikeSelect && aState.SubState == ApplicationSubState.BikeFilter);
 			if (this.IsActive)
 			{
-				CameraMotionController component = Camera.main.GetComponent<CameraMotionController>();
-				if (component)
+				CameraMotionController cameraController = Camera.main.GetComponent<CameraMotionController>();
+				if (cameraController)
 				{
-					component.enabled = false;
+					cameraController.enabled = false;
 				}
 				this.InitializeBikesCarousel();
 			}
@@ -91,31 +91,31 @@ namespace alsanex.ralleria.view.mediators
 		protected void SetLicenseData()
 		{
 			ProductDataProxy productDataProxy = base.Facade.RetrieveProxy("ProductDataProxy") as ProductDataProxy;
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
+			Dictionary<string, int> licenseMapping = new Dictionary<string, int>();
 			// Fixed licence code to button index mapping. A code missing from LicenseCodes has its
 			// button hidden instead of removed, so the indices stay stable.
-			dictionary["A"] = 0;
-			dictionary["A1"] = 1;
-			dictionary["A2"] = 2;
-			dictionary["AM"] = 3;
-			List<int> list = new List<int>();
-			List<int> list2 = new List<int>();
-			foreach (KeyValuePair<string, int> keyValuePair in dictionary)
+			licenseMapping["A"] = 0;
+			licenseMapping["A1"] = 1;
+			licenseMapping["A2"] = 2;
+			licenseMapping["AM"] = 3;
+			List<int> activeLicences = new List<int>();
+			List<int> inactiveLicences = new List<int>();
+			foreach (KeyValuePair<string, int> keyValuePair in licenseMapping)
 			{
 				string key = keyValuePair.Key;
 				int value = keyValuePair.Value;
 				// Needs ProductDataProxy; unlike the other methods there is no null check here.
 				if (productDataProxy.LicenseCodes.Contains(key))
 				{
-					list.Add(value);
+					activeLicences.Add(value);
 				}
 				else
 				{
-					list2.Add(value);
+					inactiveLicences.Add(value);
 				}
 			}
-			this._behavior.SetLicenseMapping(dictionary);
-			this._behavior.SetLicenceVisibility(list, list2);
+			this._behavior.SetLicenseMapping(licenseMapping);
+			this._behavior.SetLicenceVisibility(activeLicences, inactiveLicences);
 		}
 
 		protected void SetFilterData()
@@ -129,17 +129,17 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return;
 			}
-			List<int> list = new List<int>();
+			List<int> filterTypes = new List<int>();
 			foreach (ModelFilterVO modelFilterVO in productDataProxy.ModelFilterMap)
 			{
 				// Several filter entries can share one Index; each button index is listed only
 				// once.
-				if (!list.Contains(modelFilterVO.Index))
+				if (!filterTypes.Contains(modelFilterVO.Index))
 				{
-					list.Add(modelFilterVO.Index);
+					filterTypes.Add(modelFilterVO.Index);
 				}
 			}
-			this._behavior.SetFiltersVisibility(list);
+			this._behavior.SetFiltersVisibility(filterTypes);
 			this._behavior.UpdateFilterButtonsPosition();
 		}
 
@@ -158,32 +158,32 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return;
 			}
-			Hashtable hashtable = new Hashtable();
-			hashtable["headerText"] = new Hashtable();
-			((Hashtable)hashtable["headerText"])["label"] = localizationProxy.GetText("BIKE_FILTER_TITLE", "NA");
-			hashtable["headerBody"] = new Hashtable();
-			((Hashtable)hashtable["headerBody"])["label"] = localizationProxy.GetText("BIKE_FILTER_CAPTION", "NA");
-			hashtable["licenseLabel"] = new Hashtable();
-			((Hashtable)hashtable["licenseLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_LICENCE", "NA");
-			hashtable["engineLabel"] = new Hashtable();
-			((Hashtable)hashtable["engineLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_ENGINE", "NA");
-			hashtable["powerLabel"] = new Hashtable();
-			((Hashtable)hashtable["powerLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_POWER", "NA");
-			hashtable["ccLabel"] = new Hashtable();
-			((Hashtable)hashtable["ccLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_CC", "NA");
-			hashtable["iPopup"] = new Hashtable();
-			((Hashtable)hashtable["iPopup"])["label"] = localizationProxy.GetText("BIKE_FILTER_I_POPUP", "NA");
-			hashtable["engineButtons"] = new Hashtable();
-			((Hashtable)hashtable["engineButtons"])["labels"] = new ArrayList();
+			Hashtable uiData = new Hashtable();
+			uiData["headerText"] = new Hashtable();
+			((Hashtable)uiData["headerText"])["label"] = localizationProxy.GetText("BIKE_FILTER_TITLE", "NA");
+			uiData["headerBody"] = new Hashtable();
+			((Hashtable)uiData["headerBody"])["label"] = localizationProxy.GetText("BIKE_FILTER_CAPTION", "NA");
+			uiData["licenseLabel"] = new Hashtable();
+			((Hashtable)uiData["licenseLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_LICENCE", "NA");
+			uiData["engineLabel"] = new Hashtable();
+			((Hashtable)uiData["engineLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_ENGINE", "NA");
+			uiData["powerLabel"] = new Hashtable();
+			((Hashtable)uiData["powerLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_POWER", "NA");
+			uiData["ccLabel"] = new Hashtable();
+			((Hashtable)uiData["ccLabel"])["label"] = localizationProxy.GetText("BIKE_FILTER_CC", "NA");
+			uiData["iPopup"] = new Hashtable();
+			((Hashtable)uiData["iPopup"])["label"] = localizationProxy.GetText("BIKE_FILTER_I_POPUP", "NA");
+			uiData["engineButtons"] = new Hashtable();
+			((Hashtable)uiData["engineButtons"])["labels"] = new ArrayList();
 			// Engine button labels follow ModelFilterMap order, and the label key is used as its
 			// own text when no translation exists.
 			foreach (ModelFilterVO modelFilterVO in productDataProxy.ModelFilterMap)
 			{
-				((ArrayList)((Hashtable)hashtable["engineButtons"])["labels"]).Add(localizationProxy.GetText(modelFilterVO.Label, modelFilterVO.Label));
+				((ArrayList)((Hashtable)uiData["engineButtons"])["labels"]).Add(localizationProxy.GetText(modelFilterVO.Label, modelFilterVO.Label));
 			}
-			hashtable["closeButton"] = new Hashtable();
-			((Hashtable)hashtable["closeButton"])["id"] = "close";
-			this._behavior.SetUIData(hashtable);
+			uiData["closeButton"] = new Hashtable();
+			((Hashtable)uiData["closeButton"])["id"] = "close";
+			this._behavior.SetUIData(uiData);
 		}
 
 		protected override void HandleThemesUpdated()

@@ -83,14 +83,14 @@ namespace alsanex.ralleria.view.mediators
 			{
 				return;
 			}
-			Hashtable hashtable = new Hashtable();
-			hashtable["backButton"] = new Hashtable();
-			((Hashtable)hashtable["backButton"])["id"] = "back";
-			hashtable["title"] = localizationProxy.GetText("COMPARE_VIEW_TITLE", "NA");
-			hashtable["subTitleGeneric"] = localizationProxy.GetText("COMPARE_VIEW_SUBTITLE_GENERIC", "NA");
-			hashtable["subTitleFirstBike"] = localizationProxy.GetText("COMPARE_VIEW_SUBTITLE_FIRST_BIKE", "NA");
-			hashtable["subTitleSecondBike"] = localizationProxy.GetText("COMPARE_VIEW_SUBTITLE_SECOND_BIKE", "NA");
-			this._BikesList.SetUIData(hashtable);
+			Hashtable uiData = new Hashtable();
+			uiData["backButton"] = new Hashtable();
+			((Hashtable)uiData["backButton"])["id"] = "back";
+			uiData["title"] = localizationProxy.GetText("COMPARE_VIEW_TITLE", "NA");
+			uiData["subTitleGeneric"] = localizationProxy.GetText("COMPARE_VIEW_SUBTITLE_GENERIC", "NA");
+			uiData["subTitleFirstBike"] = localizationProxy.GetText("COMPARE_VIEW_SUBTITLE_FIRST_BIKE", "NA");
+			uiData["subTitleSecondBike"] = localizationProxy.GetText("COMPARE_VIEW_SUBTITLE_SECOND_BIKE", "NA");
+			this._BikesList.SetUIData(uiData);
 		}
 
 		protected override void HandleApplicationStateUpdated(AppStateVO aState)
