@@ -407,16 +407,15 @@ namespace alsanex.ralleria.controller.commands
 			message.Mode = MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES_NO;
 			message.ResizeByTextSize = true;
 			message.ResultNotification = new Dictionary<uint, NotificationParams>();
-			// Key 2 is the Yes result and 3 the No result; a dismissal with any other result sends
-			// nothing.
-			message.ResultNotification.Add(2u, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
+			// A dismissal with any result other than Yes or No sends nothing.
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_YES, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
 			message.ButtonLabels = new Dictionary<uint, string>();
 			message.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, LocalizationProxy.GetText("MESSAGE_BOX_ADDNOW", "NA"));
 			message.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, LocalizationProxy.GetText("MESSAGE_BOX_NOTHANKS", "NA"));
 
 			// Declining commits what is already queued without the street-legal parts.
 			PartChangeParams partChangeParamsCancel = new PartChangeParams(InitalPart, InitalAction, ViewState, AddedParts, RemovedParts);
-			message.ResultNotification.Add(3u, new NotificationParams("ConfigCancelChangePart", partChangeParamsCancel));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_NO, new NotificationParams("ConfigCancelChangePart", partChangeParamsCancel));
 
 			SendNotification("ShowMessageBox", message);
 		}
@@ -451,7 +450,7 @@ namespace alsanex.ralleria.controller.commands
 			message.Mode = MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES_NO;
 			message.ResizeByTextSize = true;
 			message.ResultNotification = new Dictionary<uint, NotificationParams>();
-			message.ResultNotification.Add(2u, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_YES, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
 			message.ButtonLabels = new Dictionary<uint, string>();
 			message.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES, LocalizationProxy.GetText("MESSAGE_BOX_ADDNOW", "NA"));
 			message.ButtonLabels.Add(MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_NO, LocalizationProxy.GetText("MESSAGE_BOX_NOTHANKS", "NA"));
@@ -459,7 +458,7 @@ namespace alsanex.ralleria.controller.commands
 			// Declining re-adds the previously configured same-type parts and drops the queued
 			// removals.
 			PartChangeParams partChangeParamsCancel = new PartChangeParams(InitalPart, InitalAction, ViewState, PreviousParts, null);
-			message.ResultNotification.Add(3u, new NotificationParams("ConfigCancelChangePart", partChangeParamsCancel));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_NO, new NotificationParams("ConfigCancelChangePart", partChangeParamsCancel));
 
 			SendNotification("ShowMessageBox", message);
 		}
@@ -496,7 +495,7 @@ namespace alsanex.ralleria.controller.commands
 			message.Mode = MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_OK;
 			message.ResizeByTextSize = true;
 			message.ResultNotification = new Dictionary<uint, NotificationParams>();
-			message.ResultNotification.Add(1u, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_OK, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
 
 			SendNotification("ShowMessageBox", message);
 		}
@@ -555,10 +554,10 @@ namespace alsanex.ralleria.controller.commands
 			message.Mode = MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES_NO;
 			message.ResizeByTextSize = true;
 			message.ResultNotification = new Dictionary<uint, NotificationParams>();
-			message.ResultNotification.Add(2u, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_YES, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
 
 			PartChangeParams partChangeParamsCancel = new PartChangeParams(InitalPart, InitalAction, ViewState, PreviousParts, null);
-			message.ResultNotification.Add(3u, new NotificationParams("ConfigCancelChangePart", partChangeParamsCancel));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_NO, new NotificationParams("ConfigCancelChangePart", partChangeParamsCancel));
 
 			SendNotification("ShowMessageBox", message);
 		}
@@ -658,7 +657,7 @@ namespace alsanex.ralleria.controller.commands
 			message.Mode = MessageBoxBehavior.MESSAGE_BOX_PARAMS.BUTTONS_YES_NO;
 			message.ResizeByTextSize = true;
 			message.ResultNotification = new Dictionary<uint, NotificationParams>();
-			message.ResultNotification.Add(2u, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
+			message.ResultNotification.Add(MessageBoxBehavior.RESULT_YES, new NotificationParams("ConfigConfirmChangePart", partChangeParams));
 
 			// No cancel notification is registered, so declining a removal leaves the
 			// configuration and view untouched.
