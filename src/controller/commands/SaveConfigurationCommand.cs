@@ -118,7 +118,7 @@ namespace alsanex.ralleria.controller.commands
 
                 // Check to see if the use is logged in and the slot is 8 or greater,
                 // this means that it's an online profile slot and not local
-                if (ProfileUtility.IsUserLoggedIn() && slotIndex >= 8)
+                if (ProfileUtility.IsUserLoggedIn() && slotIndex >= UserProfileProxy.MAX_GARAGE_CONFIGS)
                 {
 
                     // replace oldest bike with new bike
@@ -285,8 +285,8 @@ namespace alsanex.ralleria.controller.commands
 
                         // Past seven changed configs the count is rebased onto the eight-slot
                         // garage, e.g. max 10, contains 9 gives 8 - (10 - 9) = 7.
-                        if(contains > 7) contains = 8 - (max - contains);
-                        max = System.Math.Min(max, 8);
+                        if(contains > 7) contains = UserProfileProxy.MAX_GARAGE_CONFIGS - (max - contains);
+                        max = System.Math.Min(max, UserProfileProxy.MAX_GARAGE_CONFIGS);
                         int progress = 50;
 
                         if (max > 1)

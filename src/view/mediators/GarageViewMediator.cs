@@ -648,7 +648,7 @@ namespace alsanex.ralleria.view.mediators
                 // The received bike always lands in slot 8: whatever configuration is stored there
                 // is deleted first, then an empty one is created so the JSON can be parsed into
                 // that slot and saved over it.
-                int index = 8;
+                int index = UserProfileProxy.MAX_GARAGE_CONFIGS;
                 ModelConfigVO previousCfg = userProfileProxy.LoadConfigurationFromFile(index);
                 userProfileProxy.DeleteConfiguration(index, true, true);
 
