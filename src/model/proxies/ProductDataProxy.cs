@@ -171,8 +171,9 @@ namespace alsanex.ralleria.model.proxies
             // A null or unknown code gives a null model, and then ASSETS and SPECIFICATIONS queue
             // nothing. ACCESSORIES is queued whatever the code.
             ModelVO _Model = GetModelByCode(aModel);
-            //
-            _additionalFeedsToLoad = 0;
+            // Feeds still pending (the segment's accessories) stay counted, so their late reply
+            // neither completes this request early nor leaves it waiting for good.
+            _additionalFeedsToLoad -= _additionalCompletedFeeds;
             _additionalCompletedFeeds = 0;
             //
             switch (aType) {
@@ -429,7 +430,7 @@ namespace alsanex.ralleria.model.proxies
                 // hasDownloadedAccessoryData is how to tell whether it has.
                 LoaderProxy.AddRequest(new FeedItemVO(null, FeedTypes.ACCESSORIES, onAccessoriesDataLoadedAPIv2, onAdditionalDataLoadingFailed));
                 // This is added on top of whatever LoadFeedData(FeedTypes, ...) left behind; that
-                // method resets the additional counters to zero when it is called.
+                // method keeps a pending one counted.
                 _additionalFeedsToLoad++;
                 //
                 LoaderProxy.AddRequest(new FeedItemVO(null, FeedTypes.CATEGORIES, onCategoriesDataLoadedAPIv2, onDataLoadingFailed));

@@ -121,7 +121,7 @@ namespace alsanex.ralleria.view.mediators
 		protected virtual void InstantiateComponent()
 		{
 			// Guards against creating a second copy; an object already named ComponentName in the
-			// scene is reused as is.
+			// scene is reused.
 			if (IsInstantiated)
 				return;
 			
@@ -138,8 +138,7 @@ namespace alsanex.ralleria.view.mediators
 				}
 			}
 			
-			// When an existing object is found, _BaseView and the callbacks are not set and
-			// IsInstantiated stays false, so the next ShowView searches again.
+			// An existing object is wired like a new one, so its view animates and is torn down.
 			_GameObject = GameObject.Find(ComponentName);
 	
 			if (_GameObject == null)
@@ -159,17 +158,17 @@ namespace alsanex.ralleria.view.mediators
 					_GameObject.transform.SetParent(_UI.transform, false);
 					_GameObject.transform.SetSiblingIndex(SiblingIndex);
 				}
-				
-				_BaseView = _GameObject.GetComponentInChildren<BaseViewBehavior>();
-				
-				if (_BaseView != null)
-				{
-					_BaseView.OnAnimationCompleted	= OnAnimationCompleted;
-					 _BaseView.OnStart              = OnStartView;
-				}				
-
-				IsInstantiated = true;
 			}
+			
+			_BaseView = _GameObject.GetComponentInChildren<BaseViewBehavior>();
+			
+			if (_BaseView != null)
+			{
+				_BaseView.OnAnimationCompleted	= OnAnimationCompleted;
+				 _BaseView.OnStart              = OnStartView;
+			}				
+
+			IsInstantiated = true;
 		}
 
 		protected virtual void OnStartView() {

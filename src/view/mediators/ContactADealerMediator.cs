@@ -374,7 +374,7 @@ namespace alsanex.ralleria.view.mediators
 			{
 				TrackerUtil.TrackEvent(TrackerUtil.CAT_CONFIG, TrackerUtil.ACTION_CONTACT_DEALER, "sendToDealer", 0);
 					
-				this.SendNotification("LoadingStart", "Login");
+				this.SendNotification("LoadingStart", "SendDealerMessage");
 				this.SendNotification("LoadingProgressInfo", new LoadingProgressVO(true, LoadingProgressVO.PROGRESS_TYPE.CONTACT_A_DEALER, 0, false, null, null));
 				
 				Debug.Log("Send message to dealer " + dealerData.Name + "(" + dealerData.VicinityId + ") for bike " + bikeConfigID);

@@ -266,10 +266,9 @@ namespace alsanex.ralleria.view.components.camera
 					}
 					else if ( !_screenshotDone )
 					{
-						// Slots 8 and up have no reference point at the default count of 8. For
-						// those, only the compare shot is taken and the product shot is marked
-						// done.
-						if ( _slotIndex >= 8 )
+						// Slots from ReferencePointCount up have no reference point. For those,
+						// only the compare shot is taken and the product shot is marked done.
+						if ( _slotIndex >= ReferencePointCount )
 						{
 							_screenshotDone = true;
 							_state = STATES.RUNNING;

@@ -83,10 +83,11 @@ namespace alsanex.ralleria.view.components.ui_themers {
       if (label != null) {
         Text text = label.GetComponent<Text>();
         if (text != null) {
-          // Unlike LabelThemer, a null font is not guarded here. The material line then throws if
-          // no font is set.
-          text.font = theme.labelTheme.font;
-          text.material = theme.labelTheme.font.material;
+          // As in LabelThemer, a label theme without a font keeps the label's font.
+          if (theme.labelTheme.font != null) {
+            text.font = theme.labelTheme.font;
+            text.material = theme.labelTheme.font.material;
+          }
           text.fontSize = theme.labelTheme.fontSize;
           text.color = theme.labelTheme.colorTheme.color;
         }
